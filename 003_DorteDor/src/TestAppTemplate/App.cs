@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TestAppTemplate
+{
+    public partial class App : Application
+    {
+    }
+}

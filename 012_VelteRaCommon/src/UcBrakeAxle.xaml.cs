@@ -1,0 +1,50 @@
+using System;
+
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+
+namespace VelteRa.Common
+{
+    /// <summary>
+    /// Interaction logic for UcBrakeAxle.xaml
+    /// </summary>
+    public partial class UcBrakeAxle : UserControl
+    {
+        public UcBrakeAxle()
+        {
+            InitializeComponent();
+        }
+        /// <summary>
+        /// Writes one axle row. Each flag that is false prints its value in bold so failing results
+        /// stand out.
+        /// </summary>
+        public UcBrakeAxle(string axle, string P0, string PC, string PN, string Fbmax, string Fjmax, string Fb, string Fj, string E, bool EOK, string Fsz, bool FszOK, string Ob, bool ObOK, string Oj, bool OjOK, string qualification)
+        {
+            InitializeComponent();
+            tblAxle_.Text = axle;
+            tblP0___.Text = P0;
+            tblPC___.Text = PC;
+            tblPN___.Text = PN;
+            tblFbmax.Text = Fbmax;
+            tblFjmax.Text = Fjmax;
+            tblFb___.Text = Fb;
+            tblFj___.Text = Fj;
+            tblE____.Text = E;
+            tblE____.FontWeight = EOK ? FontWeights.Normal : FontWeights.Bold;
+            tblFsz__.Text = Fsz;
+            tblFsz__.FontWeight = FszOK ? FontWeights.Normal : FontWeights.Bold;
+            tblOb___.Text = Ob;
+            tblOb___.FontWeight = ObOK ? FontWeights.Normal : FontWeights.Bold;
+            tblOj___.Text = Oj;
+            tblOj___.FontWeight = OjOK ? FontWeights.Normal : FontWeights.Bold;
+            tblQuali.Text = qualification;
+            // Only the exact word "alkalmas", compared case-insensitively, prints normally; any
+            // other text prints bold. The qualification must not be null.
+            tblQuali.FontWeight = qualification.ToLower() == "alkalmas" ? FontWeights.Normal : FontWeights.Bold;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using EldaTo.Localize;
+using EldaTo.Visual;
+
+namespace EldaTo.Devices.Visual
+
+{
+    /// <summary>
+    /// Interaction logic for Capelec9500DecelerometerSettings.xaml
+    /// </summary>
+    public partial class Capelec9500DecelerometerSettings : UserControl
+    {
+        public Capelec9500Decelerometer Device { get; set; }
+
+        public Capelec9500DecelerometerSettings(Capelec9500Decelerometer device)
+        {
+            Device = device;
+            InitializeComponent();
+        }
+
+        public static string LocalizedName => Loki.Localize("str:Capelec9500decelerometer");
+
+        /// <summary>
+        /// The button is disabled and the throbber shown only while the setup runs, so a second
+        /// click cannot start an overlapping setup. If OneClickSetupAsync throws, neither is
+        /// restored and the button stays disabled.
+        /// </summary>
+        private async void btnAutoSetup_Click(object sender, RoutedEventArgs e)
+        {
+            btnAutoSetup.IsEnabled = false;
+            thrAutoSetup.Visibility = Visibility.Visible;
+            bool deviceFound = await Device.OneClickSetupAsync();
+            thrAutoSetup.Visibility = Visibility.Hidden;
+            btnAutoSetup.IsEnabled = true;
+
+            if (deviceFound)
+            {
+                MessageBox.Show(Loki.Localize("str:DeviceSetupSucceeded"));
+            }
+            else
+            {
+                MessageBox.Show(Loki.Localize("str:DeviceSetupNotFound"));
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EldaTo.Devices
+{
+    /// <summary>
+    /// Handler for pedal force data from IPedalPowerMeter.
+    /// </summary>
+    public delegate void PedalPowerDataReceivedEventHandler(object sender, PedalPowerDataReceivedEventArgs e);
+}
