@@ -339,6 +339,16 @@ namespace RalsaRia
     }
 
     /// <summary>
+    /// Win32 PAGE_* protection of a new file mapping (CreateFileMapping flProtect).
+    /// </summary>
+    internal enum MMFileProtection : uint
+    {
+        PageReadOnly = 0x02,
+        PageReadWrite = 0x04,
+        PageWriteCopy = 0x08
+    }
+
+    /// <summary>
     /// Takes a pointer, not a copy, so handlers see the sender's memory; TEventArgs holds only
     /// Int32 and IntPtr fields, which lets it be addressed this way.
     /// </summary>
