@@ -912,7 +912,7 @@ namespace EldaToWiFiInterface
             }
             else labels = "";
 
-            message = ",\"Message\":\"" + message.Replace("\r\n", "\r\n") + "\"";
+            message = ",\"Message\":\"" + message.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + "\"";
 
             byte[] packet = ExtendedASCII.GetBytes("text{" + t + labels + message + "}");
 
