@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace EldaTo.Toolbox
 {
@@ -79,13 +80,21 @@ namespace EldaTo.Toolbox
         }
 
         protected void SetAndNotify<T>(ref T value, ref T property,
-             string propertyName)
+             [CallerMemberName] string propertyName = null)
         {
             if (!EqualityComparer<T>.Default.Equals(property, value))
             {
                 property = value;
                 Notify(propertyName);
             }
+        }
+
+        // The handler is passed by value here, so it is not kept for detaching from the old list.
+        protected void SetAndNotifyList<T>(ref BindingList<T> value, ref BindingList<T> property,
+                                        ListChangedEventHandler changed,
+                                        [CallerMemberName] string propertyName = null)
+        {
+            SetAndNotifyList(ref value, ref property, propertyName, ref changed);
         }
 
         // Update within having to rebind

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Windows.Controls;
 
@@ -14,13 +15,21 @@ namespace EldaTo.Toolbox
         /// modified tracking here.
         /// </summary>
         protected void SetAndNotify<T>(ref T value, ref T property,
-             string propertyName)
+             [CallerMemberName] string propertyName = null)
         {
             if (!EqualityComparer<T>.Default.Equals(property, value))
             {
                 property = value;
                 Notify(propertyName);
             }
+        }
+
+        // The handler is passed by value here, so it is not kept for detaching from the old list.
+        protected void SetAndNotifyList<T>(ref BindingList<T> value, ref BindingList<T> property,
+                                        ListChangedEventHandler changed,
+                                        [CallerMemberName] string propertyName = null)
+        {
+            SetAndNotifyList(ref value, ref property, propertyName, ref changed);
         }
 
         // Update within having to rebind

@@ -1,9 +1,10 @@
-using EldaTo.Json;
+using Newtonsoft.Json;
 using EldaTo.Toolbox;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -14,7 +15,7 @@ using ThreadState = System.Threading.ThreadState;
 
 namespace EldaTo.Log
 {
-    public class Log : System.ComponentModel.INotifyPropertyChanged
+    public partial class Log : System.ComponentModel.INotifyPropertyChanged
     {
         public static Log Instance;
         public static Func<string, string> Localize;
@@ -181,8 +182,8 @@ namespace EldaTo.Log
         public static void Start()
         {
             // Paths are built by plain concatenation, so the folder must end in a separator.
-            if (LogFolder.EndsWith("\\") == false)
-                LogFolder += "\\";
+            if (LogFolder.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
+                LogFolder += Path.DirectorySeparatorChar;
             StagePass = Security.GetStagePass(IamVIP);
 
             Directory.CreateDirectory(LogFolder);
@@ -249,7 +250,8 @@ namespace EldaTo.Log
         }
         public static void Add(Exception x, params object[] args)
         {
-            Add(ExceptionToString(x, ""), LogLabel.Error, LogLabel.Exception, GetLabelsFromArgsAsStrings(args));
+            var labels = new[] { LogLabel.Error.ToString(), LogLabel.Exception.ToString() }.Concat(GetLabelsFromArgsAsStrings(args)).ToArray();
+            Add(new LogEntry(DateTime.Now, labels, ExceptionToString(x, ""), GetNotLabelsFromArgs(args)));
         }
         public static void Add(byte[] data, params object[] args)
         {
@@ -552,7 +554,7 @@ namespace EldaTo.Log
             string s;
             {
                 var x = indent + "Message: " + e.Message.Trim('\r', '\n');
-                var r = indent + "Source: " + e.Source.Trim('\r', '\n');
+                var r = indent + "Source: " + (e.Source ?? "").Trim('\r', '\n');
                 string m = null;
                 if (e.StackTrace != null)
                     m = e.StackTrace.Replace("\r\n   a következő helyen: ", "\r\n"+indent+"       ").Replace("   a következő helyen: ", indent+"Stack: ");
