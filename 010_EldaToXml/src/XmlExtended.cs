@@ -204,10 +204,8 @@ namespace EldaTo.Xml
                 sibling = SelectSingleNode(childname + "[last()]");
             }
             
-            // Deep recursion casts every child, so text or comment children make it throw; it
-            // needs an element-only subtree.
             if (Deep)foreach (XmlNode child in ChildNodes)
-                ((XmlExtendedElement)child).AddPossibleNodes(Deep, WithDefaultValues, false);
+                if (child is XmlExtendedElement) ((XmlExtendedElement)child).AddPossibleNodes(Deep, WithDefaultValues, false);
         }
 
         /// <summary>
