@@ -499,15 +499,15 @@ namespace EldaTo.Visual
         /// edge 2 px inside the text box's right edge and 6 px up. Example: box 200, tooltip 80,
         /// scale 1.5 gives x = 300 - 120 - 2 = 178. Choice 2 is the left-aligned fallback.
         /// </summary>
-        public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, Point offset)
+        public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, System.Windows.Point offset)
         {
             try
             {
                 var Viewbox = Toolbox.Util.FindParent<Viewbox>(this);
                 var ScaleTransform = (((VisualTreeHelper.GetChild(Viewbox, 0)) as ContainerVisual).Transform as ScaleTransform);
 
-                CustomPopupPlacement place1 = new CustomPopupPlacement(new Point(tbxText.ActualWidth * ScaleTransform.ScaleX - tblToolTip.ActualWidth * ScaleTransform.ScaleX - 2, -6), PopupPrimaryAxis.None);
-                CustomPopupPlacement place2 = new CustomPopupPlacement(new Point(2, -6), PopupPrimaryAxis.None);
+                CustomPopupPlacement place1 = new CustomPopupPlacement(new System.Windows.Point(tbxText.ActualWidth * ScaleTransform.ScaleX - tblToolTip.ActualWidth * ScaleTransform.ScaleX - 2, -6), PopupPrimaryAxis.None);
+                CustomPopupPlacement place2 = new CustomPopupPlacement(new System.Windows.Point(2, -6), PopupPrimaryAxis.None);
 
                 return new CustomPopupPlacement[] { place1, place2 };
             }

@@ -402,6 +402,14 @@ namespace EldaTo.Visual
 
         #region Range
 
+        /// <summary>
+        /// Moves the range to a new middle and keeps its size.
+        /// </summary>
+        public void SetRange(double middle)
+        {
+            SetRange(middle, rangeSize);
+        }
+
         public void SetRange(double middle, double size)
         {
             if(middle < 0)

@@ -20,7 +20,7 @@ namespace EldaTo.Visual
         private User? _editingUser; // Ez jelöli, hogy szerkesztünk-e vagy újat veszünk fel
 
         #region DataDefinitions
-        private List<AuthenticationTypes> authMethodList = new List<AuthenticationTypes>();
+        private List<PasswordTypes> authMethodList = new List<PasswordTypes>();
         private List<PlusUserDataKey> plusInformationList = new List<PlusUserDataKey>();
         /// <summary>
         /// This is the caller's own list, not a copy. Adds and in-place edits made here are visible
@@ -38,12 +38,12 @@ namespace EldaTo.Visual
         #endregion
 
         public UserManager(
-            List<AuthenticationTypes> authMethodList,
+            List<PasswordTypes> authMethodList,
             List<PlusUserDataKey> plusInformationList,
             List<Permission> roles,
             BindingList<User> users)
         {
-            this.authMethodList = authMethodList ?? new List<AuthenticationTypes>();
+            this.authMethodList = authMethodList ?? new List<PasswordTypes>();
             this.plusInformationList = plusInformationList ?? new List<PlusUserDataKey>();
             this.canCreateRole = roles;
             this.Users = users;
@@ -159,12 +159,12 @@ namespace EldaTo.Visual
 
         private void cbLoginMethods_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cbLoginMethods.SelectedItem is AuthenticationTypes selectedType)
+            if (cbLoginMethods.SelectedItem is PasswordTypes selectedType)
             {
                 // Ez lefut akkor is, amikor az ablak betöltődik és beállítjuk az elsőt!
-                PasswordPanel.Visibility = (selectedType == AuthenticationTypes.Password) ? Visibility.Visible : Visibility.Collapsed;
-                MatrixPanel.Visibility = (selectedType == AuthenticationTypes.Matrix) ? Visibility.Visible : Visibility.Collapsed;
-                PinPanel.Visibility = (selectedType == AuthenticationTypes.Pin) ? Visibility.Visible : Visibility.Collapsed;
+                PasswordPanel.Visibility = (selectedType == PasswordTypes.Password) ? Visibility.Visible : Visibility.Collapsed;
+                MatrixPanel.Visibility = (selectedType == PasswordTypes.Pattern) ? Visibility.Visible : Visibility.Collapsed;
+                PinPanel.Visibility = (selectedType == PasswordTypes.PinCode) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -253,7 +253,7 @@ namespace EldaTo.Visual
             // The argument is expected to be the already hashed PIN, since it is compared with the
             // stored Password hash. The case-insensitive comparison lets upper- and lowercase hex
             // match. Only users whose login method is Pin are considered.
-            var existing = Users.FirstOrDefault(x => x.LoginMethod == AuthenticationTypes.Pin && x.Password?.Equals(pin, StringComparison.OrdinalIgnoreCase) == true);
+            var existing = Users.FirstOrDefault(x => x.LoginMethod == PasswordTypes.PinCode && x.Password?.Equals(pin, StringComparison.OrdinalIgnoreCase) == true);
 
 
             if (existing == null) return true;
@@ -317,11 +317,11 @@ namespace EldaTo.Visual
                 return;
             }
 
-            var login = (AuthenticationTypes)cbLoginMethods.SelectedItem;
+            var login = (PasswordTypes)cbLoginMethods.SelectedItem;
 
             // Exactly four points are required. The click handler already caps the pattern at
             // four, so this rejects patterns with fewer.
-            if (login == AuthenticationTypes.Matrix && _selectedMatrixPoints.Count != 4)
+            if (login == PasswordTypes.Pattern && _selectedMatrixPoints.Count != 4)
             {
                 MessageBox.Show("Kérlek, adj meg pontosan 4 pontot a mátrixban!", "Figyelmeztetés", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -340,7 +340,7 @@ namespace EldaTo.Visual
             update.Name = name;
             update.Permission = userRole;
             update.Inactive = inactive;
-            update.LoginMethod = (AuthenticationTypes)cbLoginMethods.SelectedItem;
+            update.LoginMethod = (PasswordTypes)cbLoginMethods.SelectedItem;
 
             if (!isVisibleUsernameField)
             {
@@ -373,7 +373,7 @@ namespace EldaTo.Visual
             }
 
 
-            if (login == AuthenticationTypes.Password)
+            if (login == PasswordTypes.Password)
             {
                 string newPass = txtPassword.Password;
                 // An empty password box keeps the stored hash. This lets a user be edited without
@@ -388,7 +388,7 @@ namespace EldaTo.Visual
                         update.Password = newHashedPass;
                 }
             }
-            else if (login == AuthenticationTypes.Matrix)
+            else if (login == PasswordTypes.Pattern)
             {
                 // --- MÁTRIX VALIDÁCIÓ ---
                 Point[] newPasscode = _selectedMatrixPoints.ToArray();
@@ -404,7 +404,7 @@ namespace EldaTo.Visual
                 update.Passcode = newPasscode;
             }
 
-            else if (login == AuthenticationTypes.Pin)
+            else if (login == PasswordTypes.PinCode)
             {
                 // --- PIN VALIDÁCIÓ ELŐTTE ---
                 string newPin = txtPin.Password;
@@ -503,7 +503,7 @@ namespace EldaTo.Visual
 
                 // Loading a pattern resets the grid first. For other methods the grid is only
                 // cleared, and existing secrets are never shown.
-                if (selectedUser.LoginMethod == AuthenticationTypes.Matrix)
+                if (selectedUser.LoginMethod == PasswordTypes.Pattern)
                     LoadMatrix(selectedUser.Passcode);
                 else
                     btnClearMatrix_Click(null, null);

@@ -15,7 +15,7 @@ namespace EldaTo.Visual
 
             this.Width -= 16;
 
-            Left = Cursor.Position.X - 94;
+            Left = System.Windows.Forms.Cursor.Position.X - 94;
             if (Left < 0)
                 Left = 0;
             // Keeps the window's left edge far enough from the primary screen's right edge for it
@@ -25,7 +25,7 @@ namespace EldaTo.Visual
 
             this.Height -= 5;
 
-            Top = Cursor.Position.Y - 137;
+            Top = System.Windows.Forms.Cursor.Position.Y - 137;
             if (Top < 0)
                 Top = 0;
             if (Top > Screen.PrimaryScreen.Bounds.Bottom - 300)
