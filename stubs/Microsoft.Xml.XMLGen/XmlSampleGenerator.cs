@@ -65,7 +65,7 @@ namespace Microsoft.Xml.XMLGen
         /// first substitute.</summary>
         private XmlSchemaElement Resolve(XmlSchemaElement e)
         {
-            if (e != null && !e.RefName.IsEmpty && e.ElementSchemaType == null)
+            if (e != null && !e.RefName.IsEmpty)
                 e = schemaSet.GlobalElements[e.RefName] as XmlSchemaElement;
             if (e != null && e.IsAbstract)
                 e = schemaSet.GlobalElements.Values.Cast<XmlSchemaElement>()
