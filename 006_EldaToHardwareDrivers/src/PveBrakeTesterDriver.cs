@@ -105,7 +105,7 @@ namespace EldaTo.Hardware.Drivers
         /// </summary>
         protected override void SetMesAndStart()
         {
-            IniFile iniFile = new IniFile(Application.ExecutablePath.ToUpper().Replace(".EXE", ".INI"));
+            IniFile iniFile = new IniFile(System.IO.Path.ChangeExtension(Application.ExecutablePath, ".ini"));
             int xx2 = 0;
             int AKT = 0;
             int DW = 0;
@@ -633,16 +633,16 @@ namespace EldaTo.Hardware.Drivers
                     switch (SequenceOperation)
                     {
                         case Operations.Starting:
-                            Started?.Invoke(this, new EventArgs());
                             IsStarted = true;
+                            Started?.Invoke(this, new EventArgs());
                             break;
                         case Operations.Stopping:
-                            Stopped?.Invoke(this, new EventArgs());
                             IsStarted = false;
+                            Stopped?.Invoke(this, new EventArgs());
                             break;
                         case Operations.Braking:
-                            BrakingFinished?.Invoke(this, new EventArgs());
                             IsStarted = false;
+                            BrakingFinished?.Invoke(this, new EventArgs());
                             EldaTo.Log.Log.Add("Braking finished.");
                             break;
                         default:
@@ -666,16 +666,16 @@ namespace EldaTo.Hardware.Drivers
                     switch (SequenceOperation)
                     {
                         case Operations.Starting:
-                            Started?.Invoke(this, new EventArgs());
                             IsStarted = true;
+                            Started?.Invoke(this, new EventArgs());
                             break;
                         case Operations.Stopping:
-                            Stopped?.Invoke(this, new EventArgs());
                             IsStarted = false;
+                            Stopped?.Invoke(this, new EventArgs());
                             break;
                         case Operations.Braking:
-                            BrakingFinished?.Invoke(this, new EventArgs());
                             IsStarted = false;
+                            BrakingFinished?.Invoke(this, new EventArgs());
                             EldaTo.Log.Log.Add("Braking finished.");
                             break;
                         default:
@@ -714,7 +714,7 @@ namespace EldaTo.Hardware.Drivers
         {
             EldaTo.Log.Log.Add("Setting filters...");
 
-            IniFile iniFile = new IniFile(Application.ExecutablePath.ToUpper().Replace(".EXE", ".INI"));
+            IniFile iniFile = new IniFile(System.IO.Path.ChangeExtension(Application.ExecutablePath, ".ini"));
 
             // The Butterworth variant is picked from the major version of the electronics. That is
             // why the filters are created only once the version has arrived, after the first

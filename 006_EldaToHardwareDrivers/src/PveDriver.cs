@@ -4,7 +4,6 @@ using System.Xml;
 using System.Collections;
 using System.Threading;
 
-using EldaTo.Tools;
 using EldaTo.Log;
 
 namespace EldaTo.Hardware.Drivers

@@ -42,7 +42,7 @@ namespace EldaTo.Hardware.Drivers
         {
             // The INI file sits beside the executable with the same name; the zero offsets come
             // from it, the rest from the XML config.
-            IniFile MAindIni = new IniFile(Application.ExecutablePath.ToUpper().Replace(".EXE", ".INI"));
+            IniFile MAindIni = new IniFile(System.IO.Path.ChangeExtension(Application.ExecutablePath, ".ini"));
             int AxleNum = 0;
             int ChannelTyresLeft = 0;
             int ChannelTyresRight = 1;

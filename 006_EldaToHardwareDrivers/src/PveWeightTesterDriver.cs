@@ -31,7 +31,7 @@ namespace EldaTo.Hardware.Drivers
 
         protected override void SetMesAndStart()
         {
-            IniFile MAindIni = new IniFile(Application.ExecutablePath.ToUpper().Replace(".EXE", ".INI"));
+            IniFile MAindIni = new IniFile(System.IO.Path.ChangeExtension(Application.ExecutablePath, ".ini"));
             int AxleNum = 0;
             int ChannelTyresLeft = 0;
             int ChannelTyresRight = 1;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EldaTo.Toolbox;
-using EldaTo.Hardware.Native;
-using EldaTo.Config;
 using System.Threading;
 using EldaTo.Log;
 using System.Text.RegularExpressions;
