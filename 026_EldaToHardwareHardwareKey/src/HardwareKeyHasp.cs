@@ -136,8 +136,8 @@ namespace EldaTo.Hardware.HardwareKey
 
                 if (OldID != tmp1 || DistributorID != tmp2)
                 {
-                    OldID = data[0] * 256 + data[1];
-                    DistributorID = data[17];
+                    OldID = tmp1;
+                    DistributorID = tmp2;
                     BitArray a = new BitArray(new byte[4] { data[13], data[12], data[11], data[10] });
                     StringBuilder sb = new StringBuilder();
                     foreach (var x in a)

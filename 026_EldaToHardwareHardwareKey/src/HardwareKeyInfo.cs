@@ -1,5 +1,4 @@
 using System;
-using Aladdin.HASP;
 
 namespace EldaTo.Hardware.HardwareKey
 {

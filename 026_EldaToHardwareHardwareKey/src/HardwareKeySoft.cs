@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Aladdin.HASP;
 
 namespace EldaTo.Hardware.HardwareKey
 {
