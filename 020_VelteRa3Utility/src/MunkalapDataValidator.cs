@@ -2,10 +2,11 @@ using System;
 using System.Text.RegularExpressions;
 using System.Xml;
 using EldaTo.Toolbox;
-using EldaTo.Xml;
 
 namespace VelteRa3.Utility
 {
+    using EldaTo.Xml;
+
     /// <summary>
     /// Checks the last VIZSGALAT of a worksheet for implausible values. Messages from all failed
     /// checks are joined with "|" and stored on the root element as HIBAS_ADATOK. The document and

@@ -110,7 +110,7 @@ namespace VelteRa3.Utility
                 try
                 {
                     IniFile ini = new IniFile(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\VelteRa3.ini");
-                    ProductLicense = ini.GetString("beallitasok", "ProductLicense", "");
+                    WorkstationProductLicense = ini.GetString("beallitasok", "ProductLicense", "");
                 }
                 catch
                 { }
