@@ -111,7 +111,7 @@ public class DBPort {
 		string ret = "";
 		try {
 			DebugLog(SQL); 
-			IDbCommand cmd = CreateCommand(SQL, CommandType.TableDirect, false);
+			IDbCommand cmd = CreateCommand(SQL, CommandType.Text, false);
 			IDataReader dataReader = cmd.ExecuteReader();	
 			try {
 				if (dataReader.Read())
@@ -139,7 +139,7 @@ public class DBPort {
 		string ret = "";
 		try {
 			DebugLog(SQL);
-			IDbCommand cmd = CreateCommand(SQL, CommandType.TableDirect, false);
+			IDbCommand cmd = CreateCommand(SQL, CommandType.Text, false);
 			IDataReader dataReader = cmd.ExecuteReader();
 			try {
 				// Create HTML table
@@ -177,7 +177,7 @@ public class DBPort {
 		DataTable Ret = new DataTable();
 		try {
 			DebugLog(SQL);
-			IDbCommand cmd = CreateCommand(SQL, CommandType.TableDirect, false);
+			IDbCommand cmd = CreateCommand(SQL, CommandType.Text, false);
 			IDataReader dataReader = cmd.ExecuteReader();
 			try {
 				for (int i=0; i<dataReader.FieldCount; i++) {
@@ -213,7 +213,7 @@ public class DBPort {
 		DataTable Ret = new DataTable();
 		try {
 			DebugLog(SQL);
-			IDbCommand cmd = CreateCommand(SQL, CommandType.TableDirect, false);
+			IDbCommand cmd = CreateCommand(SQL, CommandType.Text, false);
 			IDataReader dataReader = cmd.ExecuteReader();
 			try {
 				// The result describes the result columns, one row per column, not the data.
@@ -236,7 +236,7 @@ public class DBPort {
 	{
 		try {
 			DebugLog(SQL);			
-			IDbCommand cmd = CreateCommand(SQL, CommandType.TableDirect, true);
+			IDbCommand cmd = CreateCommand(SQL, CommandType.Text, true);
 			try {
 				cmd.ExecuteNonQuery();
 				// Without an outer transaction, this single command is committed at once. Inside
@@ -259,7 +259,7 @@ public class DBPort {
 		try {
 			// ParamStr is built only for the debug log.
 			string ParamStr = SQL+" | Param:";
-			IDbCommand cmd = CreateCommand(SQL, CommandType.TableDirect, true);
+			IDbCommand cmd = CreateCommand(SQL, CommandType.Text, true);
 			foreach (IDbDataParameter p in IDbDataParameterList) {
 				cmd.Parameters.Add(p);
 				ParamStr += string.Format(" {0} {1}={2}({3});", p.Direction, p.ParameterName, p.Value, p.DbType);
@@ -344,7 +344,7 @@ public class DBPort {
 	public void ExecuteCommandList (IEnumerator SQLs)
 	{
 		try {
-			IDbCommand cmd = CreateCommand("", CommandType.TableDirect, true);
+			IDbCommand cmd = CreateCommand("", CommandType.Text, true);
 			try {
 				// The enumerator is rewound, so the whole sequence always runs from its first
 				// element. All statements share one command and one transaction. When there is no
