@@ -74,7 +74,7 @@ namespace VelteRa3.Worksheet
             IBaseX database = AT3DB_Access.OpenAT3DB(ConfigProvider.Instance.wcfdatabase.DatabaseAddress.DataSource);
             try
             {
-                var localschema = AT3DB_Access.GetAT3Schema(database, AT3DB_Table.Worksheet);
+                var localschema = AT3DB_Access.GetAT3Schema(database, AT3DB_Table.Munkalap);
                 WorksheetSchema = new XmlSchemaSet();                
                 WorksheetSchema.Add("", new XmlNodeReader(localschema));
             }

@@ -84,6 +84,7 @@ namespace VelteRa3.Config
                 Config = LoadConfigFromDB();
                 LoadedConfig = Config.OuterXml;
                 workstation = new Workstation(this, FingerPrint, wcfdatabase.DatabaseAddress.DataSource);
+                Utility.wcfMutexCliens.WorkstationID = workstation.ID;
 
                 Convert();
 
@@ -170,7 +171,7 @@ namespace VelteRa3.Config
                 Config.LoadXml(ConfigXml.DocumentElement.OuterXml);
 
                 // validáljuk a konfig értéke szerint az xsd-vel
-                XmlDocument at3xsd = Utility.AT3DB_Access.GetAT3Schema(OpenedDB, Utility.AT3DB_Table.Konfigurációk);
+                XmlDocument at3xsd = Utility.AT3DB_Access.GetAT3Schema(OpenedDB, Utility.AT3DB_Table.Konfig);
 
                 // The empty target namespace means the schema applies to unqualified elements;
                 // validation errors are only logged, and the document is still used.
@@ -187,7 +188,7 @@ namespace VelteRa3.Config
                 // GeneratePossibleNodes runs before defaults are filled, so generated nodes also
                 // receive their ERTEK defaults.
                 Config.GeneratePossibleNodes();
-                FillERTEKAttribute(Config.DocumentElement);
+                FillERTEKAttribute((XmlExtendedElement)Config.DocumentElement);
 
                 Log.Add("Config loaded.");
                 return Config;

@@ -193,7 +193,7 @@ namespace VelteRa3.Config
                     }
                     else
                     {
-                        User user = LoginWindow.Login(null, null, true, false, null);
+                        EldaTo.Toolbox.User user = LoginWindow.Login((System.Windows.Window)null, null, true, false, null);
                         // Both Yes and No require a login with permission of at least 200.
                         if (user == null || (int)user.Permission < 200)
                         {
@@ -209,7 +209,7 @@ namespace VelteRa3.Config
                                 var win = new WinChooseWorkstation(SynchronizationContext.Current);
                                 win.ShowDialog();
                                 lokalisPL = win.SelectedProductLicense;
-                                if (lokalisPL == null)
+                                if (string.IsNullOrEmpty(lokalisPL))
                                 {
                                     shutdown = true;
                                     System.Windows.Application.Current.Shutdown();
@@ -402,7 +402,7 @@ namespace VelteRa3.Config
 				// The licence is inserted into the XPath between single quotes.
 				if (doc.SelectSingleNode(string.Format("REG/HARDWAREKEY/PRODUCT[@PRODUCTLICENSE = '{0}']/@PRODUCTLICENSE", ProductLicense)) != null)
 				{
-					Log.Add("Product node not found by product license.");
+					Log.Add("Product node found by product license.");
 					return false;
 				}
 
