@@ -1,5 +1,5 @@
 using EldaTo.Toolbox;
-using EldaTo.Toolbox.Util;
+using static EldaTo.Toolbox.Util;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -552,7 +552,7 @@ namespace EldaTo.Devices
     /// "W-&lt;tick&gt;" for waits, "R-&lt;16 bits&gt;" for relays, "M-&lt;12 hex&gt;" for Modbus,
     /// and "S-", "S-L" or "S-R" for side markers. Tokens it does not recognise are dropped.
     /// </summary>
-    private void StartSequence(string sequenceString, Operation operation, Side[] sides)
+    private void StartSequence(string sequenceString, Operation operation, params Side[] sides)
     {
       if (string.IsNullOrWhiteSpace(sequenceString))
       {

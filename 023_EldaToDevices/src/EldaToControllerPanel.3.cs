@@ -498,9 +498,31 @@ namespace EldaTo.Devices
             int ChannelRightPower = 1;
             int ChannelSlip = 0;
             int ChannelOperatingPower = 8;
-            int Channels = EldaToControllerPanelChannels.ChannelPair01;
-            IList<BrakeBenchType> conflictingOperatingPowers;
-            IList<BrakeBenchType> conflictingBenches;
+            EldaToControllerPanelChannels Channels = EldaToControllerPanelChannels.ChannelPair01;
+            string conflictingOperatingPowers;
+            string conflictingBenches;
+            MeasureConfig b = new MeasureConfig { Owner = this, X2 = X2, Channels = Channels, ChannelOperatingPower = ChannelOperatingPower, ChannelLeftPower = ChannelLeftPower, ChannelRightPower = ChannelRightPower, ChannelSlip = ChannelSlip };
+
+            // Both steps work on the one MeasureConfig; the second copies the chosen command and
+            // channel layout back into the locals used below.
+            void detectConflictingCases(out string operatingPowers, out string benches)
+            {
+                PreprocessMeasureBenchEnableRequests(ref b);
+                operatingPowers = b.conflictingOperatingPowers;
+                benches = b.conflictingBenches;
+            }
+
+            void setEnablesByConflictingCases(string operatingPowers, string benches)
+            {
+                ProcessMeasureBenchEnableRequests(ref b);
+                command = b.Command;
+                X2 = b.X2;
+                Channels = b.Channels;
+                ChannelOperatingPower = b.ChannelOperatingPower;
+                ChannelLeftPower = b.ChannelLeftPower;
+                ChannelRightPower = b.ChannelRightPower;
+                ChannelSlip = b.ChannelSlip;
+            }
 
             if (ConnectionStatus == ConnectionStatus.Connected)
             {
@@ -634,7 +656,7 @@ namespace EldaTo.Devices
                     timeout = 100,
                     messageString = command,
                     answerPatternString = "<MOD" + id.ToString("X2") + "0302",
-                    labels = new LogLabel[] { LogLabel.ModBus }
+                    labels = new[] { "LogLabel.ModBus" }
                 };
 
                 // The receiver is paused for the length of the talk, so that the reply goes to
@@ -716,7 +738,7 @@ namespace EldaTo.Devices
         /// <summary>
         /// Returns the cached value, or the fallback when this inverter was not read.
         /// </summary>
-        private float GetSpeedUpTime(int inverterId, float fallback)
+        private float GetSpeedUpTime(int inverterId, float fallback = 3.0f)
         {
             if (!InverterSpeedUpTimeById.TryGetValue(inverterId, out float speedUpTime))
                 return fallback;
@@ -724,7 +746,7 @@ namespace EldaTo.Devices
             return speedUpTime;
         }
 
-        private float GetSlowDownTime(int inverterId, float fallback)
+        private float GetSlowDownTime(int inverterId, float fallback = 0.5f)
         {
             if (!InverterSlowDownTimeById.TryGetValue(inverterId, out float slowDownTime))
                 return fallback;

@@ -1,6 +1,6 @@
 using EldaTo.Log;
 using EldaTo.Toolbox;
-using EldaTo.Toolbox.Util;
+using static EldaTo.Toolbox.Util;
 using System;
 using System.Diagnostics;
 using System.IO.Ports;
@@ -15,7 +15,7 @@ namespace EldaTo.Devices
     /// <summary>
     /// Vezérlő panel
     /// </summary>
-    public class EldaToControllerPanel : SerialDevice, IRemoteController, ICarBrakeTester, ITruckBrakeTester, IBikeBrakeTester, ISuspensionTester, ITrackTester, IWeightTester, IPedalPowerMeter, IAirPressureMeter
+    public partial class EldaToControllerPanel : SerialDevice, IRemoteController, ICarBrakeTester, ITruckBrakeTester, IBikeBrakeTester, ISuspensionTester, ITrackTester, IWeightTester, IPedalPowerMeter, IAirPressureMeter
     {
         /// <summary>
         /// Várhatunk-e válaszokat a panelről?
@@ -625,7 +625,7 @@ namespace EldaTo.Devices
                     if (sequenceReady)
                     {
                         // If an S- line already reported rotation during a Starting sequence, the
-                        // final status is not sent again. Finish and Emergency set Stopped,
+                        // final status is not sent again. Braking and Stopping set Stopped,
                         // Starting sets Rotating, and any other operation sets None.
                         if (!RotatingEventSent || SequenceOperation is not Operation.Starting)
                         {
@@ -634,8 +634,8 @@ namespace EldaTo.Devices
                             if (SequenceOperation is Operation.Starting)
                                 rotationStatusToSet = RotationStatus.Rotating;
                             else if (SequenceOperation is
-                                    Operation.Finish or
-                                    Operation.Emergency)
+                                    Operation.Braking or
+                                    Operation.Stopping)
                                 rotationStatusToSet = RotationStatus.Stopped;
 
                             if (CarBrakeTesterStatus == DeviceStatus.Enabled)
@@ -846,14 +846,14 @@ namespace EldaTo.Devices
                     {
                         // Both inverters must report the same speed-up and slow-down times, or
                         // enabling throws while the status is already StandBy.
-                        InverterMotorSpeedUpTime = GetSpeedUpTime(CarBrakeTesterInverterIdLeft, 30);
-                        if (GetSpeedUpTime(CarBrakeTesterInverterIdRight, 30) != InverterMotorSpeedUpTime)
+                        InverterMotorSpeedUpTime = GetSpeedUpTime(CarBrakeTesterInverterIdLeft);
+                        if (GetSpeedUpTime(CarBrakeTesterInverterIdRight) != InverterMotorSpeedUpTime)
                         {
                             throw new Exception("A két inverteren azonosnak kell lennie a motor felpörgési időnek.");
                         }
 
-                        InverterMotorSlowDownTime = GetSlowDownTime(CarBrakeTesterInverterIdLeft, 5);
-                        if (GetSlowDownTime(CarBrakeTesterInverterIdRight, 5) != InverterMotorSlowDownTime)
+                        InverterMotorSlowDownTime = GetSlowDownTime(CarBrakeTesterInverterIdLeft);
+                        if (GetSlowDownTime(CarBrakeTesterInverterIdRight) != InverterMotorSlowDownTime)
                         {
                             throw new Exception("A két inverteren azonosnak kell lennie a motor leállítási időnek.");
                         }

@@ -346,39 +346,39 @@ namespace EldaTo.Devices
 		private Boolean LastWheelSensorActiveLeft = false;
 
 		/// <summary>
-		/// All device statuses start as Stopped, roller and motor states start as Stopped, and
-		/// wheel sensors start as Ok. A freshly created panel therefore reports nothing running and
+		/// All device statuses start as Disabled, roller and motor states start as Stopped, and
+		/// wheel sensors start as Released. A freshly created panel therefore reports nothing running and
 		/// no sensor fault before the first data arrives.
 		/// </summary>
-		private DeviceStatus StatusRemote = DeviceStatus.Stopped;
+		private DeviceStatus StatusRemote = DeviceStatus.Disabled;
 
-		private DeviceStatus CarBrakeTesterStatus = DeviceStatus.Stopped;
+		private DeviceStatus CarBrakeTesterStatus = DeviceStatus.Disabled;
 		private RotationStatus CarBrakeTesterRollerStatusLeft = RotationStatus.Stopped;
 		private RotationStatus CarBrakeTesterRollerStatusRight = RotationStatus.Stopped;
-		private WheelSensorStatus CarBrakeTesterWheelSensorStatusLeft = WheelSensorStatus.Ok;
-		private WheelSensorStatus CarBrakeTesterWheelSensorStatusRight = WheelSensorStatus.Ok;
+		private WheelSensorStatus CarBrakeTesterWheelSensorStatusLeft = WheelSensorStatus.Released;
+		private WheelSensorStatus CarBrakeTesterWheelSensorStatusRight = WheelSensorStatus.Released;
 
-		private DeviceStatus TruckBrakeTesterStatus = DeviceStatus.Stopped;
+		private DeviceStatus TruckBrakeTesterStatus = DeviceStatus.Disabled;
 		private RotationStatus TruckBrakeTesterRollerStatusLeft = RotationStatus.Stopped;
 		private RotationStatus TruckBrakeTesterRollerStatusRight = RotationStatus.Stopped;
-		private WheelSensorStatus TruckBrakeTesterWheelSensorStatusLeft = WheelSensorStatus.Ok;
-		private WheelSensorStatus TruckBrakeTesterWheelSensorStatusRight = WheelSensorStatus.Ok;
+		private WheelSensorStatus TruckBrakeTesterWheelSensorStatusLeft = WheelSensorStatus.Released;
+		private WheelSensorStatus TruckBrakeTesterWheelSensorStatusRight = WheelSensorStatus.Released;
 
-		private DeviceStatus BikeBrakeTesterStatus = DeviceStatus.Stopped;
+		private DeviceStatus BikeBrakeTesterStatus = DeviceStatus.Disabled;
 		private RotationStatus BikeBrakeTesterRollerStatus = RotationStatus.Stopped;
-		private WheelSensorStatus BikeBrakeTesterWheelSensorStatus = WheelSensorStatus.Ok;
+		private WheelSensorStatus BikeBrakeTesterWheelSensorStatus = WheelSensorStatus.Released;
 
-		private DeviceStatus SuspensionTesterStatus = DeviceStatus.Stopped;
+		private DeviceStatus SuspensionTesterStatus = DeviceStatus.Disabled;
 		private RotationStatus SuspensionTesterMotorStatusLeft = RotationStatus.Stopped;
 		private RotationStatus SuspensionTesterMotorStatusRight = RotationStatus.Stopped;
 
-		private DeviceStatus TrackTesterStatus = DeviceStatus.Stopped;
+		private DeviceStatus TrackTesterStatus = DeviceStatus.Disabled;
 
-		private DeviceStatus WeightTesterStatus = DeviceStatus.Stopped;
+		private DeviceStatus WeightTesterStatus = DeviceStatus.Disabled;
 
-		private DeviceStatus PedalPowerStatus = DeviceStatus.Stopped;
+		private DeviceStatus PedalPowerStatus = DeviceStatus.Disabled;
 
-		private DeviceStatus AirPressureStatus = DeviceStatus.Stopped;
+		private DeviceStatus AirPressureStatus = DeviceStatus.Disabled;
 
 		public Version FirmwareVersion
 		{

@@ -7,7 +7,6 @@ using static EldaTo.Toolbox.Enums;
 using static EldaTo.Toolbox.Util;
 using static EldaTo.Log.Log;
 
-using static EldaTo.Devices.Settings;
 using System.Management;
 
 namespace EldaTo.Devices

@@ -2,7 +2,6 @@ using System;
 using static EldaTo.Toolbox.Util;
 using static EldaTo.Toolbox.Enums;
 using EldaTo.Toolbox;
-using static EldaTo.Devices.Settings;
 
 namespace EldaTo.Devices
 {
