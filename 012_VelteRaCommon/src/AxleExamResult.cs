@@ -1,3 +1,4 @@
+using EldaTo.Devices;
 using EldaTo.Toolbox;
 
 using System.ComponentModel;

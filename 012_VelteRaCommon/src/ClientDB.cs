@@ -36,10 +36,10 @@ namespace VelteRa.Common
 				Log.Add("Server startup in progress...", LogLabel.DB, LogLabel.INFO);
 
 				// Start server
-				await Mongo.StartServerAsync(execPath, dataPath);
+				await Mongo.StartServerAsync(execPath, dataPath, false);
 
 				// Wait for server to start listening
-				if (!await Mongo.IsServerPingableAsync())
+				if (!await Mongo.IsServerPingableAsync("localhost:27017"))
 				{
 					// IsRunning stays false here, so a later StartupAsync call tries the whole
 					// startup again.
@@ -49,7 +49,7 @@ namespace VelteRa.Common
 			}
 
 			Log.Add("Server is up and running.", LogLabel.DB, LogLabel.INFO);
-			Client = Mongo.GetConnection();
+			Client = Mongo.GetConnection("localhost:27017");
 			Database = Client.GetDatabase("veltera");
 
 			// The collection name is the field name, "SettingsChanges".

@@ -11,7 +11,7 @@ namespace VelteRa.Common
     public class CurveResult : DataModel
     {    
         private String _Name;
-        private List<Point> _Points;
+        private List<System.Windows.Point> _Points;
         private Boolean _IsDiscrete;
         private Boolean _IsDashed;
         private Int32 _Weight;
@@ -26,7 +26,7 @@ namespace VelteRa.Common
         /// Replacing the list raises a notification, but adding points to the same List does not,
         /// since List has no change events.
         /// </summary>
-        public List<Point> Points
+        public List<System.Windows.Point> Points
         {
             get { return _Points; }
             set { SetAndNotify(ref value, ref _Points, "Points"); }

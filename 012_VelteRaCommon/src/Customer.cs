@@ -127,19 +127,19 @@ namespace VelteRa.Common
             switch (brakingMode)
             {
                 case "Forgógörgős, csak hajtott tengelyen":
-                    return BrakeTesterBrakingMode.RunningRollerDriveOnly;
+                    return BrakeTesterBrakingMode.DynamicOnDrivenAxles;
                 case "Forgógörgős, hajtott és szabad tengelyen is":
-                    return BrakeTesterBrakingMode.RunningRollerDriveAndFree;
+                    return BrakeTesterBrakingMode.DynamicOnAllAxles;
                 case "Állógörgős, csak hajtott tengelyen":
-                    return BrakeTesterBrakingMode.StandingRollerDriveOnly;
+                    return BrakeTesterBrakingMode.StaticOnDrivenAxles;
                 case "Állógörgős, csak hajtott tengelyen, de összkerekesnél is":
-                    return BrakeTesterBrakingMode.StandingRollerDriveOnlyEvenAllWheel;
+                    return BrakeTesterBrakingMode.StaticOnDrivenAxlesOnAwdAlso;
                 case "Állógörgős, hajtott és szabad tengelyen is":
-                    return BrakeTesterBrakingMode.StandingRollerDriveAndFree;
+                    return BrakeTesterBrakingMode.StaticOnAllAxles;
                 case "Állógörgős, minden esetben, minden tengelyen":
-                    return BrakeTesterBrakingMode.StandingRoller;
+                    return BrakeTesterBrakingMode.StaticOnAllAxlesOnAwdAlso;
                 default:
-                    return BrakeTesterBrakingMode.Unset;
+                    return BrakeTesterBrakingMode.None;
             }
         }
         /// <summary>
@@ -150,7 +150,7 @@ namespace VelteRa.Common
         private static Baud getBaud(int baud)
         {
             if (!Enum.IsDefined(typeof(Baud), baud))
-                return Baud._9600;
+                return Baud.b9600;
             return (Baud)baud;
         }
         /// <summary>
@@ -302,8 +302,8 @@ namespace VelteRa.Common
                 // When neither text matches, LaneOrder keeps whatever value Settings starts with.
                 switch (localXml.GetValueAsString("MERES/VIZSGASOR/FEK_LENG_SORREND/@ERTEK"))
                 {
-                    case "Fékpad": client.Settings.LaneOrder = LaneOrder.BrakeFirst; break;
-                    case "Lengpad": client.Settings.LaneOrder = LaneOrder.SuspensionFirst; break;
+                    case "Fékpad": client.Settings.LaneOrder = LaneOrder.BrakeTesterFirst; break;
+                    case "Lengpad": client.Settings.LaneOrder = LaneOrder.SuspensionTesterFirst; break;
                 }
                 
                 #region Capelec 9500
@@ -327,7 +327,7 @@ namespace VelteRa.Common
                 // Support comes from the client's licensed features, not from the XML section. A
                 // configured section without the feature is still unsupported.
                 controllerPanel.CarBrakeTesterSupported = client.Settings.Features.Contains(Feature.BrakeCar);
-                controllerPanel.CarBrakeTesterDriveMode = carElElement.GetValueAsBoolean("INVERTERES/@ERTEK") ? EldaToControllerPanelDriveMode.Inverter : EldaToControllerPanelDriveMode.MainsVoltageTriacs;
+                controllerPanel.CarBrakeTesterDriveMode = carElElement.GetValueAsBoolean("INVERTERES/@ERTEK") ? EldaToControllerPanelDriveMode.Inverter : EldaToControllerPanelDriveMode.Relay;
                 controllerPanel.CarBrakeTesterInverterIdLeft = carElElement.GetValueAsInt32("INVERTER_ID_BAL/@ERTEK");
                 controllerPanel.CarBrakeTesterInverterIdRight = carElElement.GetValueAsInt32("INVERTER_ID_JOBB/@ERTEK");
                 controllerPanel.CarBrakeTesterInverterSafetyRelays = CheckForNullTexts(carElElement.GetValueAsString("BIZTONSAGI_RELE/@ERTEK"), nullTexts);
@@ -401,7 +401,7 @@ namespace VelteRa.Common
                 XmlElement truckElElement = (truckElement.SelectSingleNode("ELEKTRONIKA") as XmlElement) ?? dummyXml;
 
                 controllerPanel.TruckBrakeTesterSupported = client.Settings.Features.Contains(Feature.BrakeTruck);
-                controllerPanel.TruckBrakeTesterDriveMode = truckElElement.GetValueAsBoolean("INVERTERES/@ERTEK") ? EldaToControllerPanelDriveMode.Inverter : EldaToControllerPanelDriveMode.MainsVoltageTriacs;
+                controllerPanel.TruckBrakeTesterDriveMode = truckElElement.GetValueAsBoolean("INVERTERES/@ERTEK") ? EldaToControllerPanelDriveMode.Inverter : EldaToControllerPanelDriveMode.Relay;
                 controllerPanel.TruckBrakeTesterInverterIdLeft = truckElElement.GetValueAsInt32("INVERTER_ID_BAL/@ERTEK");
                 controllerPanel.TruckBrakeTesterInverterIdRight = truckElElement.GetValueAsInt32("INVERTER_ID_JOBB/@ERTEK");
                 controllerPanel.TruckBrakeTesterInverterSafetyRelays = CheckForNullTexts(truckElElement.GetValueAsString("BIZTONSAGI_RELE/@ERTEK"), nullTexts);
@@ -457,7 +457,7 @@ namespace VelteRa.Common
                 XmlElement bikeElElement = (bikeElement.SelectSingleNode("ELEKTRONIKA") as XmlElement) ?? dummyXml;
 
                 controllerPanel.BikeBrakeTesterSupported = client.Settings.Features.Contains(Feature.BrakeBike);
-                controllerPanel.BikeBrakeTesterDriveMode = bikeElElement.GetValueAsBoolean("INVERTERES/@ERTEK") ? EldaToControllerPanelDriveMode.Inverter : EldaToControllerPanelDriveMode.MainsVoltageTriacs;
+                controllerPanel.BikeBrakeTesterDriveMode = bikeElElement.GetValueAsBoolean("INVERTERES/@ERTEK") ? EldaToControllerPanelDriveMode.Inverter : EldaToControllerPanelDriveMode.Relay;
                 controllerPanel.BikeBrakeTesterInverterId = bikeElElement.GetValueAsInt32("INVERTER_ID/@ERTEK");
                 controllerPanel.BikeBrakeTesterInverterSafetyRelays = CheckForNullTexts(bikeElElement.GetValueAsString("BIZTONSAGI_RELE/@ERTEK"), nullTexts);
                 controllerPanel.BikeBrakeTesterInverterFrequency = bikeElElement.GetValueAsInt32("INVERTER_FREKVENCIA/@ERTEK");
@@ -470,7 +470,7 @@ namespace VelteRa.Common
                 {
                     case "Bal": controllerPanel.BikeBrakeTesterSide = Side.Left; break;
                     case "Jobb": controllerPanel.BikeBrakeTesterSide = Side.Right; break;
-                    case "Közép": controllerPanel.BikeBrakeTesterSide = Side.Middle; break;
+                    case "Közép": controllerPanel.BikeBrakeTesterSide = Side.Center; break;
                     default: controllerPanel.BikeBrakeTesterSide = Side.None; break;
                 }
                 // One channel number is expanded to its pair. An even number, 0 included, pairs
@@ -603,7 +603,7 @@ namespace VelteRa.Common
                     switch (emissionGasAnalyzerDriverName)
                     {
                         case "Ixdalin BEA":
-                            emissionGasAnalyzer.DriverName = GasAnalyzerDll.Ixdalin_BEA;
+                            emissionGasAnalyzer.DriverName = GasAnalyzerDll.IxdalinBEA;
                             break;
                         case "Külső":
                             emissionGasAnalyzer.DriverName = GasAnalyzerDll.External;
@@ -616,7 +616,7 @@ namespace VelteRa.Common
                             break;
                     }
                 }
-                catch { emissionGasAnalyzer.DriverName = GasAnalyzerDll.None; }
+                catch { emissionGasAnalyzer.DriverName = GasAnalyzerDll.null_dll; }
                 emissionGasAnalyzer.NOXMesurement = localXml.GetValueAsBoolean("MERES/EMISSZIO/GAZELEMZO/NOX_MERES/@ERTEK");
                 emissionGasAnalyzer.RemainingChMesurement = localXml.GetValueAsBoolean("MERES/EMISSZIO/GAZELEMZO/MARADEK_CH_MERES/@ERTEK");
                 emissionGasAnalyzer.UntightExhaustO2Max = localXml.GetValueAsDouble("MERES/EMISSZIO/GAZELEMZO/TOMITETLEN_KIPUFOGO_O2_MAX/@ERTEK");
@@ -639,8 +639,8 @@ namespace VelteRa.Common
                     case "Web-kamera": emissionGasAnalyzer.CameraType = CameraType.WebCamera; break;
                     case "Web-kamera (snapshot)": emissionGasAnalyzer.CameraType = CameraType.WebCameraSnapshot; break;
                     case "Web-kamera (moniker)": emissionGasAnalyzer.CameraType = CameraType.WebCameraMoniker; break;
-                    case "IP-kamera": emissionGasAnalyzer.CameraType = CameraType.IpCamera; break;
-                    case "IP-kamera (nincs mjpeg)": emissionGasAnalyzer.CameraType = CameraType.IpCameraNoJpeg; break;
+                    case "IP-kamera": emissionGasAnalyzer.CameraType = CameraType.IPCamera; break;
+                    case "IP-kamera (nincs mjpeg)": emissionGasAnalyzer.CameraType = CameraType.IPCameraWithoutMjpeg; break;
                     default: emissionGasAnalyzer.CameraType = CameraType.None; break;
                 }
                 emissionGasAnalyzer.IPCameraUrl = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/GAZELEMZO/IP_KAMERA_URL/@ERTEK"), nullTexts);
@@ -662,7 +662,7 @@ namespace VelteRa.Common
                     switch (smokeMeterDriverName)
                     {
                         case "Ixdalin BEA":
-                            smokeMeter.DriverName = SmokeMeterDll.Ixdalin_BEA;
+                            smokeMeter.DriverName = SmokeMeterDll.IxdalinBEA;
                             break;
                         case "Külső":
                             smokeMeter.DriverName = SmokeMeterDll.External;
@@ -674,7 +674,7 @@ namespace VelteRa.Common
                             break;
                     }
                 }
-                catch { smokeMeter.DriverName = SmokeMeterDll.None; }
+                catch { smokeMeter.DriverName = SmokeMeterDll.null_dll; }
                 smokeMeter.TGYDeviations = localXml.GetValueAsDouble("MERES/EMISSZIO/FUSTOLESMERO/TGY_SZORAS_MAX/@ERTEK");
                 smokeMeter.AccelerationAnalysis = localXml.GetValueAsBoolean("MERES/EMISSZIO/FUSTOLESMERO/GYORSITASELEMZES/@ERTEK");
                 smokeMeter.COMPort = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/FUSTOLESMERO/COM_PORT/@ERTEK"), nullTexts);
@@ -685,8 +685,8 @@ namespace VelteRa.Common
                     case "Web-kamera": smokeMeter.CameraType = CameraType.WebCamera; break;
                     case "Web-kamera (snapshot)": smokeMeter.CameraType = CameraType.WebCameraSnapshot; break;
                     case "Web-kamera (moniker)": smokeMeter.CameraType = CameraType.WebCameraMoniker; break;
-                    case "IP-kamera": smokeMeter.CameraType = CameraType.IpCamera; break;
-                    case "IP-kamera (nincs mjpeg)": smokeMeter.CameraType = CameraType.IpCameraNoJpeg; break;
+                    case "IP-kamera": smokeMeter.CameraType = CameraType.IPCamera; break;
+                    case "IP-kamera (nincs mjpeg)": smokeMeter.CameraType = CameraType.IPCameraWithoutMjpeg; break;
                     default: smokeMeter.CameraType = CameraType.None; break;
                 }
                 smokeMeter.IPCameraUrl = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/FUSTOLESMERO/IP_KAMERA_URL/@ERTEK"), nullTexts);
@@ -701,7 +701,7 @@ namespace VelteRa.Common
                 // There are no display-text special cases for this driver. The XML value must be
                 // the enum name with dots in place of underscores.
                 try { rpmCounter.DriverName = (RpmDll)Enum.Parse(typeof(RpmDll), rpmCounterDriver.Replace('.', '_')); }
-                catch { rpmCounter.DriverName = RpmDll.None; }
+                catch { rpmCounter.DriverName = RpmDll.null_dll; }
                 rpmCounter.COMPort = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/FORDULATSZAMMERO/COM_PORT/@ERTEK"), nullTexts);
                 client.Settings.Devices.Add(rpmCounter);
                 #endregion
@@ -710,7 +710,7 @@ namespace VelteRa.Common
                 obd.SerialNo = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/OBD/SERIAL_NO/@ERTEK"), nullTexts);
                 string obdDriver = localXml.GetValueAsString("MERES/EMISSZIO/OBD/DLL/@ERTEK");
                 try { obd.DriverName = (ObdDll)Enum.Parse(typeof(ObdDll), obdDriver.Replace('.', '_')); }
-                catch { obd.DriverName = ObdDll.None; }
+                catch { obd.DriverName = ObdDll.null_dll; }
                 obd.COMPort = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/OBD/COM_PORT/@ERTEK"), nullTexts);
                 // The baud is validated against the Baud enum. An undefined or missing value
                 // becomes 9600.
@@ -727,11 +727,11 @@ namespace VelteRa.Common
                     // initial value, because there is no default case.
                     switch (obfcmDriver) {
                         case "Nincs": obfcm.Type = ObfcmType.None;  break;
-                        case "EldaTo OBD": obfcm.Type = ObfcmType.EldaTo_OBD; break;
-                        case "Capelec CAP4220 (vagy régebbi)": obfcm.Type = ObfcmType.Capelec_CAP4220; break;
-                        case "Capelec CAP4250 (vagy újabb)": obfcm.Type = ObfcmType.Capelec_CAP4250; break;
-                        case "Texa RC3": obfcm.Type = ObfcmType.Texa_RC3; break;
-                        case "Ixdalin ESI[tronic]": obfcm.Type = ObfcmType.Ixdalin_ESItronic; break;
+                        case "EldaTo OBD": obfcm.Type = ObfcmType.EldaToOBD; break;
+                        case "Capelec CAP4220 (vagy régebbi)": obfcm.Type = ObfcmType.CapelecCAP4220orOlder; break;
+                        case "Capelec CAP4250 (vagy újabb)": obfcm.Type = ObfcmType.CapelecCAP4250orNewer; break;
+                        case "Texa RC3": obfcm.Type = ObfcmType.TexaRc3; break;
+                        case "Ixdalin ESI[tronic]": obfcm.Type = ObfcmType.IxdalinEsiTronic; break;
                     } }
                 catch { obfcm.Type = ObfcmType.None; }
                 obfcm.COMPort = CheckForNullTexts(localXml.GetValueAsString("MERES/EMISSZIO/OBFCM/COM_PORT/@ERTEK"), nullTexts);
@@ -881,8 +881,8 @@ namespace VelteRa.Common
                     // value remains.
                     switch (client.Settings.LaneOrder)
                     {
-                        case LaneOrder.BrakeFirst: examLaneXml.AddAttribute("FEK_LENG_SORREND", "Fékpad"); break;
-                        case LaneOrder.SuspensionFirst: examLaneXml.AddAttribute("FEK_LENG_SORREND", "Lengpad"); break;
+                        case LaneOrder.BrakeTesterFirst: examLaneXml.AddAttribute("FEK_LENG_SORREND", "Fékpad"); break;
+                        case LaneOrder.SuspensionTesterFirst: examLaneXml.AddAttribute("FEK_LENG_SORREND", "Lengpad"); break;
                     }
 
                     // This expects a decelerometer in the device list. FromXml always adds one.
@@ -1028,7 +1028,7 @@ namespace VelteRa.Common
                     {
                         case Side.Left: motorXml.AddAttribute("OLDAL", "Bal"); break;
                         case Side.Right: motorXml.AddAttribute("OLDAL", "Jobb"); break;
-                        case Side.Middle: motorXml.AddAttribute("OLDAL", "Közép"); break;
+                        case Side.Center: motorXml.AddAttribute("OLDAL", "Közép"); break;
                         default: motorXml.AddAttribute("OLDAL", "Nincs beállítva"); break;
                     }
                     string bikeChannelLeft = controllerPanel.BikeBrakeTesterChannels.ToString().Substring(10, 1);
@@ -1121,7 +1121,7 @@ namespace VelteRa.Common
                     gasanalyzerXml.AddAttribute("SERIAL_NO", emissionGasAnalyzer.SerialNo);
                     switch (emissionGasAnalyzer.DriverName)
                     {
-                        case GasAnalyzerDll.Ixdalin_BEA: gasanalyzerXml.AddAttribute("DLL", "Ixdalin BEA"); break;
+                        case GasAnalyzerDll.IxdalinBEA: gasanalyzerXml.AddAttribute("DLL", "Ixdalin BEA"); break;
                         case GasAnalyzerDll.External: gasanalyzerXml.AddAttribute("DLL", "Külső"); break;
                         // For other drivers this reverses FromXml's mapping, turning underscores
                         // back into dots.
@@ -1149,8 +1149,8 @@ namespace VelteRa.Common
                         case CameraType.WebCamera: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "Web-kamera"); break;
                         case CameraType.WebCameraSnapshot: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "Web-kamera (snapshot)"); break;
                         case CameraType.WebCameraMoniker: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "Web-kamera (moniker)"); break;
-                        case CameraType.IpCamera: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "IP-kamera"); break;
-                        case CameraType.IpCameraNoJpeg: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "IP-kamera (nincs mjpeg)"); break;
+                        case CameraType.IPCamera: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "IP-kamera"); break;
+                        case CameraType.IPCameraWithoutMjpeg: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "IP-kamera (nincs mjpeg)"); break;
                         default: gasanalyzerXml.AddAttribute("KAMERA_TIPUS", "Nincs beállítva"); break;
                     }
                     gasanalyzerXml.AddAttribute("IP_KAMERA_URL", emissionGasAnalyzer.IPCameraUrl);
@@ -1172,7 +1172,7 @@ namespace VelteRa.Common
                     smokeMeterXml.AddAttribute("SERIAL_NO", smokeMeter.SerialNo);
                     switch (smokeMeter.DriverName)
                     {
-                        case SmokeMeterDll.Ixdalin_BEA: smokeMeterXml.AddAttribute("DLL", "Ixdalin BEA"); break;
+                        case SmokeMeterDll.IxdalinBEA: smokeMeterXml.AddAttribute("DLL", "Ixdalin BEA"); break;
                         case SmokeMeterDll.External: smokeMeterXml.AddAttribute("DLL", "Külső"); break;
                         default: smokeMeterXml.AddAttribute("DLL", smokeMeter.DriverName.ToString().Replace('_', '.')); break;
                     }
@@ -1187,8 +1187,8 @@ namespace VelteRa.Common
                         case CameraType.WebCamera: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "Web-kamera"); break;
                         case CameraType.WebCameraSnapshot: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "Web-kamera (snapshot)"); break;
                         case CameraType.WebCameraMoniker: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "Web-kamera (moniker)"); break;
-                        case CameraType.IpCamera: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "IP-kamera"); break;
-                        case CameraType.IpCameraNoJpeg: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "IP-kamera (nincs mjpeg)"); break;
+                        case CameraType.IPCamera: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "IP-kamera"); break;
+                        case CameraType.IPCameraWithoutMjpeg: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "IP-kamera (nincs mjpeg)"); break;
                         default: smokeMeterXml.AddAttribute("KAMERA_TIPUS", "Nincs beállítva"); break;
                     }
                     smokeMeterXml.AddAttribute("IP_KAMERA_URL", smokeMeter.IPCameraUrl);
@@ -1226,9 +1226,9 @@ namespace VelteRa.Common
                     switch (OBFCM.Type)
                     {
                         case ObfcmType.None: OBFCMXml.AddAttribute("DLL", "Nincs"); OBFCM.Type = ObfcmType.None; break;
-                        case ObfcmType.EldaTo_OBD: OBFCMXml.AddAttribute("DLL", "EldaTo OBD"); break;
-                        case ObfcmType.Capelec_CAP4220: OBFCMXml.AddAttribute("DLL", "Capelec CAP4220 (vagy régebbi)"); break;
-                        case ObfcmType.Capelec_CAP4250: OBFCMXml.AddAttribute("DLL", "Capelec CAP4250 (vagy újabb)"); break;
+                        case ObfcmType.EldaToOBD: OBFCMXml.AddAttribute("DLL", "EldaTo OBD"); break;
+                        case ObfcmType.CapelecCAP4220orOlder: OBFCMXml.AddAttribute("DLL", "Capelec CAP4220 (vagy régebbi)"); break;
+                        case ObfcmType.CapelecCAP4250orNewer: OBFCMXml.AddAttribute("DLL", "Capelec CAP4250 (vagy újabb)"); break;
                     }
                     OBFCMXml.AddAttribute("COM_PORT", OBFCM.COMPort);
                     OBFCMXml.AddAttribute("BAUD", ((int)OBFCM.Baud).ToString());

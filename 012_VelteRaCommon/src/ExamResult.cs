@@ -112,7 +112,7 @@ namespace VelteRa.Common
             // Saved() runs between zeroing and hashing, so its effect on the state is part of what
             // gets hashed.
             Saved();
-            Checksum = ExtensionMethods.Checksum(this);
+            Checksum = EldaTo.Toolbox.ExtensionMethods.Checksum(this);
         }
     }
 }

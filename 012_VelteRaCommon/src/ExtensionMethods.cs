@@ -81,7 +81,7 @@ namespace VelteRa.Common
         {
             // The deep copy goes through a JSON round trip, so only what that serializer writes is
             // copied.
-            return EldaTo.Json.JsonConvert.DeserializeFromString<T>(EldaTo.Json.JsonConvert.SerializeToString(source));
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Newtonsoft.Json.JsonConvert.SerializeObject(source));
         }
     }
 }

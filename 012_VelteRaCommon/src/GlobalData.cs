@@ -1,5 +1,4 @@
 using EldaTo.Devices;
-using EldaTo.Json;
 using EldaTo.Log;
 using EldaTo.Toolbox;
 using System.ComponentModel;
@@ -44,7 +43,7 @@ namespace VelteRa.Common
         /// <summary>
         /// Felhasználók
         /// </summary>
-        public BindingList<User> Users { get => _Users; set => SetAndNotifyList(ref value, ref _Users, ref UsersChanged); }
+        public BindingList<User> Users { get => _Users; set => SetAndNotifyList(ref value, ref _Users, "Users", ref UsersChanged); }
 
         /// <summary>
         /// Konstruktor

@@ -39,7 +39,7 @@ namespace VelteRa.Common
         /// <summary>
         /// Szótár elemei
         /// </summary>
-        public BindingList<KokirDictEntry> Elemek { get => _Elemek; set => SetAndNotifyList(ref value, ref _Elemek, ref ElemekChanged); }
+        public BindingList<KokirDictEntry> Elemek { get => _Elemek; set => SetAndNotifyList(ref value, ref _Elemek, "Elemek", ref ElemekChanged); }
 
         #endregion
 

@@ -13,7 +13,7 @@ using MongoDB.Bson.Serialization.Serializers;
 using MongoDB.Driver;
 using EldaTo.Log;
 using EldaTo.Toolbox;
-using EldaTo.Toolbox.Util;
+using static EldaTo.Toolbox.Util;
 
 namespace VelteRa.Common;
 

@@ -1,4 +1,3 @@
-using VelteRa3.Controls;
 using EldaTo.Toolbox;
 using MongoDB.Bson;
 using PdfSharp.Drawing;
@@ -669,7 +668,7 @@ namespace VelteRa.Common
                 {
                     WeightResult xMeres = (WeightResult)m;
 
-                    StackPanel tableContent = new StackPanel() { Orientation = Orientation.Horizontal, Margin = new Thickness(5) };
+                    StackPanel tableContent = new StackPanel() { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(5) };
                     foreach (WeightAxleResult r in xMeres.Axles)
                     {
                         UcWeightAxle axletmp = new UcWeightAxle();
@@ -1010,10 +1009,10 @@ namespace VelteRa.Common
                         RenderTargetBitmap bitMapRender = new RenderTargetBitmap((int)firstPage.Size.Width, (int)firstPage.Size.Height, 96d, 96d, PixelFormats.Default);
                         bitMapRender.Render(firstPage.Visual);
 
-                        BitmapEncoder encoder = new GifBitmapEncoder();
+                        BitmapEncoder encoder = new PngBitmapEncoder();
                         encoder.Frames.Add(BitmapFrame.Create(bitMapRender));
 
-                        // Save as GIF image
+                        // Save as PNG image (PDFsharp takes no GIF)
                         using (MemoryStream jpgStream = new MemoryStream())
                         {
                             encoder.Save(jpgStream);

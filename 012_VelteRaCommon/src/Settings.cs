@@ -26,6 +26,18 @@ namespace VelteRa.Common
 
         #endregion
 
+        #region Uploaded
+
+        private DateTime _Uploaded;
+
+        public DateTime Uploaded
+        {
+            get { return _Uploaded; }
+            set { SetAndNotify(ref value, ref _Uploaded); }
+        }
+
+        #endregion
+
         #region Synced time
 
         private DateTime _SyncedTime;

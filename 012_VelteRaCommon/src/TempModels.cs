@@ -74,7 +74,7 @@ namespace VelteRa.Common
         /// <summary>
         /// Féktípusok
         /// </summary>
-        public BindingList<BrakeTemp> Brakes { get => _Brakes; set => SetAndNotifyList(ref value, ref _Brakes, ref BrakesChanged); }
+        public BindingList<BrakeTemp> Brakes { get => _Brakes; set => SetAndNotifyList(ref value, ref _Brakes, "Brakes", ref BrakesChanged); }
 
         /// <summary>
         /// Üzemi fék

@@ -45,14 +45,14 @@ namespace VelteRa.Common
         }
 
         /// <summary>
-        /// Electric hides the fuel row and Fuel hides the kWh row. Only PluginHybrid shows the
+        /// Electric hides the fuel row and NonHybridOrMildHybrid hides the kWh row. Only PluginHybrid shows the
         /// charge-depleting and charge-increasing rows.
         /// </summary>
         private void SetVisibleRowsByDataset(ObfcmDataset dataset)
         {
             this.stpLiter.Visibility = dataset == ObfcmDataset.Electric ? Visibility.Collapsed : Visibility.Visible;
             this.stpPluginOnly.Visibility = dataset == ObfcmDataset.PluginHybrid ? Visibility.Visible : Visibility.Collapsed;
-            this.stpKWh.Visibility = dataset == ObfcmDataset.Fuel ? Visibility.Collapsed : Visibility.Visible;
+            this.stpKWh.Visibility = dataset == ObfcmDataset.NonHybridOrMildHybrid ? Visibility.Collapsed : Visibility.Visible;
         }
     }
 }
