@@ -13,14 +13,14 @@ namespace Config.Tests
             IBaseX db = AT3DB_Access.OpenAT3DB("127.0.0.1");
             try
             {
-                // Compared as text "1" (the seeded worksheet) would beat "1999999999".
-                db.Query("insert node <MUNKALAP AZONOSITO=\"1999999999\"/> into ROOT");
+                // Compared as text, "999999999" would beat "1000000000".
+                db.Query("insert nodes (<MUNKALAP AZONOSITO=\"999999999\"/>, <MUNKALAP AZONOSITO=\"1000000000\"/>) into ROOT");
                 int max = db.QueryToStr("data(ROOT/MUNKALAP/@AZONOSITO)").Select(int.Parse).Max();
                 Assert.Equal(max + 1, AT3DB_Access.GenerateNewWorksheetID(db));
             }
             finally
             {
-                db.Query("delete node ROOT/MUNKALAP[@AZONOSITO = '1999999999']");
+                db.Query("delete nodes ROOT/MUNKALAP[@AZONOSITO = ('999999999', '1000000000')]");
                 db.Close();
             }
         }
