@@ -475,8 +475,8 @@ namespace VelteRa.Common
                 }
                 // One channel number is expanded to its pair. An even number, 0 included, pairs
                 // with the next one up with no swap. An odd number pairs with the one below it
-                // with swap = true. Example: 4 gives "ChannelPair45" with swap false, and 3 gives
-                // "ChannelPair32" with swap true.
+                // with swap = true. Example: 4 gives "ChannelPair45" with swap false, and 7 gives
+                // "ChannelPair67" with swap true.
                 try
                 {
                     int chnl = Convert.ToInt32(bikeElElement.GetValueAsString("CSATORNA_FEKERO/@ERTEK"));
@@ -489,7 +489,7 @@ namespace VelteRa.Common
                     else
                     {
                         controllerPanel.BikeBrakeTesterSwapBrakePowers = true;
-                        chnlStr += (chnl - 1).ToString();
+                        chnlStr = "ChannelPair" + (chnl - 1).ToString() + chnl.ToString();
                     }
                     // A pair name that is not an enum member, or a non-numeric channel, throws and
                     // ends in None. On that path the swap flag keeps whatever was set before the
@@ -856,9 +856,8 @@ namespace VelteRa.Common
 
                     XmlElement deviceFeaturesXml = (deviceXml.SelectSingleNode("FUNKCIOK") as XmlElement);
                     if (deviceFeaturesXml == null) deviceFeaturesXml = deviceXml.AddElement("FUNKCIOK");
-                    // This is the client's own Features member, whereas FromXml fills
-                    // client.Settings.Features.
-                    foreach (Feature feature in client.Features)
+                    // FromXml reads these into client.Settings.Features.
+                    foreach (Feature feature in client.Settings.Features)
                     {
                         XmlElement XfuncXml = (deviceFeaturesXml.SelectSingleNode("FUNKCIO[@SORSZAM='" + (int)feature + "']") as XmlElement);
                         if (XfuncXml == null) XfuncXml = deviceFeaturesXml.AddElement("FUNKCIO");
@@ -910,8 +909,8 @@ namespace VelteRa.Common
                     carElectronicsXml.AddAttribute("NYOMATEK_FELFUTAS", controllerPanel.CarBrakeTesterInverterTorqueIncreasingTime.ToString());
                     carElectronicsXml.AddAttribute("INVERTER_SZABAD_STOP", controllerPanel.CarBrakeTesterInverterFreeStop ? "true" : "false");
                     carElectronicsXml.AddAttribute("OSSZKEREKES", controllerPanel.CarBrakeTesterReverseStartSupported ? "true" : "false");
-                    string carChannelLeft = controllerPanel.CarBrakeTesterChannels.ToString().Substring(10, 1);
-                    string carChannelRight = controllerPanel.CarBrakeTesterChannels.ToString().Substring(11, 1);
+                    string carChannelLeft = controllerPanel.CarBrakeTesterChannels.ToString().Substring(11, 1);
+                    string carChannelRight = controllerPanel.CarBrakeTesterChannels.ToString().Substring(12, 1);
                     carElectronicsXml.AddAttribute("CSATORNA_FEKERO_BAL", controllerPanel.CarBrakeTesterSwapBrakePowers ? carChannelRight : carChannelLeft);
                     carElectronicsXml.AddAttribute("CSATORNA_FEKERO_JOBB", controllerPanel.CarBrakeTesterSwapBrakePowers ? carChannelLeft : carChannelRight);
                     carElectronicsXml.AddAttribute("SZORZO_FEKERO_BAL", controllerPanel.CarBrakeTesterMultiplierLeft.ToString());
@@ -969,8 +968,8 @@ namespace VelteRa.Common
                     loadElectronicsXml.AddAttribute("NYOMATEK_FELFUTAS", controllerPanel.TruckBrakeTesterInverterTorqueIncreasingTime.ToString());
                     loadElectronicsXml.AddAttribute("INVERTER_SZABAD_STOP", controllerPanel.TruckBrakeTesterInverterFreeStop ? "true" : "false");
                     loadElectronicsXml.AddAttribute("OSSZKEREKES", controllerPanel.TruckBrakeTesterReverseStartSupported ? "true" : "false");
-                    string loadChannelLeft = controllerPanel.TruckBrakeTesterChannels.ToString().Substring(10, 1);
-                    string loadChannelRight = controllerPanel.TruckBrakeTesterChannels.ToString().Substring(11, 1);
+                    string loadChannelLeft = controllerPanel.TruckBrakeTesterChannels.ToString().Substring(11, 1);
+                    string loadChannelRight = controllerPanel.TruckBrakeTesterChannels.ToString().Substring(12, 1);
                     loadElectronicsXml.AddAttribute("CSATORNA_FEKERO_BAL", controllerPanel.TruckBrakeTesterSwapBrakePowers ? loadChannelRight : loadChannelLeft);
                     loadElectronicsXml.AddAttribute("CSATORNA_FEKERO_JOBB", controllerPanel.TruckBrakeTesterSwapBrakePowers ? loadChannelLeft : loadChannelRight);
                     loadElectronicsXml.AddAttribute("SZORZO_FEKERO_BAL", controllerPanel.TruckBrakeTesterMultiplierLeft.ToString());
@@ -1031,8 +1030,8 @@ namespace VelteRa.Common
                         case Side.Center: motorXml.AddAttribute("OLDAL", "Közép"); break;
                         default: motorXml.AddAttribute("OLDAL", "Nincs beállítva"); break;
                     }
-                    string bikeChannelLeft = controllerPanel.BikeBrakeTesterChannels.ToString().Substring(10, 1);
-                    string bikeChannelRight = controllerPanel.BikeBrakeTesterChannels.ToString().Substring(11, 1);
+                    string bikeChannelLeft = controllerPanel.BikeBrakeTesterChannels.ToString().Substring(11, 1);
+                    string bikeChannelRight = controllerPanel.BikeBrakeTesterChannels.ToString().Substring(12, 1);
                     motorElectronicsXml.AddAttribute("CSATORNA_FEKERO", controllerPanel.BikeBrakeTesterSwapBrakePowers ? bikeChannelRight : bikeChannelLeft);
                     motorElectronicsXml.AddAttribute("SZORZO_FEKERO", controllerPanel.BikeBrakeTesterMultiplier.ToString());
                     motorXml.AddAttribute("X2", controllerPanel.BikeBrakeTesterX2 ? "true" : "false");
@@ -1059,8 +1058,8 @@ namespace VelteRa.Common
                     if (suspensionXml == null) suspensionXml = examLaneXml.AddElement("LENGPAD");
                     XmlElement suspensionElectronicsXml = (suspensionXml.SelectSingleNode("ELEKTRONIKA") as XmlElement);
                     if (suspensionElectronicsXml == null) suspensionElectronicsXml = suspensionXml.AddElement("ELEKTRONIKA");
-                    string suspChannelLeft = controllerPanel.SuspensionTesterChannels.ToString().Substring(10, 1);
-                    string suspChannelRight = controllerPanel.SuspensionTesterChannels.ToString().Substring(11, 1);
+                    string suspChannelLeft = controllerPanel.SuspensionTesterChannels.ToString().Substring(11, 1);
+                    string suspChannelRight = controllerPanel.SuspensionTesterChannels.ToString().Substring(12, 1);
                     suspensionElectronicsXml.AddAttribute("CSATORNA_TALPERO_BAL", controllerPanel.SuspensionTesterSwapWeights ? suspChannelRight : suspChannelLeft);
                     suspensionElectronicsXml.AddAttribute("CSATORNA_TALPERO_JOBB", controllerPanel.SuspensionTesterSwapWeights ? suspChannelLeft : suspChannelRight);
                     suspensionElectronicsXml.AddAttribute("SZORZO_TALPERO_BAL", controllerPanel.SuspensionTesterMultiplierLeft.ToString());
@@ -1077,8 +1076,8 @@ namespace VelteRa.Common
                     if (weightXml == null) weightXml = examLaneXml.AddElement("TENGELYTERHELES_MERO");
                     XmlElement weightElectronicsXml = (weightXml.SelectSingleNode("ELEKTRONIKA") as XmlElement);
                     if (weightElectronicsXml == null) weightElectronicsXml = weightXml.AddElement("ELEKTRONIKA");
-                    string weightChannelLeft = controllerPanel.WeightTesterChannels.ToString().Substring(10, 1);
-                    string weightChannelRight = controllerPanel.WeightTesterChannels.ToString().Substring(11, 1);
+                    string weightChannelLeft = controllerPanel.WeightTesterChannels.ToString().Substring(11, 1);
+                    string weightChannelRight = controllerPanel.WeightTesterChannels.ToString().Substring(12, 1);
                     weightElectronicsXml.AddAttribute("CSATORNA_TALPERO_BAL", controllerPanel.WeightTesterSwapWeights ? weightChannelRight : weightChannelLeft);
                     weightElectronicsXml.AddAttribute("CSATORNA_TALPERO_JOBB", controllerPanel.WeightTesterSwapWeights ? weightChannelLeft : weightChannelRight);
                     weightElectronicsXml.AddAttribute("SZORZO_TALPERO_BAL", controllerPanel.WeightTesterMultiplierLeft.ToString());
