@@ -111,6 +111,7 @@ namespace VelteRa.Exams.Visual
                 case BarButtonIcon.None: imagePath = "6.png"; tooltip = Loki.Localize("str:ButtonBarTest"); break;
                 case BarButtonIcon.Abort: imagePath = "abort.png"; tooltip = Loki.Localize("str:ButtonBarAbort"); break;
                 case BarButtonIcon.Finish: imagePath = "finish.png"; tooltip = Loki.Localize("str:ButtonBarFinish"); break;
+                case BarButtonIcon.StartPhase: imagePath = "start.png"; break;
                 // For an unlisted icon both values stay null. No image is loaded, and a null text
                 // stays null, although ButtonBar.AddButton requires a non-null Text.
                 default: break; //unknown is null

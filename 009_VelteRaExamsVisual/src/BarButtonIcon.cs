@@ -7,6 +7,7 @@ namespace VelteRa.Exams.Visual
     {
         None,
         Abort,
-        Finish
+        Finish,
+        StartPhase
     }
 }

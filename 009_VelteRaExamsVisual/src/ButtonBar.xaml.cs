@@ -370,9 +370,9 @@ namespace VelteRa.Exams.Visual
             // locked.
             switch (button)
             {
-                case RemoteControllerButton.CONTROLLER_LEFT: leftSideButtonPress(autoStepOrStart); break;
-                case RemoteControllerButton.CONTROLLER_RIGHT: rightSideButtonPress(autoStepOrStart); break;
-                case RemoteControllerButton.CONTROLLER_CENTER: selectedButtonPress(autoStepOrStart); break;
+                case RemoteControllerButton.Left: leftSideButtonPress(autoStepOrStart); break;
+                case RemoteControllerButton.Right: rightSideButtonPress(autoStepOrStart); break;
+                case RemoteControllerButton.Start: selectedButtonPress(autoStepOrStart); break;
             }
         }
 

@@ -183,9 +183,9 @@ public partial class ChassisConfigAxle : UserControl
             // this block.
             double wheelX = Canvas.GetLeft(wheel) + (WheelCanvasWidth / 2.0);
             // The drive unit is placed on the wheel's brake side and the badge on the opposite
-            // side. For example, with a centre wheel whose BrakeSide is RIGHT_SIDE, the wheel
+            // side. For example, with a centre wheel whose BrakeSide is Right, the wheel
             // centre is 480, the drive unit is at 630 and the badge at 340.
-            double dir = wheel.BrakeSide == Side.RIGHT_SIDE ? 1.0 : -1.0;
+            double dir = wheel.BrakeSide == Side.Right ? 1.0 : -1.0;
             diffX = wheelX + dir * DiffOffset;
             badgeX = wheelX - dir * BadgeOffset;
             // For a centre wheel, the span runs between the drive unit and the badge, for example

@@ -85,21 +85,21 @@ namespace VelteRa.Exams.Visual
         #region Dataset change logic
 
         /// <summary>
-        /// Shows rows by drive type: the litre row is hidden only for NonPluginOnly, the
-        /// plugin-only row is shown only for PluginOnly, and the kWh row is hidden only for
-        /// ElectricOnly.
+        /// Shows rows by drive type: the litre row is hidden only for Electric, the
+        /// plugin-only row is shown only for PluginHybrid, and the kWh row is hidden only for
+        /// NonHybridOrMildHybrid.
         /// </summary>
         private void UpdateDataset()
         {
-            stpLiter.Visibility = Dataset == ObfcmDataset.NonPluginOnly ? 
+            stpLiter.Visibility = Dataset == ObfcmDataset.Electric ? 
                 Visibility.Collapsed : 
                 Visibility.Visible;
 
-            stpPluginOnly.Visibility = Dataset == ObfcmDataset.PluginOnly ?
+            stpPluginOnly.Visibility = Dataset == ObfcmDataset.PluginHybrid ?
                 Visibility.Visible : 
                 Visibility.Collapsed;
 
-            stpKWh.Visibility = Dataset == ObfcmDataset.ElectricOnly ?
+            stpKWh.Visibility = Dataset == ObfcmDataset.NonHybridOrMildHybrid ?
                     Visibility.Collapsed :
                     Visibility.Visible;
 

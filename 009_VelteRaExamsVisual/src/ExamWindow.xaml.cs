@@ -48,7 +48,7 @@ namespace VelteRa.Exams.Visual
 
         public System.Windows.Controls.StackPanel Panels { get; }
 
-        public Visibility DevicePanelVisibility { get; set; }
+        public Visibility DevicePanelVisibility { get { return grdDeviceStatus.Visibility; } set { grdDeviceStatus.Visibility = value; } }
 
         public ExamWindow()
         {
@@ -63,7 +63,7 @@ namespace VelteRa.Exams.Visual
             messageTimer.Interval = 666;
             messageTimer.Tick += MessageTimer_Tick;
 
-            btnMessageTest.Visibility = grdDeviceStatus.Visibility = Visibility.Hidden;
+            btnMessageTest.Visibility = Visibility.Hidden;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -10,6 +10,7 @@ namespace VelteRa.Exams.Visual
     {
         Car,
         Truck,
-        Bike
+        Bike,
+        Bus
     }
 }
