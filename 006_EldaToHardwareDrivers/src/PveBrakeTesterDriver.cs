@@ -33,6 +33,7 @@ namespace EldaTo.Hardware.Drivers
             CarBrakeTester,
             TruckBrakeTester,
             BikeBrakeTester,
+            PveLengesMero,
         }
 
         public enum OperatingPowers

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using EldaTo.Hardware.Drivers;
+
+namespace Devices.Tests
+{
+    /// <summary>
+    /// A device simulator of stubs/DeviceSimulators on its own pseudo-terminal; Port is the name to
+    /// give the driver, Received the commands the simulator got.
+    /// </summary>
+    sealed class Simulator : IDisposable
+    {
+        public readonly string Port;
+        public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
+        readonly Process process;
+
+        static Simulator()
+        {
+            // The drivers parse the config's decimals as the lane's Hungarian culture does.
+            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");
+        }
+
+        public Simulator(string script, string args = "")
+        {
+            if (!(Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libptyshim"))
+                throw new InvalidOperationException("Mono's SerialPort needs LD_PRELOAD=stubs/ptyshim/bin/libptyshim.so for pseudo-terminals.");
+            string dir = Path.GetDirectoryName(typeof(Simulator).Assembly.Location);
+            while (!Directory.Exists(Path.Combine(dir, "stubs", "DeviceSimulators")))
+                dir = Path.GetDirectoryName(dir);
+            string tmp = Path.Combine(Path.GetTempPath(), "devsim-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(tmp);
+            Port = Path.Combine(tmp, "COM3");
+            process = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(dir, "stubs", "DeviceSimulators", script)}\" \"{Port}\" {args}")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            var ready = new ManualResetEventSlim();
+            process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data == null) return;
+                if (e.Data.StartsWith("READY")) ready.Set();
+                if (e.Data.StartsWith("RX ")) Received.Enqueue(e.Data.Substring(3));
+            };
+            process.BeginOutputReadLine();
+            if (!ready.Wait(10000))
+                throw new TimeoutException(script + " did not start.");
+        }
+
+        /// <summary>Changes the simulated readings, e.g. "brake_l=800".</summary>
+        public void Set(string settings) => process.StandardInput.WriteLine("set " + settings);
+
+        public void Dispose()
+        {
+            process.StandardInput.Close();
+            if (!process.WaitForExit(3000)) process.Kill();
+        }
+
+        /// <summary>
+        /// Mono never raises SerialPort.DataReceived: this calls the driver's own handler whenever
+        /// bytes are waiting, as .NET's event thread would.
+        /// </summary>
+        public static CancellationTokenSource Pump(SerialDriver driver)
+        {
+            var port = (SerialPort)typeof(SerialDriver).GetField("Port", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver);
+            var handler = typeof(SerialDriver).GetMethod("Port_DataReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+            var stop = new CancellationTokenSource();
+            new Thread(() =>
+            {
+                while (!stop.IsCancellationRequested)
+                {
+                    try
+                    {
+                        if (port.IsOpen && port.BytesToRead > 0) handler.Invoke(driver, new object[] { null, null });
+                    }
+                    catch { }
+                    Thread.Sleep(2);
+                }
+            }) { IsBackground = true }.Start();
+            return stop;
+        }
+
+        /// <summary>Runs this thread's Windows Forms messages (the drivers' timers) until the condition holds.</summary>
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs) return false;
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            return true;
+        }
+    }
+}
