@@ -5,6 +5,7 @@ ASCII packets <...>. Answers VER, STO (echo), DIN(), MOD(...); after MEA / MEB /
 brake / weight / side-slip packets at about 100 Hz, each ending in 3 hex digits of its byte sum.
 The readings can be changed on stdin, e.g. "set brake_l=0x300 weight_r=1500 din=0x3F"."""
 import re, sys
+sys.dont_write_bytecode = True  # keeps __pycache__ out of the checkout
 from simport import SimPort, log, settings
 
 state = dict(version='3.1', serial='PEV000123',

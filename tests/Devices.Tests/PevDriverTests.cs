@@ -64,5 +64,64 @@ namespace Devices.Tests
             drv.Disable();
             Assert.True(Simulator.WaitUntil(() => sim.Received.Contains("STO")));
         }
+        [Fact]
+        public void SuspensionTesterRunsOneSideForItsRunTimeAndReportsWeights()
+        {
+            using var sim = new Simulator("pev.py");
+            var drv = new PveSuspensionTesterDriver { Config = Config($@"<LENGPAD><COM_PORT ERTEK=""{sim.Port}""/><FELPORGESI_IDO ERTEK=""1.5""/><X2 ERTEK=""false""/>
+  <ELEKTRONIKA><RELE_MOTOR_BAL ERTEK=""2""/><RELE_MOTOR_JOBB ERTEK=""3""/><CSATORNA_TALPERO_BAL ERTEK=""2""/><CSATORNA_TALPERO_JOBB ERTEK=""3""/>
+    <SZORZO_TALPERO_BAL ERTEK=""0.5""/><SZORZO_TALPERO_JOBB ERTEK=""0.25""/></ELEKTRONIKA></LENGPAD>") };
+            using var pump = Simulator.Pump(drv);
+            SuspensionData last = null;
+            long stoppedAt = -1;
+            var watch = new Stopwatch();
+            drv.SuspensionDataReceived += (s, e) => last = e.SuspensionData;
+            drv.Stopped += (s, e) => stoppedAt = watch.ElapsedMilliseconds;
+
+            drv.Enable();
+            Assert.True(Simulator.WaitUntil(() => sim.Received.Contains("MEB")));
+            Assert.Contains("MES(0,3,2,8,0)", sim.Received);
+            Assert.True(Simulator.WaitUntil(() => last != null && last.Side[Side.Left].Weight == 600 && last.Side[Side.Right].Weight == 325));
+
+            watch.Start();
+            drv.Start(Side.Right);
+            Assert.True(Simulator.WaitUntil(() => stoppedAt >= 0));
+            Assert.InRange(stoppedAt, 1400, 3000);
+            var relays = sim.Received.Where(c => c.StartsWith("DOU")).ToList();
+            Assert.Equal(new[] { "DOU(08,00)", "DOU(00,00)" }, relays);
+            drv.Disable();
+        }
+
+        [Fact]
+        public void WeightTesterReportsWeights()
+        {
+            using var sim = new Simulator("pev.py");
+            var drv = new PveWeightTesterDriver { Config = Config($@"<TENGELYTERHELES_MERO><COM_PORT ERTEK=""{sim.Port}""/><X2 ERTEK=""true""/>
+  <ELEKTRONIKA><CSATORNA_TALPERO_BAL ERTEK=""4""/><CSATORNA_TALPERO_JOBB ERTEK=""5""/><SZORZO_TALPERO_BAL ERTEK=""1.25""/><SZORZO_TALPERO_JOBB ERTEK=""2""/></ELEKTRONIKA></TENGELYTERHELES_MERO>") };
+            using var pump = Simulator.Pump(drv);
+            SuspensionData last = null;
+            drv.WeightDataReceived += (s, e) => last = e.SuspensionData;
+
+            drv.Enable();
+            Assert.True(Simulator.WaitUntil(() => last != null && last.Side[Side.Left].Weight == 1500 && last.Side[Side.Right].Weight == 2600));
+            Assert.Contains("MES(1,5,4,8,0)", sim.Received);
+            drv.Disable();
+        }
+
+        [Fact]
+        public void TrackTesterReportsSideSlip()
+        {
+            using var sim = new Simulator("pev.py");
+            var drv = new PveTrackTesterDriver { Config = Config($@"<OLDALCSUSZASMERO><COM_PORT ERTEK=""{sim.Port}""/><SZORZO ERTEK=""0.1""/></OLDALCSUSZASMERO>") };
+            using var pump = Simulator.Pump(drv);
+            TrackData last = null;
+            drv.TrackDataReceived += (s, e) => last = e.TrackData;
+
+            drv.Enable();
+            Assert.True(Simulator.WaitUntil(() => last != null));
+            Assert.Equal(300, last.ShiftAnalog);
+            Assert.Equal(30.0, last.Shift, 6);
+            drv.Disable();
+        }
     }
 }
