@@ -22,11 +22,11 @@ namespace VelteRa.Exams
             : base(vehicle, remoteController, carBrakeTester, truckBrakeTester, bikeBrakeTester, null, null, pedalPowerMeter, airPressureMeter)
         {
             // Create and store in a local variable to link each other's events.
-            StartBrakeRollers startPhaseLeft = new StartBrakeRollers(this, Vehicle.DriveTrain.Axles[0], Vehicle.DriveTrain.Axles[0].Temp.ServiceBrake, Side.Left, Side.Right);
+            StartBrakeRollers startPhaseLeft = new StartBrakeRollers(this, Vehicle.DriveTrain.Axles[0], Vehicle.DriveTrain.Axles[0].Temp.ServiceBrake, new[] { Side.Left, Side.Right });
 
             // Both friction phases get the same start phase so their events are linked through it.
-            AddPhase(new Friction(this, Vehicle.DriveTrain.Axles[0], Vehicle.DriveTrain.Axles[0].Temp.ServiceBrake, Side.Left, Side.Right, startPhaseLeft));
-            AddPhase(new Friction(this, Vehicle.DriveTrain.Axles[1], Vehicle.DriveTrain.Axles[1].Temp.ServiceBrake, Side.Left, Side.Right, startPhaseLeft));
+            AddPhase(new Friction(this, Vehicle.DriveTrain.Axles[0], Vehicle.DriveTrain.Axles[0].Temp.ServiceBrake, new[] { Side.Left, Side.Right }, startPhaseLeft));
+            AddPhase(new Friction(this, Vehicle.DriveTrain.Axles[1], Vehicle.DriveTrain.Axles[1].Temp.ServiceBrake, new[] { Side.Left, Side.Right }, startPhaseLeft));
             AddPhase(new Braking(this, Vehicle.DriveTrain.Axles[1]));
         }
 

@@ -73,14 +73,14 @@ namespace VelteRa.Exams
             var countdown = 3;
 
             switch(Axle.Temp.BrakeBench) {
-                case BrakeBenchType.PassengerCar:
+                case BrakeBenchType.Car:
                     Exam.BrakeStartPanel.SetWarningText("SZEMÉLY FÉKPAD\r\nINDÍTÁS");
                     break;
                 case BrakeBenchType.Truck:
                     Exam.BrakeStartPanel.SetWarningText("TEHER FÉKPAD\r\nINDÍTÁS");
                     countdown = 5;
                     break;
-                case BrakeBenchType.Motorcycle:
+                case BrakeBenchType.Bike:
                     Exam.BrakeStartPanel.SetWarningText("MOTOR FÉKPAD\r\nINDÍTÁS");
                     break;
             }
@@ -124,7 +124,7 @@ namespace VelteRa.Exams
             var sample = Exam.LastBrakeDataSample;
             if(sample is not null) {
                 switch(Axle.Temp.BrakeBench) {
-                    case BrakeBenchType.PassengerCar:
+                    case BrakeBenchType.Car:
                     case BrakeBenchType.Truck:
                         if(sample[Side.Left] is not null) {
                             Exam.BrakeStartPanel.SetRotationValue(Side.Left, sample[Side.Left].TouchRollerSpeed);
@@ -133,9 +133,9 @@ namespace VelteRa.Exams
                             Exam.BrakeStartPanel.SetRotationValue(Side.Right, sample[Side.Right].TouchRollerSpeed);
                         }
                         break;
-                    case BrakeBenchType.Motorcycle:
-                        if(sample[Side.CenterLine] is not null) {
-                            Exam.BrakeStartPanel.SetRotationValue(Side.CenterLine, sample[Side.CenterLine].TouchRollerSpeed);
+                    case BrakeBenchType.Bike:
+                        if(sample[Side.Center] is not null) {
+                            Exam.BrakeStartPanel.SetRotationValue(Side.Center, sample[Side.Center].TouchRollerSpeed);
                         }
                         break;
                 }
@@ -152,28 +152,28 @@ namespace VelteRa.Exams
         public void CountdownDone() {
             BrakeTesterStartMode mode = BrakeTesterStartMode.None;
 
-            if(Sides.Contains(Side.CenterLine) ||
+            if(Sides.Contains(Side.Center) ||
                 (Sides.Contains(Side.Left) && Sides.Contains(Side.Right))) {
                 if(Exam.Vehicle.DriveTrain.Torsen) {
-                    mode = BrakeTesterStartMode.GoBothSideSynchronized;
+                    mode = BrakeTesterStartMode.Sperr;
                 } else {
-                    mode = BrakeTesterStartMode.GobothSideSplitSpeed;
+                    mode = BrakeTesterStartMode.Normal;
                 }
             } else if(Sides.Count() == 1) {
                 if(Sides[0] == Side.Left) {
                     if(Brake.System == BrakeSystem.Service) {
-                        mode = BrakeTesterStartMode.GoLeft;
+                        mode = BrakeTesterStartMode.TorqueLeft;
                     }
                     if(Brake.System == BrakeSystem.Parking) {
-                        mode = BrakeTesterStartMode.GoParkingLeft;
+                        mode = BrakeTesterStartMode.TorqueLeft;
                     }
                 }
                 if(Sides[0] == Side.Right) {
                     if(Brake.System == BrakeSystem.Service) {
-                        mode = BrakeTesterStartMode.GoRight;
+                        mode = BrakeTesterStartMode.TorqueRight;
                     }
                     if(Brake.System == BrakeSystem.Parking) {
-                        mode = BrakeTesterStartMode.GoParkingRight;
+                        mode = BrakeTesterStartMode.TorqueRight;
                     }
                 }
             }
@@ -286,8 +286,8 @@ namespace VelteRa.Exams
                 if(sample.ContainsKey(Side.Right)) {
                     Exam.BrakeExamPanel.SetBrakePowerValue(Side.Right, sample[Side.Right].BrakePower);
                 }
-                if(sample.ContainsKey(Side.CenterLine)) {
-                    Exam.BrakeExamPanel.SetBrakePowerValue(Side.CenterLine, sample[Side.CenterLine].BrakePower);
+                if(sample.ContainsKey(Side.Center)) {
+                    Exam.BrakeExamPanel.SetBrakePowerValue(Side.Center, sample[Side.Center].BrakePower);
                 }
             }
         }
@@ -392,8 +392,8 @@ namespace VelteRa.Exams
                 if(sample.ContainsKey(Side.Right)) {
                     Exam.BrakeExamPanel.SetBrakePowerValue(Side.Right, sample[Side.Right].BrakePower);
                 }
-                if(sample.ContainsKey(Side.CenterLine)) {
-                    Exam.BrakeExamPanel.SetBrakePowerValue(Side.CenterLine, sample[Side.CenterLine].BrakePower);
+                if(sample.ContainsKey(Side.Center)) {
+                    Exam.BrakeExamPanel.SetBrakePowerValue(Side.Center, sample[Side.Center].BrakePower);
                 }
             }
             // Operating power is shown on every draw so the operator can see why the countdown is

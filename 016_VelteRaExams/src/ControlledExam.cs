@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Threading.Tasks;
 using System.Timers;
 using EldaTo;
+using EldaTo.Devices;
 using EldaTo.Log;
 using EldaTo.Toolbox;
 using VelteRa.Common;
@@ -206,7 +207,7 @@ namespace VelteRa.Exams
                 AutoStartPhase = false;
                 await Util.RunUiActionAsync(() => 
                 {
-                    buttons.RemoteButtonPress(RemoteControllerButton.LEFT_START, true);
+                    buttons.RemoteButtonPress(RemoteControllerButton.Start, true);
                 });
             }
         }
@@ -305,7 +306,7 @@ namespace VelteRa.Exams
             // Moves selection down one button, which triggers Scrolled and so changes ActivePhase.
             // It does nothing while running or when already at Finish.
             if (IsRunning || IsLast) return;
-            buttons.RemoteButtonPress(RemoteControllerButton.LEFT_DOWN, true);
+            buttons.RemoteButtonPress(RemoteControllerButton.Right, true);
         }
         /// <summary>
         /// Returns the selected phase if it is a ControlledPhase. Otherwise it searches outward,

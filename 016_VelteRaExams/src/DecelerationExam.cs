@@ -65,11 +65,11 @@ namespace VelteRa.Exams
         {
             switch (e.Status)
             {
-                case ConnectionStatus.Unknown:
+                case ConnectionStatus.None:
                     Panel.ThrobberVisibility = Visibility.Collapsed;
                     Panel.ProgressText = "ISMERETLEN KÉSZÜLÉK STÁTUSZ";
                     break;
-                case ConnectionStatus.Disconected:
+                case ConnectionStatus.Disconnected:
                     Panel.ThrobberVisibility = Visibility.Collapsed;
                     Panel.ProgressText = "NINCS KAPCSOLAT A KÉSZÜLÉKKEL";
                     break;
@@ -113,7 +113,7 @@ namespace VelteRa.Exams
                         Panel.MeasureList = new BindingList<string>(mus);
                     }
                     break;
-                case ConnectionStatus.OnDisconecting:
+                case ConnectionStatus.Disconnecting:
                     Panel.ThrobberVisibility = Visibility.Visible;
                     Panel.ProgressText = "KAPCSOLAT BONTÁSA A KÉSZÜLÉKKEL FOLYAMATBAN...";
                     break;
@@ -194,7 +194,7 @@ namespace VelteRa.Exams
                         {
                             new CurveResult()
                             {
-                                Points = new List<Point>(),
+                                Points = new List<System.Windows.Point>(),
                                 Name = "Lassulás",
                                 IsDiscrete = false,
                                 IsDashed = false,
@@ -210,7 +210,7 @@ namespace VelteRa.Exams
                     var seconds = 0;
                     foreach (var decel in md.DecelerationGraph)
                     {
-                        decr.Graph.Curves.First().Points.Add(new Point
+                        decr.Graph.Curves.First().Points.Add(new System.Windows.Point
                         {
                             X = seconds++ / 10.0,
                             Y = decel

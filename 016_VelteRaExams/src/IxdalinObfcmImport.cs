@@ -7,7 +7,7 @@ using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
-using EldaTo.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Threading = System.Threading;
 
 namespace VelteRa.Exams
@@ -34,11 +34,11 @@ namespace VelteRa.Exams
             // The emission class code decides which dataset the panel shows; any code not listed
             // gets AMA.
             if (vehicle.PowerUnit.EmissionClassCode == "01327" || vehicle.PowerUnit.EmissionClassCode == "01330")
-                Panel.Dataset = ObfcmDataset.MEBII;
+                Panel.Dataset = ObfcmDataset.NonHybridOrMildHybrid;
             else if (vehicle.PowerUnit.EmissionClassCode == "01326")
-                Panel.Dataset = ObfcmDataset.OBD;
+                Panel.Dataset = ObfcmDataset.PluginHybrid;
             else
-                Panel.Dataset = ObfcmDataset.AMA;
+                Panel.Dataset = ObfcmDataset.NonHybridOrMildHybrid;
 
             // One-shot timer: each Tick re-arms it at the end, so ticks never overlap and polling
             // stops after a successful import.
@@ -163,7 +163,7 @@ namespace VelteRa.Exams
                         File.Delete(fileInfo.FullName.Replace(".json", ".pdf"));
 
                         Result = repResult;
-                        SetButtonStates();
+                        Util.RunUiAction(SetButtonStates);
 
                         // Display the main exam window instead of ESI[tronic] to ease user
                         IntPtr wndHandle = IntPtr.Zero;

@@ -35,15 +35,15 @@ namespace VelteRa.Exams
 			// gives Unspecified.
 			if (vehicle.PowerUnit.EmissionClassCode == "01327" || vehicle.PowerUnit.EmissionClassCode == "01330")
 			{
-				Panel.Dataset = ObfcmDataset.Mhev;
+				Panel.Dataset = ObfcmDataset.NonHybridOrMildHybrid;
 			}
 			else if ((vehicle.PowerUnit.EmissionClassCode == "01326"))
 			{
-				Panel.Dataset = ObfcmDataset.Phev;
+				Panel.Dataset = ObfcmDataset.PluginHybrid;
 			}
 			else
 			{
-				Panel.Dataset = ObfcmDataset.Unspecified;
+				Panel.Dataset = ObfcmDataset.NonHybridOrMildHybrid;
 			}
 			Panel.ProgressText = "NYOMJA MEG A 'KIOLVASÁS' GOMBOT AZ OBFCM ADATOK KIOLVASÁSÁHOZ!";
 			base.window.DevicePanelVisibility = Visibility.Hidden;
@@ -437,19 +437,19 @@ namespace VelteRa.Exams
 			private bool Connect()
 			{
 				ObfcmType obfcmType = this.obd;
-				if (obfcmType == ObfcmType.Cap4220)
+				if (obfcmType == ObfcmType.CapelecCAP4220orOlder)
 				{
 					return this.Cap4220Connect();
 				}
-				if (obfcmType == ObfcmType.Cap4250)
+				if (obfcmType == ObfcmType.CapelecCAP4250orNewer)
 				{
 					return this.Cap4250Connect();
 				}
-				if (obfcmType == ObfcmType.CheckOne)
+				if (obfcmType == ObfcmType.EldaToOBD)
 				{
 					return this.EldaToConnect();
 				}
-				if (obfcmType != ObfcmType.Texa)
+				if (obfcmType != ObfcmType.TexaRc3)
 				{
 					return false;
 				}
@@ -458,19 +458,19 @@ namespace VelteRa.Exams
 			private string SearchProtocol()
 			{
 				ObfcmType obfcmType = this.obd;
-				if (obfcmType == ObfcmType.Cap4220)
+				if (obfcmType == ObfcmType.CapelecCAP4220orOlder)
 				{
 					return this.Cap4220SearchProtocol();
 				}
-				if (obfcmType == ObfcmType.Cap4250)
+				if (obfcmType == ObfcmType.CapelecCAP4250orNewer)
 				{
 					return this.Cap4250SearchProtocol();
 				}
-				if (obfcmType == ObfcmType.CheckOne)
+				if (obfcmType == ObfcmType.EldaToOBD)
 				{
 					return this.EldaToSearchProtocol();
 				}
-				if (obfcmType != ObfcmType.Texa)
+				if (obfcmType != ObfcmType.TexaRc3)
 				{
 					return null;
 				}
@@ -479,15 +479,15 @@ namespace VelteRa.Exams
 			private ObfcmResult ReadAllData()
 			{
 				ObfcmType obfcmType = this.obd;
-				if (obfcmType == ObfcmType.Cap4220 || obfcmType == ObfcmType.Cap4250)
+				if (obfcmType == ObfcmType.CapelecCAP4220orOlder || obfcmType == ObfcmType.CapelecCAP4250orNewer)
 				{
 					return this.CapelecReadAllData();
 				}
-				if (obfcmType == ObfcmType.CheckOne)
+				if (obfcmType == ObfcmType.EldaToOBD)
 				{
 					return this.EldaToReadAllData();
 				}
-				if (obfcmType != ObfcmType.Texa)
+				if (obfcmType != ObfcmType.TexaRc3)
 				{
 					return null;
 				}
@@ -1921,14 +1921,14 @@ namespace VelteRa.Exams
 					this.port.Write(data, 0, data.Length);
 					switch (this.obd)
 					{
-						case ObfcmType.Cap4220:
-						case ObfcmType.Cap4250:
+						case ObfcmType.CapelecCAP4220orOlder:
+						case ObfcmType.CapelecCAP4250orNewer:
 							Log.Add(data, new object[] { LogLabel.Tx_Bytes, LogLabel.Capelec });
 							break;
-						case ObfcmType.CheckOne:
+						case ObfcmType.EldaToOBD:
 							Log.Add(data, new object[] { LogLabel.Tx_Bytes, LogLabel.CheckOne });
 							break;
-						case ObfcmType.Texa:
+						case ObfcmType.TexaRc3:
 							Log.Add(data, new object[] { LogLabel.Tx_Bytes, LogLabel.Texa });
 							break;
 						default:

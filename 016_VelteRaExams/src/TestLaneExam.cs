@@ -337,7 +337,7 @@ namespace VelteRa.Exams
                 {
                     // Unknown matches any bench with at least one rotating roller, so one check
                     // covers car, truck and bike testers.
-                    if (IsBrakeTesterRotating(BrakeBenchType.Unknown))
+                    if (IsBrakeTesterRotating(BrakeBenchType.None))
                     {
                         await StopBrakeRollersAsync();
                     }
@@ -378,22 +378,22 @@ namespace VelteRa.Exams
         {
             // Only the tester whose bench type matches the axle's bench is enabled; an inactive or
             // missing tester is skipped.
-            if (CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Active && phase.Axle.Temp.BrakeBench == BrakeBenchType.Car)
+            if (CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.StandBy && phase.Axle.Temp.BrakeBench == BrakeBenchType.Car)
             {
                 await CarBrakeTester.EnableAsync();
             }
 
-            if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Active && phase.Axle.Temp.BrakeBench == BrakeBenchType.Truck)
+            if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.StandBy && phase.Axle.Temp.BrakeBench == BrakeBenchType.Truck)
             {
                 await TruckBrakeTester.EnableAsync();
             }
 
-            if (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Active && phase.Axle.Temp.BrakeBench == BrakeBenchType.Bike)
+            if (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.StandBy && phase.Axle.Temp.BrakeBench == BrakeBenchType.Bike)
             {
                 await BikeBrakeTester.EnableAsync();
             }
 
-            if (PedalPowerMeter != null && PedalPowerMeter.Status == DeviceStatus.Active)
+            if (PedalPowerMeter != null && PedalPowerMeter.Status == DeviceStatus.StandBy)
             {
                 // Pedal force is measured for a service brake that is not air operated, or for a
                 // parking brake that is not air operated.
@@ -403,7 +403,7 @@ namespace VelteRa.Exams
                 }
             }
 
-            if (AirPressureMeter != null && AirPressureMeter.Status == DeviceStatus.Active)
+            if (AirPressureMeter != null && AirPressureMeter.Status == DeviceStatus.StandBy)
             {
                 // Air pressure is measured in exactly the opposite cases to the pedal meter, so
                 // for a given axle at most one of the two is enabled.
@@ -416,7 +416,7 @@ namespace VelteRa.Exams
 
         public async Task EnableWeightTesterAsync()
         {
-            if (WeightTester != null && WeightTester.Status == DeviceStatus.Active)
+            if (WeightTester != null && WeightTester.Status == DeviceStatus.StandBy)
             {
                 await WeightTester.EnableAsync();
             }
@@ -441,7 +441,7 @@ namespace VelteRa.Exams
             if (bench == BrakeBenchType.Bike && BikeBrakeTester != null)
             {
                 // The bike tester always starts in InTest mode, whatever start mode is passed in.
-                await BikeBrakeTester.StartAsync(BrakeTesterStartMode.InTest);
+                await BikeBrakeTester.StartAsync(BrakeTesterStartMode.Normal);
             }
         }
 
@@ -470,17 +470,17 @@ namespace VelteRa.Exams
         public async Task StopBrakeRollersAsync()
         {
             // Only testers in Good status are told to stop.
-            if (CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Good)
+            if (CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Enabled)
             {
                 await CarBrakeTester.StopAsync();
             }
 
-            if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Good)
+            if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Enabled)
             {
                 await TruckBrakeTester.StopAsync();
             }
 
-            if(BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Good)
+            if(BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Enabled)
             {
                 await BikeBrakeTester.StopAsync();
             }
@@ -512,28 +512,28 @@ namespace VelteRa.Exams
                 case BrakeBenchType.Car:
                     // Car and truck benches count as rotating only if both left and right rollers
                     // rotate.
-                    if (CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Good && CarBrakeTester.RollerStatusLeft == BrakeRollerStatus.Rotating && CarBrakeTester.RollerStatusRight == BrakeRollerStatus.Rotating)
+                    if (CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Enabled && CarBrakeTester.RollerStatusLeft == RotationStatus.Rotating && CarBrakeTester.RollerStatusRight == RotationStatus.Rotating)
                     {
                         return true;
                     }
                     break;
                 case BrakeBenchType.Truck:
-                    if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Good && TruckBrakeTester.RollerStatusLeft == BrakeRollerStatus.Rotating && TruckBrakeTester.RollerStatusRight == BrakeRollerStatus.Rotating)
+                    if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Enabled && TruckBrakeTester.RollerStatusLeft == RotationStatus.Rotating && TruckBrakeTester.RollerStatusRight == RotationStatus.Rotating)
                     {
                         return true;
                     }
                     break;
                 case BrakeBenchType.Bike:
-                    if (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Good && BikeBrakeTester.RollerStatus == BrakeRollerStatus.Rotating)
+                    if (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Enabled && BikeBrakeTester.RollerStatus == RotationStatus.Rotating)
                     {
                         return true;
                     }
                     break;
-                case BrakeBenchType.Unknown:
+                case BrakeBenchType.None:
                     // Here one rotating roller on any tester in Good status is enough.
-                    if ((CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Good && (CarBrakeTester.RollerStatusLeft == BrakeRollerStatus.Rotating || CarBrakeTester.RollerStatusRight == BrakeRollerStatus.Rotating)) ||
-                        (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Good && (TruckBrakeTester.RollerStatusLeft == BrakeRollerStatus.Rotating || TruckBrakeTester.RollerStatusRight == BrakeRollerStatus.Rotating)) ||
-                        (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Good && BikeBrakeTester.RollerStatus == BrakeRollerStatus.Rotating))
+                    if ((CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Enabled && (CarBrakeTester.RollerStatusLeft == RotationStatus.Rotating || CarBrakeTester.RollerStatusRight == RotationStatus.Rotating)) ||
+                        (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Enabled && (TruckBrakeTester.RollerStatusLeft == RotationStatus.Rotating || TruckBrakeTester.RollerStatusRight == RotationStatus.Rotating)) ||
+                        (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Enabled && BikeBrakeTester.RollerStatus == RotationStatus.Rotating))
                     {
                         return true;
                     }
@@ -549,19 +549,19 @@ namespace VelteRa.Exams
                 case BrakeBenchType.Car:
                     // The vehicle counts as on the bench only when every wheel sensor reads Closed
                     // on a tester in Good status.
-                    if(CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Good && CarBrakeTester.WheelSensorStatusLeft == WheelSensorStatus.Closed && CarBrakeTester.WheelSensorStatusRight == WheelSensorStatus.Closed)
+                    if(CarBrakeTester != null && CarBrakeTester.Status == DeviceStatus.Enabled && CarBrakeTester.WheelSensorStatusLeft == WheelSensorStatus.Pressed && CarBrakeTester.WheelSensorStatusRight == WheelSensorStatus.Pressed)
                     {
                         return true;
                     }
                     break;
                 case BrakeBenchType.Truck:
-                    if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Good && TruckBrakeTester.WheelSensorStatusLeft == WheelSensorStatus.Closed && TruckBrakeTester.WheelSensorStatusRight == WheelSensorStatus.Closed)
+                    if (TruckBrakeTester != null && TruckBrakeTester.Status == DeviceStatus.Enabled && TruckBrakeTester.WheelSensorStatusLeft == WheelSensorStatus.Pressed && TruckBrakeTester.WheelSensorStatusRight == WheelSensorStatus.Pressed)
                     {
                         return true;
                     }
                     break;
                 case BrakeBenchType.Bike:
-                    if (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Good && BikeBrakeTester.WheelSensorStatus == WheelSensorStatus.Closed)
+                    if (BikeBrakeTester != null && BikeBrakeTester.Status == DeviceStatus.Enabled && BikeBrakeTester.WheelSensorStatus == WheelSensorStatus.Pressed)
                     {
                         return true;
                     }
@@ -652,9 +652,9 @@ namespace VelteRa.Exams
 
         public double GetOperatingPower()
         {
-            // Air service brakes read the air pressure meter, others the pedal meter; the matching
-            // sample must already exist.
-            return Vehicle.IsAirServiceBrake ? LastAirPressureSample.AirPressure : LastPedalPowerSample.PedalPower;
+            // Air service brakes read the air pressure meter, others the pedal meter; 0 until the
+            // matching sample arrives.
+            return Vehicle.IsAirServiceBrake ? (LastAirPressureSample?.AirPressure ?? 0) : (LastPedalPowerSample?.PedalPower ?? 0);
         }
 
         #endregion

@@ -34,10 +34,10 @@ namespace VelteRa.Exams
             ShowPanel(WeightExamPanel);
             // The panel and the exam share one result object, so axle records added later show up
             // on the panel through the binding list.
-            WeightExamPanel.Result = Result = new WeightResult
+            WeightExamPanel.Result = (WeightResult)(Result = new WeightResult
             {
                 Axles = new System.ComponentModel.BindingList<WeightAxleResult>()
-            };
+            });
         }
 
         public static Type[] GetRequiredInterfaces(Vehicle vehicle)
