@@ -26,7 +26,7 @@ namespace EldaTo.OBFCM
         private string port;
         private int baud;
 
-        public static readonly DependencyProperty pluginProperty = DependencyProperty.Register("plugin", typeof(bool), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty pluginProperty = DependencyProperty.Register("plugin", typeof(bool), typeof(MeasureWindow), new UIPropertyMetadata(false));
         public bool plugin
         {
             get { return (bool)GetValue(pluginProperty); }
@@ -44,49 +44,49 @@ namespace EldaTo.OBFCM
             get { return (string)GetValue(vinProperty); }
             set { SetValue(vinProperty, value); }
         }
-        public static readonly DependencyProperty kmSumProperty = DependencyProperty.Register("kmSum", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty kmSumProperty = DependencyProperty.Register("kmSum", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double kmSum
         {
             get { return (double)GetValue(kmSumProperty); }
             set { SetValue(kmSumProperty, value); }
         }
-        public static readonly DependencyProperty literSumProperty = DependencyProperty.Register("literSum", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty literSumProperty = DependencyProperty.Register("literSum", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double literSum
         {
             get { return (double)GetValue(literSumProperty); }
             set { SetValue(literSumProperty, value); }
         }
-        public static readonly DependencyProperty kmDischargeEngineOffProperty = DependencyProperty.Register("kmDischargeEngineOff", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty kmDischargeEngineOffProperty = DependencyProperty.Register("kmDischargeEngineOff", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double kmDischargeEngineOff
         {
             get { return (double)GetValue(kmDischargeEngineOffProperty); }
             set { SetValue(kmDischargeEngineOffProperty, value); }
         }
-        public static readonly DependencyProperty kmDischargeEngineOnProperty = DependencyProperty.Register("kmDischargeEngineOn", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty kmDischargeEngineOnProperty = DependencyProperty.Register("kmDischargeEngineOn", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double kmDischargeEngineOn
         {
             get { return (double)GetValue(kmDischargeEngineOnProperty); }
             set { SetValue(kmDischargeEngineOnProperty, value); }
         }
-        public static readonly DependencyProperty literDischargeProperty = DependencyProperty.Register("literDischarge", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty literDischargeProperty = DependencyProperty.Register("literDischarge", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double literDischarge
         {
             get { return (double)GetValue(literDischargeProperty); }
             set { SetValue(literDischargeProperty, value); }
         }
-        public static readonly DependencyProperty kmChargeProperty = DependencyProperty.Register("kmCharge", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty kmChargeProperty = DependencyProperty.Register("kmCharge", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double kmCharge
         {
             get { return (double)GetValue(kmChargeProperty); }
             set { SetValue(kmChargeProperty, value); }
         }
-        public static readonly DependencyProperty literChargeProperty = DependencyProperty.Register("literCharge", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty literChargeProperty = DependencyProperty.Register("literCharge", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double literCharge
         {
             get { return (double)GetValue(literChargeProperty); }
             set { SetValue(literChargeProperty, value); }
         }
-        public static readonly DependencyProperty kWhSumProperty = DependencyProperty.Register("kWhSum", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty kWhSumProperty = DependencyProperty.Register("kWhSum", typeof(double), typeof(MeasureWindow), new UIPropertyMetadata(0.0));
         public double kWhSum
         {
             get { return (double)GetValue(kWhSumProperty); }
