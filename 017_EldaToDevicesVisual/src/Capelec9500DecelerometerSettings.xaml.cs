@@ -20,7 +20,7 @@ namespace EldaTo.Devices.Visual
             InitializeComponent();
         }
 
-        public static string LocalizedName => Loki.Localize("str:Capelec9500decelerometer");
+        public static string LocalizedName => Loki.Localize("str:Capelec9500Decelerometer");
 
         /// <summary>
         /// The button is disabled and the throbber shown only while the setup runs, so a second

@@ -82,19 +82,19 @@ namespace EldaTo.Devices.Visual
         private async void btnSetup_Click(object sender, RoutedEventArgs e)
         {
             tblInfo.Text = Loki.Localize("str:TestPanelAllPorts");
-            foreach (string port in await SerialDevice.GetSerialPortNamesAsync(SerialPortMedium.Auto))
+            foreach (string port in await SerialDevice.GetSerialPortNamesAsync(SerialPortMedium.All))
             {
                 tblInfo.Text += port + " ";
             }
 
             tblInfo.Text += Loki.Localize("str:TestPanelWiredPorts");
-            foreach (string port in await SerialDevice.GetSerialPortNamesAsync(SerialPortMedium.Wired))
+            foreach (string port in await SerialDevice.GetSerialPortNamesAsync(SerialPortMedium.Wire))
             {
                 tblInfo.Text += port + " ";
             }
 
             tblInfo.Text += Loki.Localize("str:TestPanelBluetoothPorts");
-            foreach (string port in await SerialDevice.GetSerialPortNamesAsync(SerialPortMedium.Wireless))
+            foreach (string port in await SerialDevice.GetSerialPortNamesAsync(SerialPortMedium.Bluetooth))
             {
                 tblInfo.Text += port + " ";
             }

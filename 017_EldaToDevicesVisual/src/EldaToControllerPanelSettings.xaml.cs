@@ -41,9 +41,9 @@ namespace EldaTo.Devices.Visual
             // Control visibilities based on drivemode
             stpCarBrake.Visibility = Device.CarBrakeTesterSupported ? Visibility.Visible : Visibility.Collapsed;
             stpCarReverseSequences.Visibility = Device.CarBrakeTesterReverseStartSupported ? Visibility.Visible : Visibility.Collapsed;
-            // The braking sequence settings are only shown for the Duration2H and Level3H braking
+            // The braking sequence settings are only shown for the static braking
             // modes; any other mode collapses them.
-            stpCarBrakingSequence.Visibility = new BrakeTesterBrakingMode[] { BrakeTesterBrakingMode.Duration2H, BrakeTesterBrakingMode.Level3H }.Contains(Device.CarBrakeTesterBrakingMode) ? Visibility.Visible : Visibility.Collapsed;
+            stpCarBrakingSequence.Visibility = new BrakeTesterBrakingMode[] { BrakeTesterBrakingMode.StaticOnDrivenAxles, BrakeTesterBrakingMode.StaticOnDrivenAxlesOnAwdAlso, BrakeTesterBrakingMode.StaticOnAllAxles, BrakeTesterBrakingMode.StaticOnAllAxlesOnAwdAlso }.Contains(Device.CarBrakeTesterBrakingMode) ? Visibility.Visible : Visibility.Collapsed;
             // Relay and inverter panels each show only for their own drive mode, so at most one is
             // visible; any other mode hides both.
             stpCarRelayDriveModeSettings.Visibility = Device.CarBrakeTesterDriveMode == EldaToControllerPanelDriveMode.Relay ? Visibility.Visible : Visibility.Collapsed;
@@ -53,7 +53,7 @@ namespace EldaTo.Devices.Visual
             // Control visibilities based on drivemode
             stpTruckBrake.Visibility = Device.TruckBrakeTesterSupported ? Visibility.Visible : Visibility.Collapsed;
             stpTruckReverseSequences.Visibility = Device.TruckBrakeTesterReverseStartSupported ? Visibility.Visible : Visibility.Collapsed;
-            stpTruckBrakingSequence.Visibility = new BrakeTesterBrakingMode[] { BrakeTesterBrakingMode.Duration2H, BrakeTesterBrakingMode.Level3H }.Contains(Device.TruckBrakeTesterBrakingMode) ? Visibility.Visible : Visibility.Collapsed;
+            stpTruckBrakingSequence.Visibility = new BrakeTesterBrakingMode[] { BrakeTesterBrakingMode.StaticOnDrivenAxles, BrakeTesterBrakingMode.StaticOnDrivenAxlesOnAwdAlso, BrakeTesterBrakingMode.StaticOnAllAxles, BrakeTesterBrakingMode.StaticOnAllAxlesOnAwdAlso }.Contains(Device.TruckBrakeTesterBrakingMode) ? Visibility.Visible : Visibility.Collapsed;
             stpTruckRelayDriveModeSettings.Visibility = Device.TruckBrakeTesterDriveMode == EldaToControllerPanelDriveMode.Relay ? Visibility.Visible : Visibility.Collapsed;
             stpTruckInverterDriveModeSettings.Visibility = Device.TruckBrakeTesterDriveMode == EldaToControllerPanelDriveMode.Inverter ? Visibility.Visible : Visibility.Collapsed;
             #endregion
@@ -63,7 +63,7 @@ namespace EldaTo.Devices.Visual
             // The bike's own sensor and roller settings apply only when it has its own tester;
             // when it runs on the car tester, every one of these is collapsed together.
             stpBikeChannels.Visibility = stpBikeMaxCircumference.Visibility = stpBikeMaxPayload.Visibility = stpBikeMultiplier.Visibility = stpBikeSlipSensorCircumference.Visibility = stpBikeSpeed.Visibility = stpBikeSwaps.Visibility = stpBikeWheelSensingMode.Visibility = cbxBikeX2.Visibility = stpBikeZero.Visibility = !Device.BikeBrakeTesterUsingCarTester ? Visibility.Visible : Visibility.Collapsed;
-            stpBikeBrakingSequence.Visibility = new BrakeTesterBrakingMode[] { BrakeTesterBrakingMode.Duration2H, BrakeTesterBrakingMode.Level3H }.Contains(Device.BikeBrakeTesterBrakingMode) ? Visibility.Visible : Visibility.Collapsed;
+            stpBikeBrakingSequence.Visibility = new BrakeTesterBrakingMode[] { BrakeTesterBrakingMode.StaticOnDrivenAxles, BrakeTesterBrakingMode.StaticOnDrivenAxlesOnAwdAlso, BrakeTesterBrakingMode.StaticOnAllAxles, BrakeTesterBrakingMode.StaticOnAllAxlesOnAwdAlso }.Contains(Device.BikeBrakeTesterBrakingMode) ? Visibility.Visible : Visibility.Collapsed;
             stpBikeRelayDriveModeSettings.Visibility = Device.BikeBrakeTesterDriveMode == EldaToControllerPanelDriveMode.Relay ? Visibility.Visible : Visibility.Collapsed;
             stpBikeInverterDriveModeSettings.Visibility = Device.BikeBrakeTesterDriveMode == EldaToControllerPanelDriveMode.Inverter ? Visibility.Visible : Visibility.Collapsed;
             #endregion

@@ -181,11 +181,11 @@ namespace EldaTo.Devices.Visual
 					rectangle.Fill = Brushes.LightGray;
 					break;
 
-				case DeviceStatus.Ready:
+				case DeviceStatus.StandBy:
 					rectangle.Fill = Brushes.Orange;
 					break;
 
-				case DeviceStatus.Started:
+				case DeviceStatus.Enabled:
 					rectangle.Fill = Brushes.LimeGreen;
 					break;
 
@@ -214,22 +214,22 @@ namespace EldaTo.Devices.Visual
 		{
 			switch (status)
 			{
-				case RotationStatus.NotAvailable:
+				case RotationStatus.None:
 					rectangle.Fill = Brushes.LightGray;
 					break;
 
 				// Speeding up and slowing down share the orange colour, so the tooltip is the only
 				// thing that tells them apart.
-				case RotationStatus.Acceleration:
-				case RotationStatus.Deceleration:
+				case RotationStatus.Starting:
+				case RotationStatus.Stopping:
 					rectangle.Fill = Brushes.Orange;
 					break;
 
-				case RotationStatus.ConstantRotation:
+				case RotationStatus.Rotating:
 					rectangle.Fill = Brushes.LimeGreen;
 					break;
 
-				case RotationStatus.Wrongway:
+				case RotationStatus.Braking:
 					rectangle.Fill = Brushes.Red;
 					break;
 
@@ -525,11 +525,11 @@ namespace EldaTo.Devices.Visual
 				// NotTouching shows red.
 				if (e.Side == Side.Left)
 				{
-					rctCarWheelSensorLeft.Fill = (e.Status == WheelSensorStatus.NotTouching ? Brushes.LightGray : Brushes.Red);
+					rctCarWheelSensorLeft.Fill = (e.Status == WheelSensorStatus.Released ? Brushes.LightGray : Brushes.Red);
 				}
 				else
 				{
-					rctCarWheelSensorRight.Fill = (e.Status == WheelSensorStatus.NotTouching ? Brushes.LightGray : Brushes.Red);
+					rctCarWheelSensorRight.Fill = (e.Status == WheelSensorStatus.Released ? Brushes.LightGray : Brushes.Red);
 				}
 			});
 		}
@@ -682,11 +682,11 @@ namespace EldaTo.Devices.Visual
 			{
 				if (e.Side == Side.Left)
 				{
-					rctTruckWheelSensorLeft.Fill = (e.Status == WheelSensorStatus.NotTouching ? Brushes.LightGray : Brushes.Red);
+					rctTruckWheelSensorLeft.Fill = (e.Status == WheelSensorStatus.Released ? Brushes.LightGray : Brushes.Red);
 				}
 				else
 				{
-					rctTruckWheelSensorRight.Fill = (e.Status == WheelSensorStatus.NotTouching ? Brushes.LightGray : Brushes.Red);
+					rctTruckWheelSensorRight.Fill = (e.Status == WheelSensorStatus.Released ? Brushes.LightGray : Brushes.Red);
 				}
 			});
 		}
@@ -724,7 +724,7 @@ namespace EldaTo.Devices.Visual
 		{
 			// The bike tester has a single roller, so it always starts in CenterOnly mode and has
 			// no mode selector.
-			await Bike.StartAsync(BrakeTesterStartMode.CenterOnly);
+			await Bike.StartAsync(BrakeTesterStartMode.Normal);
 		}
 
 		/// <summary>
@@ -789,7 +789,7 @@ namespace EldaTo.Devices.Visual
 			await Util.RunUiActionAsync(() =>
 			{
 				// Any status other than NotTouching shows red.
-				rctBikeWheelSensor.Fill = (e.Status == WheelSensorStatus.NotTouching ? Brushes.LightGray : Brushes.Red);
+				rctBikeWheelSensor.Fill = (e.Status == WheelSensorStatus.Released ? Brushes.LightGray : Brushes.Red);
 			});
 		}
 

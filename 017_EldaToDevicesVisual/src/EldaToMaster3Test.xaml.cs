@@ -40,6 +40,14 @@ namespace EldaTo.Devices.Visual {
         private IRemoteController Remote;
         private IPedalPowerMeter Pedal;
 
+        public EldaToMaster3Test() {
+            InitializeComponent();
+            statusTimer = new Timer(1000);
+            statusTimer.Elapsed += statusTimer_Elapsed;
+            buttonTimer = new Timer(300);
+            buttonTimer.Elapsed += buttonTimer_Elapsed;
+        }
+
         public EldaToMaster3Test(EldaToMaster3 device) : this() {
             Device = device;
             Device.ConnectionStatusChanged += Device_ConnectionStatusChanged;
@@ -63,7 +71,7 @@ namespace EldaTo.Devices.Visual {
                 case DeviceStatus.Disabled:
                     brush = Brushes.LightGray;
                     break;
-                case DeviceStatus.Enabling:
+                case DeviceStatus.StandBy:
                     brush = Brushes.Orange;
                     break;
                 case DeviceStatus.Enabled:
@@ -422,7 +430,7 @@ namespace EldaTo.Devices.Visual {
             byte x = GetByte(tbxLcdX1);
             byte y = GetByte(tbxLcdY1);
             // With no font selected, the large font is used.
-            Rf3LcdFont font = cbxLcdFont.SelectedItem is Rf3LcdFont selectedFont ? selectedFont : Rf3LcdFont.Large;
+            Rf3LcdFont font = cbxLcdFont.SelectedItem is Rf3LcdFont selectedFont ? selectedFont : Rf3LcdFont.Large20Hun24;
             Device.LcdText(x, y, font, tbxLcdText.Text, cbxLcdRefresh.IsChecked.GetValueOrDefault());
         }
 
@@ -430,7 +438,7 @@ namespace EldaTo.Devices.Visual {
             byte x1 = GetByte(tbxLcdX1);
             byte y = GetByte(tbxLcdY1);
             byte x2 = GetByte(tbxLcdX2);
-            Rf3LcdFont font = cbxLcdFont.SelectedItem is Rf3LcdFont selectedFont ? selectedFont : Rf3LcdFont.Large;
+            Rf3LcdFont font = cbxLcdFont.SelectedItem is Rf3LcdFont selectedFont ? selectedFont : Rf3LcdFont.Large20Hun24;
             // With no alignment selected, text is aligned left.
             Rf3LcdAlign align = cbxLcdAlign.SelectedItem is Rf3LcdAlign selectedAlign ? selectedAlign : Rf3LcdAlign.Left;
             Device.LcdTextBar(x1, y, x2, font, align, tbxLcdText.Text, cbxLcdRefresh.IsChecked.GetValueOrDefault());
