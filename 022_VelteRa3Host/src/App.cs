@@ -14,9 +14,10 @@ namespace VelteRa3Host
 	    public static int TickCount { get { return Environment.TickCount & int.MaxValue; } }
         
         /// <summary>
-        /// Resolves to the folder of the started executable, not the current working directory.
+        /// Resolves to the folder of the started executable, not the current working directory
+        /// (the folder of this assembly where no executable is known, as under a test runner).
         /// </summary>
-        public static string ExeDir = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+        public static string ExeDir = Path.GetDirectoryName((System.Reflection.Assembly.GetEntryAssembly() ?? typeof(App).Assembly).Location);
         public static string TmpDir = ExeDir + "\\temp";
 
         internal static string IamVIP

@@ -597,6 +597,60 @@ namespace VelteRa3Host
             Connect("");
             return stWorksheetIDCollection();
         }
+
+        /// <summary>
+        /// Stores the MUNKALAP under a new ID and puts it on the tray; returns the new ID.
+        /// </summary>
+        public int WorksheetXmlAdd(string WorksheetXml)
+        {
+            Connect("");
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(WorksheetXml);
+            IBaseX BaseX = CreateBaseX();
+            try
+            {
+                int ID = AT3DB_Access.GenerateNewWorksheetID(BaseX);
+                doc.DocumentElement.SetAttribute("AZONOSITO", ID.ToString());
+                BaseX.Query("insert node {0} into ROOT", doc.DocumentElement.OuterXml);
+                stWorksheetIDAdd(ID.ToString());
+                return ID;
+            }
+            finally
+            {
+                if (BaseX != null)
+                    BaseX.Close();
+            }
+        }
+
+        public bool WorksheetXmlRemove(string WorksheetXml)
+        {
+            Connect("");
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(WorksheetXml);
+            return stWorksheetIDRemove(doc.DocumentElement.GetAttribute("AZONOSITO"));
+        }
+
+        /// <summary>
+        /// The stored MUNKALAP XML of every worksheet on the tray.
+        /// </summary>
+        public string[] WorksheetXmlCollection()
+        {
+            Connect("");
+            Worksheet[] worksheets = stWorksheetIDCollection();
+            if (worksheets.Length == 0)
+                return new string[0];
+            IBaseX BaseX = CreateBaseX();
+            try
+            {
+                XmlDocument[] docs = BaseX.QueryToXml("ROOT/MUNKALAP[@AZONOSITO = ({0})]", worksheets.IDlist());
+                return docs == null ? new string[0] : docs.Select(d => d.DocumentElement.OuterXml).ToArray();
+            }
+            finally
+            {
+                if (BaseX != null)
+                    BaseX.Close();
+            }
+        }
         #endregion
 
         #region Valami

@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using EldaTo.Db;
 
 namespace VelteRa3Host
 {

@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using EldaTo.Db;
 
 namespace VelteRa3Host
 {

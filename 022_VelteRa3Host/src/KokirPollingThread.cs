@@ -5,15 +5,14 @@ using EldaTo.DataBase;
 using System.Xml;
 using System.Threading;
 using System.Text;
-using KokirConverter;
 using VelteRa3.Utility;
 using EldaTo.Log;
-using EldaTo.Xml;
 using EldaTo.Toolbox;
 using KokirModul = VelteRa3Host.KokirModul;
 
 namespace VelteRa3Host
 {
+    using EldaTo.Xml;
     public class KokirPollingThread
     {
         KokirToWorksheet kokirToWorksheet;
@@ -114,7 +113,7 @@ namespace VelteRa3Host
             var dbx = DatabaseHost.CreateBaseX();
             try
             {
-                XmlDocument schema = AT3DB_Access.GetAT3Schema(dbx, AT3DB_Table.RootDoc);
+                XmlDocument schema = AT3DB_Access.GetAT3Schema(dbx, AT3DB_Table.Munkalap);
                 ws.Schemas.Add(string.Empty, new XmlNodeReader(schema));
                 ws.Validate(null);
             }
@@ -283,7 +282,7 @@ namespace VelteRa3Host
 
                 string mififsz3ero = Mifws.getList(jarmuNotfound);
 
-                Log.Add(Encoding.UTF8.GetBytes(mififsz3ero), "LogLabel.MIFList");
+                Log.Add(Encoding.UTF8.GetBytes(mififsz3ero), LogLabel.MIFList);
 
                 XmlDocument xml = new XmlDocument();
                 xml.LoadXml(mififsz3ero);
@@ -336,7 +335,7 @@ namespace VelteRa3Host
                     @"<kokirmeroxmljarmukeres><sdid>" + KokirModul.ELDATO_ID + @"</sdid>" +
                     @"<ugyszam>" + Ugyszam + @"</ugyszam></kokirmeroxmljarmukeres>";
                 string k = Mifws.get(vhl);
-                Log.Add(Encoding.UTF8.GetBytes(k), "LogLabel.MIFParam");
+                Log.Add(Encoding.UTF8.GetBytes(k), LogLabel.MIFParam);
                 XmlExtendedDocument xml = new XmlExtendedDocument();
                 xml.LoadXml(k);
                 bool isError = false;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using EldaTo.Xml;
 using EldaTo.DataBase;
 using EldaTo.Log;
 using EldaTo.Toolbox;
@@ -14,6 +13,7 @@ using System.IO;
 
 namespace VelteRa3Host
 {
+    using EldaTo.Xml;
     public class KokirToWorksheet
     {
         /// <summary>
@@ -1441,7 +1441,7 @@ namespace VelteRa3Host
                     string kokirStr = KokirMeasure.OuterXml;
                     string worksheetStr = worksheet.OuterXml;
 
-                    kokirStr.Replace(KokirModul.ELDATO_ID, "eldato_sdid_placeholder");
+                    kokirStr = kokirStr.Replace(KokirModul.ELDATO_ID, "eldato_sdid_placeholder");
 
                     if (!Directory.Exists(App.ExeDir + "\\temp"))
                     {
@@ -1451,7 +1451,7 @@ namespace VelteRa3Host
                     // Debug copies of both documents are written whether the conversion succeeded
                     // or not. Failures here are ignored.
                     worksheet.Save(App.ExeDir + "\\temp\\ki_ws.xml");
-                    KokirMeasure.Save(App.ExeDir + "\\temp\\ki_kk.xml");
+                    File.WriteAllText(App.ExeDir + "\\temp\\ki_kk.xml", kokirStr);
                 }
                 catch
                 {

@@ -8,12 +8,10 @@ using System.Xml;
 using System.Threading;
 using System.Linq;
 
-using EldaTo.XML;
 using EldaTo.Log;
 using EldaTo.Toolbox;
-using EldaTo.Toolbox.Convert;
 using EldaTo.DataBase;
-using EldaTo.Json;
+using Newtonsoft.Json;
 
 namespace VelteRa3Host
 {

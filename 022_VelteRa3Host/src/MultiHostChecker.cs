@@ -16,6 +16,11 @@ namespace VelteRa3Host
     public class MultiHostChecker
     {
         public string otherHostName = "";
+        /// <summary>
+        /// Where the question goes: the HostSearchAddress setting, e.g. 255.255.255.255 to search
+        /// the whole lane network; without it the local machine.
+        /// </summary>
+        public static string SearchAddress = System.Configuration.ConfigurationManager.AppSettings["HostSearchAddress"] ?? "127.0.0.1";
 
         UdpClient udp = new UdpClient();
         Thread searchThread;
@@ -45,7 +50,7 @@ namespace VelteRa3Host
             {
                 // Cleared before sending, so an empty name means no host has answered yet.
                 otherHostName = "";
-                IPEndPoint end = new IPEndPoint(IPAddress.Broadcast, 10255);
+                IPEndPoint end = new IPEndPoint(IPAddress.Parse(SearchAddress), 10255);
                 byte[] send = System.Text.Encoding.UTF8.GetBytes("Certificate A|B");
                 udp.Send(send, send.Length, end);
                 udp.BeginReceive(Receive, new object());

@@ -105,6 +105,7 @@ namespace VelteRa3Host
             bool handmeasure = false;
             bool updateschema = false;
 
+            Log.Start();
             // Runs before arguments are read, so even a STOP start refreshes the backups.
             SaveConfig(true);
 
@@ -126,12 +127,16 @@ namespace VelteRa3Host
             }
 
             if (stop)
+            {
+                Log.Stop();
                 return;
+            }
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             // The NOSYNC and NOUPDATE flags are passed inverted, as "do sync" and "do update".
             Application.Run(new frmMain(!nosync, !noupdate, handmeasure, updateschema));
+            Log.Stop();
         }
     }
 }

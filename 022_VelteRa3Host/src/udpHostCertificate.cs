@@ -23,7 +23,7 @@ namespace VelteRa3Host
 		public udpHostCertificate()
 		{
             WorkstationIDs = new List<string>();
-			ComputerName = Environment.GetEnvironmentVariable("COMPUTERNAME");
+			ComputerName = Environment.GetEnvironmentVariable("COMPUTERNAME") ?? Environment.MachineName;
 			Port = 10255;
 			try
 			{
