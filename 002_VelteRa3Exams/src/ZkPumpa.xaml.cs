@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using EldaTo.Xml;
+using VelteRa.Common;
 using System.Windows.Media.Imaging;
 using System.Runtime.InteropServices;
 using System.Xml;
@@ -181,16 +182,16 @@ namespace VelteRa3.Exams
             if (ertelmezo.OTTO)
             {
                 cbToltesszabalyozo.IsEnabled = false;
-                if (ertelmezo.EmiPrg != EmisszioMeroprogram.OttoMegfelel3)
+                if (ertelmezo.EmiPrg != EmissionProgram.PetrolRegulatedCatalyst)
                 {
                     cbKartergazVisszavezetes.IsEnabled = false;
                     cbLambdaSzonda.IsEnabled = false;
                     cbMIL.IsEnabled = false;
-                    if (ertelmezo.EmiPrg != EmisszioMeroprogram.OttoMegfelel4)
+                    if (ertelmezo.EmiPrg != EmissionProgram.PetrolUnregulatedCatalyst)
                     {
                         cbKatalizator.IsEnabled = false;
                         cbTankSzukito.IsEnabled = false;
-                        if (ertelmezo.EmiPrg != EmisszioMeroprogram.OttoMegfelel5)
+                        if (ertelmezo.EmiPrg != EmissionProgram.PetrolNoCatalyst)
                         {
                             cbKipufogogazVisszavezetes.IsEnabled = false;
                             cbLegszuro.IsEnabled = false;
@@ -206,7 +207,7 @@ namespace VelteRa3.Exams
                 cbKatalizator.IsEnabled = false;
                 cbSzekunderLevego.IsEnabled = false;
                 cbTankSzukito.IsEnabled = false;
-                if (ertelmezo.EmiPrg != EmisszioMeroprogram.DizelKozbensoEll)
+                if (ertelmezo.EmiPrg != EmissionProgram.DieselWithOBD)
                 {
                     cbKartergazVisszavezetes.IsEnabled = false;
                     cbEgyebErzekelok.IsEnabled = false;
@@ -391,25 +392,25 @@ namespace VelteRa3.Exams
             MunkalapErtelmezo ertelmezo = new MunkalapErtelmezo(munkalap);
             switch (ertelmezo.EmiPrg)
             {
-                case EmisszioMeroprogram.OttoMegfelel0:
+                case EmissionProgram.None:
                 tmp = "B1";
                 break;
-                case EmisszioMeroprogram.OttoMegfelel5:
+                case EmissionProgram.PetrolNoCatalyst:
                     tmp = "B1";
                     break;
-                case EmisszioMeroprogram.OttoMegfelel4:
+                case EmissionProgram.PetrolUnregulatedCatalyst:
                     tmp = "B2";
                     break;
-                case EmisszioMeroprogram.OttoMegfelel3:
+                case EmissionProgram.PetrolRegulatedCatalyst:
                     tmp = "B3";
                     break;
-                case EmisszioMeroprogram.OttoMegfelel2:
+                case EmissionProgram.PetrolWithOBD:
                     tmp = "B4";
                     break;
-                case EmisszioMeroprogram.DizelFustolesMero:
+                case EmissionProgram.Diesel:
                     tmp = "D1";
                     break;
-                case EmisszioMeroprogram.DizelKozbensoEll:
+                case EmissionProgram.DieselWithOBD:
                     tmp = "D2";
                     break;
                 default:
@@ -448,7 +449,7 @@ namespace VelteRa3.Exams
                 meres.AddNodeWithPath("SZEMREVETELEZES/@HUTOVIZSZIVARGAS", GetSzemrevetel(cbHutovizszivargas));
                 meres.AddNodeWithPath("SZEMREVETELEZES/@LEGKONDICIONALO", GetSzemrevetel(cbLegkondicionalo));
 
-                if (ertelmezo.EmiPrg != EmisszioMeroprogram.OttoMegfelel2)
+                if (ertelmezo.EmiPrg != EmissionProgram.PetrolWithOBD)
                 {
                     meres.AddNodeWithPath("SZEMREVETELEZES/@KIPUFOGOGAZ_VISSZAVEZETES", GetSzemrevetel(cbKipufogogazVisszavezetes));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@LEGSZURO", GetSzemrevetel(cbLegszuro));
@@ -457,7 +458,7 @@ namespace VelteRa3.Exams
                     meres.AddNodeWithPath("SZEMREVETELEZES/@KATALIZATOR_SERTETLEN", GetSzemrevetel(cbKatalizator));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@TANK_SZUKITO", GetSzemrevetel(cbTankSzukito));
                     
-                    if (ertelmezo.EmiPrg != EmisszioMeroprogram.OttoMegfelel5 && ertelmezo.EmiPrg != EmisszioMeroprogram.OttoMegfelel4)
+                    if (ertelmezo.EmiPrg != EmissionProgram.PetrolNoCatalyst && ertelmezo.EmiPrg != EmissionProgram.PetrolUnregulatedCatalyst)
                     {
 
                         meres.AddNodeWithPath("SZEMREVETELEZES/@KARTERGAZ_VISSZAVEZETES", GetSzemrevetel(cbKartergazVisszavezetes));
@@ -468,7 +469,7 @@ namespace VelteRa3.Exams
                 }
                 else
                 {
-                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.Nem);
+                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.NemVizsgalhato);
                 }
             }
             else
@@ -483,13 +484,13 @@ namespace VelteRa3.Exams
                 meres.AddNodeWithPath("SZEMREVETELEZES/@LEGKONDICIONALO", GetSzemrevetel(cbLegkondicionalo));
                 meres.AddNodeWithPath("SZEMREVETELEZES/@MIL", GetSzemrevetel(cbMIL));
 
-                if (ertelmezo.EmiPrg != EmisszioMeroprogram.DizelFustolesMero)
+                if (ertelmezo.EmiPrg != EmissionProgram.Diesel)
                 {
                     meres.AddNodeWithPath("SZEMREVETELEZES/@KARTERGAZ_VISSZAVEZETES", GetSzemrevetel(cbKartergazVisszavezetes));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@EGYEB_ERZEKELOK", GetSzemrevetel(cbEgyebErzekelok));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@LAMBDA_SZONDAK", GetSzemrevetel(cbLambdaSzonda));
 
-                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.Nem);
+                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.NemVizsgalhato);
                 }
 
                 // Hold time is taken from the worksheet's minimum and defaults to 2 when none is

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using EldaTo.Xml;
+using VelteRa.Common;
 using System.Xml;
 using WinForms = System.Windows.Forms;
 
@@ -198,16 +199,16 @@ namespace VelteRa3.Exams
             if (mErt.OTTO)
             {               
                 cbToltesszabalyozo.IsEnabled = false;
-                if (mErt.EmiPrg != EmisszioMeroprogram.otto3)
+                if (mErt.EmiPrg != EmissionProgram.PetrolRegulatedCatalyst)
                 {
                     cbKartergazVisszavezetes.IsEnabled = false;
                     cbLambdaSzonda.IsEnabled = false;
                     cbMIL.IsEnabled = false;
-                    if (mErt.EmiPrg != EmisszioMeroprogram.otto2)
+                    if (mErt.EmiPrg != EmissionProgram.PetrolUnregulatedCatalyst)
                     {
                         cbKatalizator.IsEnabled = false;
                         cbTankSzukito.IsEnabled = false;
-                        if (mErt.EmiPrg != EmisszioMeroprogram.otto1)
+                        if (mErt.EmiPrg != EmissionProgram.PetrolNoCatalyst)
                         {
                             cbKipufogogazVisszavezetes.IsEnabled = false;
                             cbLegszuro.IsEnabled = false;
@@ -223,7 +224,7 @@ namespace VelteRa3.Exams
                 cbKatalizator.IsEnabled = false;
                 cbSzekunderLevego.IsEnabled = false;
                 cbTankSzukito.IsEnabled = false;
-                if (mErt.EmiPrg != EmisszioMeroprogram.diesel2)
+                if (mErt.EmiPrg != EmissionProgram.DieselWithOBD)
                 {
                     cbKartergazVisszavezetes.IsEnabled = false;
                     cbEgyebErzekelok.IsEnabled = false;
@@ -448,7 +449,7 @@ namespace VelteRa3.Exams
             }
             // Only the diesel programs that use the Ixdalin smoke routine need the third
             // acceleration values; if any is missing the measurement is not recorded.
-            if (mErt.EmiPrg == EmisszioMeroprogram.diesel3 || mErt.EmiPrg == EmisszioMeroprogram.diesel2)
+            if (mErt.EmiPrg == EmissionProgram.Diesel || mErt.EmiPrg == EmissionProgram.DieselWithOBD)
             {
                 string sErr = "";
                 if (!ixdalinDataOK(IxdalinDoc, "IXDALIN/DIESEL/@LL3")) sErr += (sErr != "" ? "\r\n" : "") + " - harmadik gyorsítás alapjárati fordulatszáma";
@@ -497,25 +498,25 @@ namespace VelteRa3.Exams
             MunkalapErtelmezo mErt = new MunkalapErtelmezo(munkalap, true);
             switch (mErt.EmiPrg)
             {
-                case EmisszioMeroprogram.kotelezo:
+                case EmissionProgram.None:
                     MERESIPROGRAM = "B1";
                     break;
-                case EmisszioMeroprogram.otto1:
+                case EmissionProgram.PetrolNoCatalyst:
                     MERESIPROGRAM = "B1";
                     break;
-                case EmisszioMeroprogram.otto2:
+                case EmissionProgram.PetrolUnregulatedCatalyst:
                     MERESIPROGRAM = "B2";
                     break;
-                case EmisszioMeroprogram.otto3:
+                case EmissionProgram.PetrolRegulatedCatalyst:
                     MERESIPROGRAM = "B3";
                     break;
-                case EmisszioMeroprogram.diesel1:
+                case EmissionProgram.PetrolWithOBD:
                     MERESIPROGRAM = "B4";
                     break;
-                case EmisszioMeroprogram.diesel3:
+                case EmissionProgram.Diesel:
                     MERESIPROGRAM = "D1";
                     break;
-                case EmisszioMeroprogram.diesel2:
+                case EmissionProgram.DieselWithOBD:
                     MERESIPROGRAM = "D2";
                     break;
                 default:
@@ -554,19 +555,19 @@ namespace VelteRa3.Exams
                 meres.AddNodeWithPath("SZEMREVETELEZES/@HUTOVIZSZIVARGAS", GetSzemrevetel(cbHutovizszivargas));
                 meres.AddNodeWithPath("SZEMREVETELEZES/@LEGKONDICIONALO", GetSzemrevetel(cbLegkondicionalo));
 
-                if (mErt.EmiPrg != EmisszioMeroprogram.diesel1)
+                if (mErt.EmiPrg != EmissionProgram.PetrolWithOBD)
                 {
                     meres.AddNodeWithPath("SZEMREVETELEZES/@KIPUFOGOGAZ_VISSZAVEZETES", GetSzemrevetel(cbKipufogogazVisszavezetes));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@LEGSZURO", GetSzemrevetel(cbLegszuro));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@SZEKUNDER_LEVEGO", GetSzemrevetel(cbSzekunderLevego));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@EGYEB_ERZEKELOK", GetSzemrevetel(cbEgyebErzekelok));
 
-                    if (mErt.EmiPrg != EmisszioMeroprogram.otto1)
+                    if (mErt.EmiPrg != EmissionProgram.PetrolNoCatalyst)
                     {
                         meres.AddNodeWithPath("SZEMREVETELEZES/@KATALIZATOR_SERTETLEN", GetSzemrevetel(cbKatalizator));
                         meres.AddNodeWithPath("SZEMREVETELEZES/@TANK_SZUKITO", GetSzemrevetel(cbTankSzukito));
 
-                        if (mErt.EmiPrg != EmisszioMeroprogram.otto2)
+                        if (mErt.EmiPrg != EmissionProgram.PetrolUnregulatedCatalyst)
                         {
                             meres.AddNodeWithPath("SZEMREVETELEZES/@KARTERGAZ_VISSZAVEZETES", GetSzemrevetel(cbKartergazVisszavezetes));
                             meres.AddNodeWithPath("SZEMREVETELEZES/@LAMBDA_SZONDAK", GetSzemrevetel(cbLambdaSzonda));
@@ -581,9 +582,9 @@ namespace VelteRa3.Exams
                 }
                 else
                 {
-                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.erzekelo);
+                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.NemVizsgalhato);
 
-                    if (mErt.masodlagosUzemanyag != UzemAnyag.egyik)
+                    if (mErt.masodlagosUzemanyag != FuelType.None)
                     {
                         meres.AddNodeWithPath("SZEMREVETELEZES/@KIPUFOGORENDSZER_TOMITETTSEG", "2");
                         meres.AddNodeWithPath("SZEMREVETELEZES/@OLAJSZIVARGAS", "2");
@@ -603,12 +604,12 @@ namespace VelteRa3.Exams
                 meres.AddNodeWithPath("SZEMREVETELEZES/@HUTOVIZSZIVARGAS", GetSzemrevetel(cbHutovizszivargas));
                 meres.AddNodeWithPath("SZEMREVETELEZES/@LEGKONDICIONALO", GetSzemrevetel(cbLegkondicionalo));
                 meres.AddNodeWithPath("SZEMREVETELEZES/@MIL", GetSzemrevetel(cbMIL));
-                if (mErt.EmiPrg != EmisszioMeroprogram.diesel3)
+                if (mErt.EmiPrg != EmissionProgram.Diesel)
                 {
                     meres.AddNodeWithPath("SZEMREVETELEZES/@KARTERGAZ_VISSZAVEZETES", GetSzemrevetel(cbKartergazVisszavezetes));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@EGYEB_ERZEKELOK", GetSzemrevetel(cbEgyebErzekelok));
                     meres.AddNodeWithPath("SZEMREVETELEZES/@LAMBDA_SZONDAK", GetSzemrevetel(cbLambdaSzonda));
-                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.erzekelo);
+                    meres.AddNodeWithPath("OBD/READINESS/@MINOSITES", Minosites.NemVizsgalhato);
                 }
                 string sTartIdo = munkalap.GetAttributeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/TARTASI_IDO/@MIN");
                 if (sTartIdo == "") sTartIdo = "2";
@@ -691,7 +692,7 @@ namespace VelteRa3.Exams
                 
                 check.CheckData(VehicleData.JarmuciklusIdeje, ref sHibas);
 
-                if (mErt.EmiPrg != EmisszioMeroprogram.diesel3 && mErt.EmiPrg != EmisszioMeroprogram.diesel2)
+                if (mErt.EmiPrg != EmissionProgram.Diesel && mErt.EmiPrg != EmissionProgram.DieselWithOBD)
                 {
                     if (!mErt.OBD || redKom)
                     {

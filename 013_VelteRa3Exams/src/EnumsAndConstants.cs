@@ -101,12 +101,30 @@ namespace VelteRa3.Exams
         Sb2
     }
 
-    public enum Leptetesimod
+    public enum LeptetesiMod
     {
         Semmi,
         Ujrainditas,
         KovetkezoInditas,
         KovetkezoreLepes
+    }
+
+    /// <summary>
+    /// State of a measuring phase: not yet started, running, finished or interrupted.
+    /// </summary>
+    public enum MeresiFazisStatusz
+    {
+        Semmi,
+        Fut,
+        Lefutott,
+        Megszakadt
+    }
+
+    public enum KameraTipus
+    {
+        Semmi,
+        Webkamera,
+        IPkamera
     }
 
     public enum MeresiMod
@@ -202,7 +220,28 @@ namespace VelteRa3.Exams
         TgyMax,
         TxMin,
         Modusz,
-        Szonda
+        Szonda,
+        LszeRogzito,
+        Ae,
+        AeRogzito,
+        // Keys the exams ask for that CheckData has no case for: they return "" and report nothing.
+        MOTOR_ALVAZSZAM, MOTOR_UZEMANYAG, ONBD_CSAR, ONBD_BENZINMOTORFORDULAT, ONBD_TELIESTER, ONBD_ZARASSZOG,
+        ONBD_MOTORHOMERSEKLET, ONBD_ONBD, ONBD_DUGATTYU1_URITETT, ONBD_DUGATTYU1_HULLAM, ONBD_LAMBDAJELZON1,
+        ONBD_DUGATTYU2_URITETT, ONBD_DUGATTYU2_HULLAM, ONBD_NYOMAS, ONBD_OLAJHOMERSEKLET, ONBD_MUSZAKICSAR,
+        TULAJDONOSIranyitoszam, JarmuTipusKod, JarmuciklusIdeje, RangletartasiIdo, RelaxacioIdo,
+        SzabalyozoResetIdo, TuloldottARendszertulDiagnosztika, CommunicationUnitReady, FoLambdaHibaKijelzo,
+        FoLambdaHibaTarolt, FoLambdaHibaAktualis, KVmeresiSzelesseg, KVminimalFordulatszam,
+        SzabalyozoResetIdoIxdalin, FoLambdaHibaAktualisIxdalin, KVOkodIxdalin, KVmeresiSzelessegIxdalin,
+        KVminimalFordulatszamIxdalin, ENGINE_DATA_6, BRAKE_2, DRIVER_TYPE, BIKE_CATEGORY, ELECTRONICS_DATA_0,
+        ELECTRONICS_DATA_1, ELECTRONICS_DATA_2, ELECTRONICS_DATA_5, ELECTRONICS_DATA_7, ELECTRONICS_DATA_8,
+        ELECTRONICS_DATA_9, ELECTRONICS_DATA_10, ELECTRONICS_DATA_11, DYEL_AIR_FILTER_ORIG, DYEL_PART_FILTER,
+        DYEL_TYPE_ORIG, DYEL_PETROL_WASH, DYEL_PUMP_CONTROLL, Felfuggesztes, FekTipus, TipusOssz, Fekpad,
+        ElektronikusAllomanyFek, ElektronikusAllomanyKi, Pedalero, Excentercsapagyas, Merev, Tarcsas,
+        Dobosfek, Ketagyas, BRAKE_0, BRAKE_1, BRAKE_3, BRAKE_5, BRAKE_6, BRAKE_8, BRAKE_9, BRAKE_4, BRAKE_0X1,
+        BRAKE_0X2, BRAKE_0X3, BRAKE_0X4, BRAKE_0X5, Kerekkivitel, Tengelytipus, OwnerName, OwnerAddress,
+        OwnerType, Comment, Tulajdonosneve, Tulajdonoscime, Tulajdonosszigszam, Kategoria, Tipuskod,
+        Tipusazonosito, Forgalmiszam, FuvarozasiAdatok, ElsoTengelyFajta, MasodikTengelyFajta,
+        HarmadikTengelyFajta, NegyedikTengelyFajta, OtodikTengelyFajta
     };
 
     public enum FekRendszer

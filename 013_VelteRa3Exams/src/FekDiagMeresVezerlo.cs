@@ -32,7 +32,7 @@ namespace VelteRa3.Exams
                 foreach (Fek fek in tengely.fekek.Values)
                 {
                     AddMeresiFazis(new Surlodas(fekDrv, rfDrv, jarmu, fek));
-                    if (tengely.jelzes == 'A' && fek.fekrendszer == BrakeSystem.Üzemi && jarmu.fekMeresKameraval)
+                    if (tengely.jelzes == 'A' && fek.fekrendszer == BrakeSystem.Service && jarmu.fekMeresKameraval)
                     {
                         // The preview controls come from the friction phase just added, so this
                         // must follow its AddMeresiFazis call.
@@ -87,7 +87,7 @@ namespace VelteRa3.Exams
                 // parent elements on the way.
                 XmlElement eMeres = XmlUtil.AddElement(munkalap.DocumentElement, "VIZSGALATOK/VIZSGALAT[last()]/MERESEK/DIAGNOSZTIKA/FEK/MERES");
                 // Any format other than date-and-time falls back to a date-only stamp.
-                if (biziIdoFormatum == IdoFormatum.DatumEsIdo)
+                if (biziIdoFormatum == PhotoDateFormat.DateAndTime)
                 {
                     XmlUtil.AddAttribute(eMeres, "KELT", DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss"));
                 }
@@ -118,7 +118,7 @@ namespace VelteRa3.Exams
                                 XmlElement ePedal = XmlUtil.AddElement(eTengely, "FEKRENDSZER");
                                 // Any brake system other than parking is labelled as service.
                                 string szoveg = "Üzemi";
-                                if (fek.fekrendszer == BrakeSystem.Rögzítő)
+                                if (fek.fekrendszer == BrakeSystem.Parking)
                                     szoveg = "Rögzítő";
                                 XmlUtil.AddAttribute(ePedal, "NEV", szoveg);
 
@@ -130,7 +130,7 @@ namespace VelteRa3.Exams
                                     switch (oldal.oldal)
                                     {
                                         case Side.Left: oldalSzoveg = "Bal"; break;
-                                        case Side.Middle: oldalSzoveg = "Közép"; break;
+                                        case Side.Bike: oldalSzoveg = "Közép"; break;
                                         case Side.Right: oldalSzoveg = "Jobb"; break;
                                     }
 
@@ -184,7 +184,7 @@ namespace VelteRa3.Exams
                                     switch (fekOldal.oldal)
                                     {
                                         case Side.Left: nev = "Bal"; break;
-                                        case Side.Middle: nev = "Közép"; break;
+                                        case Side.Bike: nev = "Közép"; break;
                                         case Side.Right: nev = "Jobb"; break;
                                     }
 
@@ -289,11 +289,11 @@ namespace VelteRa3.Exams
 
                     // Unlike the measurement stamp, a photo gets no KELT when the format is
                     // neither value.
-                    if (fotoIdoFormatum == IdoFormatum.DatumEsIdo)
+                    if (fotoIdoFormatum == PhotoDateFormat.DateAndTime)
                     {
                         XmlUtil.AddAttribute(eFoto, "KELT", DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss"));
                     }
-                    else if (fotoIdoFormatum == IdoFormatum.CsakDatum)
+                    else if (fotoIdoFormatum == PhotoDateFormat.DateOnly)
                     {
                         XmlUtil.AddAttribute(eFoto, "KELT", DateTime.Now.ToString(@"yyyy-MM-dd"));
                     }

@@ -7,19 +7,20 @@ using System.Xml;
 using EldaTo.Hardware.Drivers;
 using EldaTo.Log;
 using EldaTo.Toolbox;
+using VelteRa.Common;
 
 namespace VelteRa3.Exams
 {
     public class FekLengMeresVezerlo : MeresVezerlo
     {
         protected IBrakeTesterDriver fekDrv = new PveBrakeTesterDriver();
-        protected IdoFormatum fotoIdoFormatum;
+        protected PhotoDateFormat fotoIdoFormatum;
         private bool ButtonBackReleased;
         private bool ButtonNextReleased;
         private bool ButtonStartStopReleased;
 
         private double lastAxleLoadKg;
-        protected IdoFormatum biziIdoFormatum = IdoFormatum.CsakDatum;
+        protected PhotoDateFormat biziIdoFormatum = PhotoDateFormat.DateOnly;
         protected ISuspensionTesterDriver lengDrv = new PveSuspensionTesterDriver();
         private UcBrakeBraking ucBraking;
         protected double csuszasPercent;
@@ -43,26 +44,26 @@ namespace VelteRa3.Exams
             switch (orapercBekapcsol)
             {
                 case "Semmi":
-                    biziIdoFormatum = IdoFormatum.Semmi;
+                    biziIdoFormatum = PhotoDateFormat.None;
                     break;
                 case "Csak dátum":
-                    biziIdoFormatum = IdoFormatum.CsakDatum;
+                    biziIdoFormatum = PhotoDateFormat.DateOnly;
                     break;
                 case "Dátum és idő":
-                    biziIdoFormatum = IdoFormatum.DatumEsIdo;
+                    biziIdoFormatum = PhotoDateFormat.DateAndTime;
                     break;
             }
 
             switch (datumAFotora)
             {
                 case "Semmi":
-                    fotoIdoFormatum = IdoFormatum.Semmi;
+                    fotoIdoFormatum = PhotoDateFormat.None;
                     break;
                 case "Csak dátum":
-                    fotoIdoFormatum = IdoFormatum.CsakDatum;
+                    fotoIdoFormatum = PhotoDateFormat.DateOnly;
                     break;
                 case "Dátum és idő":
-                    fotoIdoFormatum = IdoFormatum.DatumEsIdo;
+                    fotoIdoFormatum = PhotoDateFormat.DateAndTime;
                     break;
             }
 

@@ -1,5 +1,4 @@
 using EldaTo.Hardware.Drivers;
-using EldaTo.Log.Data;
 using EldaTo.Xml;
 using System;
 using System.Collections.Generic;
@@ -21,7 +20,7 @@ namespace VelteRa3.Exams
         protected BrakeData data;
         protected Tengely tengely;
         protected Fek fek;
-        protected Side osszkerekOldal = Side.NoSide;
+        protected Side osszkerekOldal = Side.None;
         protected List<BrakeData> dataList = new List<BrakeData>();
         protected bool tachoTeszt = false;
         int dataStartTick;
@@ -162,8 +161,8 @@ namespace VelteRa3.Exams
         {
             get
             {
-                if (fek.oldalak.Count == 1) return new List<FekOldal>() { fek.oldalak[Side.Single] };
-                if (osszkerekOldal != Side.NoSide) return new List<FekOldal>() { fek.oldalak[osszkerekOldal] };
+                if (fek.oldalak.Count == 1) return new List<FekOldal>() { fek.oldalak[Side.Bike] };
+                if (osszkerekOldal != Side.None) return new List<FekOldal>() { fek.oldalak[osszkerekOldal] };
                 return new List<FekOldal>() { fek.oldalak[Side.Left], fek.oldalak[Side.Right] };
             }
         }

@@ -46,14 +46,14 @@ namespace VelteRa3.Exams
 
             // A motorcycle pad has a single measured side, so only one turn-signal display stays
             // visible.
-            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.Motor)
+            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester)
             {
                 thisPanel.tbCaption.Text = "MOTORPAD INDÍTÁS";
                 thisPanel.tdForgasjelBal.Caption = "Forgásjel";
                 thisPanel.gPlaceholder.Visibility = System.Windows.Visibility.Collapsed;
                 thisPanel.tdForgasjelJobb.Visibility = System.Windows.Visibility.Collapsed;
             }
-            else if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.SzemelyAuto)
+            else if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.CarBrakeTester)
             {
                 thisPanel.tbCaption.Text = "SZEMÉLYPAD INDÍTÁS";
             }
@@ -90,53 +90,53 @@ namespace VelteRa3.Exams
             // Tacho test overrides the axle's pad type and always uses pedal power in TACHO mode.
             if (tachoTeszt)
             {
-                (drv as PveBrakeTesterDriver).MechType = PveBrakeTesterDriver.MechTypes.ErouMero;
-                (drv as PveBrakeTesterDriver).OperatingPower = PveBrakeTesterDriver.OperatingPowers.PED;
+                (drv as PveBrakeTesterDriver).MechType = PveBrakeTesterDriver.MechTypes.TruckBrakeTester;
+                (drv as PveBrakeTesterDriver).OperatingPower = PveBrakeTesterDriver.OperatingPowers.PedalPower;
                 inditasTickje = App.TickCount + 5000;
-                (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.TACHO;
+                (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.Tacho;
             }
             else
             {
                 (drv as PveBrakeTesterDriver).MechType = tengely.hasznalandoFekpadTipus;
                 // For a motorcycle pad, operating power and drive mode are left as they were.
-                if (tengely.hasznalandoFekpadTipus != PveBrakeTesterDriver.MechTypes.Motor)
+                if (tengely.hasznalandoFekpadTipus != PveBrakeTesterDriver.MechTypes.BikeBrakeTester)
                 {
-                    if (fek.mukodteroEro == OperatingPower.AIR)
+                    if (fek.mukodteroEro == OperatingPower.AirPressure)
                     {
-                        (drv as PveBrakeTesterDriver).OperatingPower = PveBrakeTesterDriver.OperatingPowers.AIR;
+                        (drv as PveBrakeTesterDriver).OperatingPower = PveBrakeTesterDriver.OperatingPowers.AirPressure;
                     }
                     else
                     {
-                        (drv as PveBrakeTesterDriver).OperatingPower = PveBrakeTesterDriver.OperatingPowers.PED;
+                        (drv as PveBrakeTesterDriver).OperatingPower = PveBrakeTesterDriver.OperatingPowers.PedalPower;
                     }
-                    if (tengely.hasznalandoFekpadTipus != PveBrakeTesterDriver.MechTypes.SzemelyAuto)
+                    if (tengely.hasznalandoFekpadTipus != PveBrakeTesterDriver.MechTypes.CarBrakeTester)
                     {
                         inditasTickje = App.TickCount + 5000;
                     }
-                    if (osszkerekOldal == Side.NONE)
+                    if (osszkerekOldal == Side.None)
                     {
                         // A locking differential drives the axle as a whole (AXLIS); otherwise the
                         // sides run in NORM mode.
                         if (jarmu.sperrDifi)
                         {
-                            (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.AXLIS;
+                            (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.Sperr;
                         }
                         else
                         {
-                            (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.NORM;
+                            (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.Normal;
                         }
                     }
                     else
                     {
-                        (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.SINGLE;
+                        (drv as PveBrakeTesterDriver).DriveMode = PveBrakeTesterDriver.DriveModes.AllWheel;
                         // Any side other than L or R leaves AllWheelDirection unchanged.
                         switch (osszkerekOldal)
                         {
-                            case Side.L:
-                                (drv as PveBrakeTesterDriver).AllWheelDirection = PveBrakeTesterDriver.AllWheelDirections.LEFT;
+                            case Side.Left:
+                                (drv as PveBrakeTesterDriver).AllWheelDirection = PveBrakeTesterDriver.AllWheelDirections.LeftForwardRightBackward;
                                 break;
-                            case Side.R:
-                                (drv as PveBrakeTesterDriver).AllWheelDirection = PveBrakeTesterDriver.AllWheelDirections.RIGHT;
+                            case Side.Right:
+                                (drv as PveBrakeTesterDriver).AllWheelDirection = PveBrakeTesterDriver.AllWheelDirections.RightForwardLeftBackward;
                                 break;
                         }
                     }
@@ -299,16 +299,16 @@ namespace VelteRa3.Exams
             }
 
 
-            if ((drv as PveBrakeTesterDriver).MechType == PveBrakeTesterDriver.MechTypes.Motor)
+            if ((drv as PveBrakeTesterDriver).MechType == PveBrakeTesterDriver.MechTypes.BikeBrakeTester)
             {
                 // The raw turn signal is inverted for display, so higher shown values mean more
                 // rotation.
-                thisPanel.tdForgasjelBal.Value = (4095 - data.Side[Side.M].TurnSignal).ToString();
+                thisPanel.tdForgasjelBal.Value = (4095 - data.Side[Side.Bike].TurnSignal).ToString();
             }
             else
             {
-                thisPanel.tdForgasjelBal.Value = (4095 - data.Side[Side.L].TurnSignal).ToString();
-                thisPanel.tdForgasjelJobb.Value = (4095 - data.Side[Side.R].TurnSignal).ToString();
+                thisPanel.tdForgasjelBal.Value = (4095 - data.Side[Side.Left].TurnSignal).ToString();
+                thisPanel.tdForgasjelJobb.Value = (4095 - data.Side[Side.Right].TurnSignal).ToString();
             }
         }
     }

@@ -237,7 +237,7 @@ namespace VelteRa3.Exams
 		/// </summary>
 		private Category GetKategoria(string kategoriaKod)
 		{
-			Category result = Category.Unknown;
+			Category result = Category.None;
 			switch (kategoriaKod)
 			{
 			case "00205":
@@ -458,7 +458,7 @@ namespace VelteRa3.Exams
 				result = Category.O3_2;
 				break;
 			default:
-				result = Category.Unknown;
+				result = Category.None;
 				break;
 			}
 			return result;
@@ -473,7 +473,7 @@ namespace VelteRa3.Exams
 			string result = "";
 			switch (kategoria)
 			{
-			case Category.Unknown:
+			case Category.None:
 				result = "";
 				break;
 			case Category.M1:
@@ -717,7 +717,7 @@ namespace VelteRa3.Exams
 			int result = 0;
 			switch (kategoria)
 			{
-			case Category.Unknown:
+			case Category.None:
 				result = 0;
 				break;
 			case Category.M1:
@@ -862,7 +862,7 @@ namespace VelteRa3.Exams
 			List<Side> list = new List<Side>();
 			switch (kategoria)
 			{
-			case Category.Unknown:
+			case Category.None:
 			default:
 				break;
 			case Category.M1:
@@ -941,13 +941,13 @@ namespace VelteRa3.Exams
 			case Category.L3:
 			case Category.L5:
 			case Category.L7:
-				list.Add(Side.Rear);
+				list.Add(Side.Bike);
 				break;
 			case Category.L4:
 			case Category.L6:
 				if (tengelyJelzes == 'A')
 				{
-					list.Add(Side.Rear);
+					list.Add(Side.Bike);
 					break;
 				}
 				list.Add(Side.Left);
@@ -1071,7 +1071,7 @@ namespace VelteRa3.Exams
 			case Category.L9:
 				text = "12";
 				break;
-			case Category.Unknown:
+			case Category.None:
 				break;
 			default:
 				// Categories not listed here get every axle in its own group, numbered 1 to 9 by
@@ -1188,15 +1188,15 @@ namespace VelteRa3.Exams
 					string text = "";
 					switch (tengely.hasznalandoFekpadTipus)
 					{
-					case PveBrakeTesterDriver.MechTypes.Passenger:
+					case PveBrakeTesterDriver.MechTypes.CarBrakeTester:
 						text = "SZEMELY";
 						tengely.T0 = 2.25;
 						break;
-					case PveBrakeTesterDriver.MechTypes.Truck:
+					case PveBrakeTesterDriver.MechTypes.TruckBrakeTester:
 						text = "TEHER";
 						tengely.T0 = 3.4;
 						break;
-					case PveBrakeTesterDriver.MechTypes.Motor:
+					case PveBrakeTesterDriver.MechTypes.BikeBrakeTester:
 						text = "MOTOR";
 						tengely.T0 = 2.25;
 						break;
@@ -1251,22 +1251,22 @@ namespace VelteRa3.Exams
 						if (uzemiFekKod == "01905")
 						{
 							hidropneumatikus = true;
-							fek.mukodteroEro = OperatingPower.Hydraulic;
+							fek.mukodteroEro = OperatingPower.PedalPower;
 						}
 						else
 						{
-							fek.mukodteroEro = OperatingPower.Manual;
+							fek.mukodteroEro = OperatingPower.AirPressure;
 						}
 						if (fek2 != null)
 						{
 							fek2.fektipus = BrakeLine.None;
 							if (rogzitoFekKod == "02703" && !rugosonNincsMerocsonk)
 							{
-								fek2.mukodteroEro = OperatingPower.Manual;
+								fek2.mukodteroEro = OperatingPower.AirPressure;
 							}
 							else
 							{
-								fek2.mukodteroEro = OperatingPower.Mechanical;
+								fek2.mukodteroEro = OperatingPower.MusclePower;
 							}
 						}
 					}
@@ -1277,23 +1277,23 @@ namespace VelteRa3.Exams
 						// is always mechanical with an unknown line type.
 						if (fekSzervoKod == "02101")
 						{
-							fek.fektipus = BrakeLine.Pneumatic;
+							fek.fektipus = BrakeLine.Air;
 						}
 						else
 						{
 							fek.fektipus = BrakeLine.Hydraulic;
 						}
-						fek.mukodteroEro = OperatingPower.Hydraulic;
+						fek.mukodteroEro = OperatingPower.PedalPower;
 						if (fek2 != null)
 						{
-							fek2.fektipus = BrakeLine.Unknown;
-							fek2.mukodteroEro = OperatingPower.Mechanical;
+							fek2.fektipus = BrakeLine.None;
+							fek2.mukodteroEro = OperatingPower.MusclePower;
 						}
 					}
 					// A manual brake has no maximum line pressure, so Pmax stays 0 while the
 					// computed value goes to Pemax. For every other operating force both fields
 					// hold the same computed value.
-					if (fek.mukodteroEro == OperatingPower.Manual)
+					if (fek.mukodteroEro == OperatingPower.AirPressure)
 					{
 						fek.Pemax = MeresUtil.SzamitPemax(this, fek.mukodteroEro, fek.fektipus);
 						fek.Pmax = 0.0;
@@ -1305,7 +1305,7 @@ namespace VelteRa3.Exams
 					if (fek2 != null)
 					{
 						fek2.Pemax = MeresUtil.SzamitPemax(this, fek2.mukodteroEro, fek2.fektipus);
-						if (fek2.mukodteroEro == OperatingPower.Manual)
+						if (fek2.mukodteroEro == OperatingPower.AirPressure)
 						{
 							fek2.Pmax = 0.0;
 						}

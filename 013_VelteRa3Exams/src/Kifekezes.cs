@@ -52,7 +52,7 @@ namespace VelteRa3.Exams
             u.tdPhase.Value = "KIF";
 
             // Mutatók
-            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.mechanicSidePlate)
+            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
             {
                 // The side-plate tester gets a 15000 N scale, other testers get 2500 N. Overload
                 // later doubles these.
@@ -73,7 +73,7 @@ namespace VelteRa3.Exams
                 u.rgGauge.LowerDisplayVisible = false;
                 // On a single side, caliper testers and the left side use pin 1 and the left
                 // label. Otherwise pin 2 is hidden and pin 1 is shown.
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.mechanicCaliper || osszkerekOldal == Side.left)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
                     u.rgGauge.OuterPin2Visible = false;
                     u.tdBrakeRight.Visibility = System.Windows.Visibility.Hidden;
@@ -104,7 +104,7 @@ namespace VelteRa3.Exams
                 u.rgGauge.SetUpperDisplayCaption("Fékerő átlag [N]");
 
                 u.rgGauge.MiddlePinVisible = false;
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.mechanicSidePlate)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                 {
                     u.rgGauge.SetInnerScale(15000);
                 }
@@ -115,7 +115,7 @@ namespace VelteRa3.Exams
             }
             else
             {
-                if (fek.mukodteroEro == OperatingPower.foot)
+                if (fek.mukodteroEro == OperatingPower.PedalPower)
                 {
                     u.rgGauge.SetInnerScale(250);
                     u.rgGauge.SetScaleCaptionInner("Pedálerő [N]");
@@ -140,7 +140,7 @@ namespace VelteRa3.Exams
             koztesFazis = null;
 
             // Szükséges-e fékpad indítás
-            if ((mertOldal.Count == 2 && (!fek.oldalak[Side.left].surlodasMegmerve || !fek.oldalak[Side.right].surlodasMegmerve)) ||
+            if ((mertOldal.Count == 2 && (!fek.oldalak[Side.Left].surlodasMegmerve || !fek.oldalak[Side.Right].surlodasMegmerve)) ||
                 (mertOldal.Count == 1 && !mertOldal[0].surlodasMegmerve))
             {
                 Uzenet.Invoke("SURLÓDÁSMÉRÉS SZÜKSÉGES");
@@ -185,7 +185,7 @@ namespace VelteRa3.Exams
             // the measurement runs without an operating force.
             if (!fek.fekMeresMukodtetoEroNelkul)
             {
-                if (fek.mukodteroEro == OperatingPower.airPressure)
+                if (fek.mukodteroEro == OperatingPower.AirPressure)
                 {
                     rfDrv.EnableAirPressure();
                 }
@@ -257,7 +257,7 @@ namespace VelteRa3.Exams
                     decimals = 0;
                     // Air pressure is kept to 2 decimals, pedal force to whole numbers. This
                     // matches the "F02" display format used for air pressure.
-                    if (fek.mukodteroEro == OperatingPower.airPressure)
+                    if (fek.mukodteroEro == OperatingPower.AirPressure)
                         decimals = 2;
                     f.P0 = System.Math.Round(f.P0, decimals);
                     f.P50 = System.Math.Round(f.P50, decimals);
@@ -301,7 +301,7 @@ namespace VelteRa3.Exams
 
                         // Az adott munkapont fékerejének becslése                    
                         decimals = 0;
-                        if (fek.mukodteroEro == OperatingPower.airPressure)
+                        if (fek.mukodteroEro == OperatingPower.AirPressure)
                             decimals = 2;
                         f.munkapontok[i].PN = System.Math.Round(pNsum * jarmu.felsoMunkapontHelye / fek.munkapontokSzama * (i + 1), decimals);
                     }
@@ -409,7 +409,7 @@ namespace VelteRa3.Exams
                 else
                 {
                     // With two sides, the inner pin shows the integer average of left and right.
-                    fekero = (data.Side[Side.left].BrakePower + data.Side[Side.right].BrakePower) / 2;
+                    fekero = (data.Side[Side.Left].BrakePower + data.Side[Side.Right].BrakePower) / 2;
                 }
 
 
@@ -420,7 +420,7 @@ namespace VelteRa3.Exams
                 // otherwise 2500 to 5000.
                 if (u.rgGauge.InnerPinOverload)
                 {
-                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.mechanicSidePlate)
+                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     {
                         u.rgGauge.SetInnerScale(30000);
                         u.rgGauge.SetOuterScale(30000);
@@ -436,7 +436,7 @@ namespace VelteRa3.Exams
             {
                 u.rgGauge.SetInnerPinValue(data.OperatingPower);
                 double aru = data.OperatingPower;
-                if (fek.mukodteroEro != OperatingPower.airPressure)
+                if (fek.mukodteroEro != OperatingPower.AirPressure)
                 {
                     u.rgGauge.SetUpperDisplayText(aru.ToString());
                 }
@@ -447,7 +447,7 @@ namespace VelteRa3.Exams
                 // On overload, the inner scale is doubled: 10 to 20 bar, or 250 to 500 N.
                 if (u.rgGauge.InnerPinOverload)
                 {
-                    if (fek.mukodteroEro == OperatingPower.airPressure)
+                    if (fek.mukodteroEro == OperatingPower.AirPressure)
                     {
                         u.rgGauge.SetInnerScale(20);
                     }
@@ -463,7 +463,7 @@ namespace VelteRa3.Exams
                 u.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
 
                 // The single-side value goes to the label left visible by ResetPanel.
-                if (osszkerekOldal == Side.right)
+                if (osszkerekOldal == Side.Right)
                 {
                     u.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
@@ -474,11 +474,11 @@ namespace VelteRa3.Exams
             }
             else
             {
-                u.rgGauge.SetOuterPin1Value(data.Side[Side.left].BrakePower);
-                u.rgGauge.SetOuterPin2Value(data.Side[Side.right].BrakePower);
+                u.rgGauge.SetOuterPin1Value(data.Side[Side.Left].BrakePower);
+                u.rgGauge.SetOuterPin2Value(data.Side[Side.Right].BrakePower);
                 if (u.rgGauge.OuterPin1Overload || u.rgGauge.OuterPin1Overload)
                 {
-                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.mechanicSidePlate)
+                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     {
                         u.rgGauge.SetOuterScale(30000);
                     }
@@ -489,41 +489,41 @@ namespace VelteRa3.Exams
                 }
 
                 // Mutatók feliratai
-                u.tdBrakeLeft.Value = data.Side[Side.left].BrakePower.ToString();
-                u.tdBrakeRight.Value = data.Side[Side.right].BrakePower.ToString();
+                u.tdBrakeLeft.Value = data.Side[Side.Left].BrakePower.ToString();
+                u.tdBrakeRight.Value = data.Side[Side.Right].BrakePower.ToString();
                 // The deviation is computed relative to the larger side. For example, 1000 and 800
                 // give (1000 − 800) / 1000 × 100 = 20%. The zero checks keep the division off a
                 // zero denominator. Two zero sides show 0.
-                if (data.Side[Side.left].BrakePower > data.Side[Side.right].BrakePower)
+                if (data.Side[Side.Left].BrakePower > data.Side[Side.Right].BrakePower)
                 {
-                    if (data.Side[Side.left].BrakePower == 0)
+                    if (data.Side[Side.Left].BrakePower == 0)
                     {
-                        if (data.Side[Side.right].BrakePower == 0)
+                        if (data.Side[Side.Right].BrakePower == 0)
                             u.rgGauge.SetLowerDisplayText("0");
                         else
                             u.rgGauge.SetLowerDisplayText("100");
                     }
                     else
-                        u.rgGauge.SetLowerDisplayText(System.Convert.ToInt32((double)(data.Side[Side.left].BrakePower - data.Side[Side.right].BrakePower) / (double)data.Side[Side.left].BrakePower * 100).ToString());
+                        u.rgGauge.SetLowerDisplayText(System.Convert.ToInt32((double)(data.Side[Side.Left].BrakePower - data.Side[Side.Right].BrakePower) / (double)data.Side[Side.Left].BrakePower * 100).ToString());
                 }
                 else
                 {
-                    if (data.Side[Side.right].BrakePower == 0)
+                    if (data.Side[Side.Right].BrakePower == 0)
                     {
-                        if (data.Side[Side.left].BrakePower == 0)
+                        if (data.Side[Side.Left].BrakePower == 0)
                             u.rgGauge.SetLowerDisplayText("0");
                         else
                             u.rgGauge.SetLowerDisplayText("100");
                     }
                     else
-                        u.rgGauge.SetLowerDisplayText(System.Convert.ToInt32((double)(data.Side[Side.right].BrakePower - data.Side[Side.left].BrakePower) / (double)data.Side[Side.right].BrakePower * 100).ToString());
+                        u.rgGauge.SetLowerDisplayText(System.Convert.ToInt32((double)(data.Side[Side.Right].BrakePower - data.Side[Side.Left].BrakePower) / (double)data.Side[Side.Right].BrakePower * 100).ToString());
                 }
             }
             // The scales are widened only for a visible outer pin that overloads. The inner scale
             // follows only when it shows braking force.
             if (u.rgGauge.OuterPin1Visible && (u.rgGauge.OuterPin1Overload) || u.rgGauge.OuterPin2Visible && (u.rgGauge.OuterPin2Overload))
             {
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.mechanicSidePlate)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                 {
                     u.rgGauge.SetOuterScale(30000);
                     if (fek.fekMeresMukodtetoEroNelkul)

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using EldaTo.Hardware.Drivers;
+using VelteRa.Common;
 
 namespace VelteRa3.Exams
 {
@@ -45,7 +46,7 @@ namespace VelteRa3.Exams
             if (adatRogzitendo)
             {
                 XmlElement eMeres = XmlUtil.AddElement(munkalap.DocumentElement, "VIZSGALATOK/VIZSGALAT[last()]/MERESEK/DIAGNOSZTIKA/LENGESCSILLAPITO/MERES");
-                if (biziIdoFormatum == IdoFormatum.DatumEsIdo)
+                if (biziIdoFormatum == PhotoDateFormat.DateAndTime)
                 {
                     XmlUtil.AddAttribute(eMeres, "KELT", DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss"));
                 }
@@ -85,11 +86,11 @@ namespace VelteRa3.Exams
                     XmlUtil.AddAttribute(eFoto, "KEP", Convert.ToBase64String(fotoByteArray));
                     XmlUtil.AddAttribute(eFoto, "SZOVEG", "Lengéscsillapító-diagnosztika");
 
-                    if (fotoIdoFormatum == IdoFormatum.DatumEsIdo)
+                    if (fotoIdoFormatum == PhotoDateFormat.DateAndTime)
                     {
                         XmlUtil.AddAttribute(eFoto, "KELT", DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss"));
                     }
-                    else if (fotoIdoFormatum == IdoFormatum.CsakDatum)
+                    else if (fotoIdoFormatum == PhotoDateFormat.DateOnly)
                     {
                         XmlUtil.AddAttribute(eFoto, "KELT", DateTime.Now.ToString(@"yyyy-MM-dd"));
                     }

@@ -24,8 +24,8 @@ namespace VelteRa3.Exams
         public bool fekMeresMukodtetoEroNelkul {
             get {
                 if (owner.owner.fekMeresMukodtetoEroNelkul ||
-                    mukodteroEro == OperatingPower.NONE ||
-                    mukodteroEro == OperatingPower.SZERKIOLDAL) {
+                    mukodteroEro == OperatingPower.None ||
+                    mukodteroEro == OperatingPower.MusclePower) {
                     return true;
                 }
                 else {
@@ -190,7 +190,7 @@ namespace VelteRa3.Exams
             get {
                 bool rog = false;
                 foreach (var item in fekek) {
-                    if (item.Value.fekrendszer == BrakeSystem.ROGZITO) {
+                    if (item.Value.fekrendszer == BrakeSystem.Parking) {
                         rog = true;
                     }
                 }
@@ -203,21 +203,21 @@ namespace VelteRa3.Exams
         /// </summary>
         public PveBrakeTesterDriver.MechTypes hasznalandoFekpadTipus {
             get {
-                BrakeSystem fek = BrakeSystem.UZEMI;
+                BrakeSystem fek = BrakeSystem.Service;
                 if (!fekek.ContainsKey(fek)) {
-                    fek = BrakeSystem.ROGZITO;
+                    fek = BrakeSystem.Parking;
                 }
-                // A brake measured with a single Side.NONE side selects the LIN tester type,
+                // A brake measured with a single Side.Bike side selects the LIN tester type,
                 // whatever the vehicle kind.
-                if (fekek[fek].oldalak.ContainsKey(Side.NONE)) {
-                    return PveBrakeTesterDriver.MechTypes.LIN;
+                if (fekek[fek].oldalak.ContainsKey(Side.Bike)) {
+                    return PveBrakeTesterDriver.MechTypes.BikeBrakeTester;
                 }
                 else {
                     if (owner.motorkerekpar || owner.trike || owner.quad || owner.szemelyKisteherUtanfuto) {
-                        return PveBrakeTesterDriver.MechTypes.RLR;
+                        return PveBrakeTesterDriver.MechTypes.CarBrakeTester;
                     }
                     else {
-                        return PveBrakeTesterDriver.MechTypes.CIN;
+                        return PveBrakeTesterDriver.MechTypes.TruckBrakeTester;
                     }
                 }
             }

@@ -6,14 +6,14 @@ namespace VelteRa3.Exams
 {
     public static class MeresUtil
     {
-        public static string MinositesToString(Qualification minosites)
+        public static string MinositesToString(Minosites minosites)
         {
             switch (minosites)
             {
-                case Qualification.NONE: return "Semmi";
-                case Qualification.FAILED: return "Alkalmatlan";
-                case Qualification.PASSED: return "Alkalmas";
-                case Qualification.CONDITIONAL: return "Korlátozottan alkalmas";
+                case Minosites.Semmi: return "Semmi";
+                case Minosites.Alkalmatlan: return "Alkalmatlan";
+                case Minosites.Alkalmas: return "Alkalmas";
+                case Minosites.KorlatozottanAlkalmas: return "Korlátozottan alkalmas";
                 default: return "Semmi";
             }
         }
@@ -25,7 +25,7 @@ namespace VelteRa3.Exams
         public static double SzamitPemax(Jarmu jarmu, OperatingPower me, BrakeLine ft)
         {
             double Pemax = 0;
-            if (me == OperatingPower.MOTOR)
+            if (me == OperatingPower.PedalPower)
             {
                 // Any category whose text begins with "M1" gets the lower limit.
                 if (jarmu.kategoria.ToString().StartsWith("M1"))
@@ -33,7 +33,7 @@ namespace VelteRa3.Exams
                 else
                     Pemax = 700;
             }
-            if (me == OperatingPower.SZERKIOLDAL)
+            if (me == OperatingPower.MusclePower)
             {
                 if (jarmu.kategoria.ToString().StartsWith("M1"))
                     Pemax = 400;
@@ -42,9 +42,9 @@ namespace VelteRa3.Exams
             }
             // For the pedal-lever mode the limit depends only on the brake line; the category is
             // ignored.
-            if (me == OperatingPower.PEDALEROKAR)
+            if (me == OperatingPower.AirPressure)
             {
-                if (ft == BrakeLine.HYDRAULIC)
+                if (ft == BrakeLine.Hydraulic)
                     Pemax = 4.5;
                 else
                     Pemax = 6;
@@ -63,9 +63,9 @@ namespace VelteRa3.Exams
 
             if (allando)
             {
-                if (fek.mukodteroEro == OperatingPower.PEDALEROKAR)
+                if (fek.mukodteroEro == OperatingPower.AirPressure)
                 {
-                    if (fek.fekrendszer == BrakeSystem.UZEMI)
+                    if (fek.fekrendszer == BrakeSystem.Service)
                         Pt = 0.10;
                     else
                         Pt = 0.25;
@@ -89,9 +89,9 @@ namespace VelteRa3.Exams
             }
             else
             {
-                if (fek.mukodteroEro == OperatingPower.PEDALEROKAR)
+                if (fek.mukodteroEro == OperatingPower.AirPressure)
                 {
-                    if (fek.fekrendszer == BrakeSystem.UZEMI)
+                    if (fek.fekrendszer == BrakeSystem.Service)
                         Pt = 0.15;
                     else
                         Pt = 0.25;
@@ -113,7 +113,7 @@ namespace VelteRa3.Exams
             // Pedal-lever tolerances are fractions, so they are rounded to two decimals; other
             // tolerances are whole numbers, so 12.5 becomes 12 under .NET's default banker's
             // rounding.
-            if (fek.mukodteroEro == OperatingPower.PEDALEROKAR)
+            if (fek.mukodteroEro == OperatingPower.AirPressure)
                 Pt = Math.Round(Pt * 100) / 100;
             else
                 Pt = Math.Round(Pt);
@@ -126,9 +126,9 @@ namespace VelteRa3.Exams
             string rendszerInitial = "";
             switch (fekRendszer)
             {
-                case BrakeSystem.NONE: rendszerInitial = "---"; break;
-                case BrakeSystem.UZEMI: rendszerInitial = "ÜZ"; break;
-                case BrakeSystem.ROGZITO: rendszerInitial = "RÖG"; break;
+                case BrakeSystem.None: rendszerInitial = "---"; break;
+                case BrakeSystem.Service: rendszerInitial = "ÜZ"; break;
+                case BrakeSystem.Parking: rendszerInitial = "RÖG"; break;
                 default: rendszerInitial = "---"; break;
             }
             return rendszerInitial;

@@ -1,5 +1,4 @@
 using EldaTo.Hardware.Drivers;
-using EldaTo.Log.Data;
 using EldaTo.Toolbox;
 using EldaTo.Xml;
 using System;

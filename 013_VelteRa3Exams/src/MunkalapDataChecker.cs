@@ -30,187 +30,187 @@ namespace VelteRa3.Exams
             string myName = "", additional = "";
             switch (data)
             {
-                case VehicleData.PLATE:
+                case VehicleData.Rendszam:
                     xPath = "JARMU/@RENDSZAM";
                     myName = "rendszám";
                     break;
-                case VehicleData.VIN:
+                case VehicleData.Alvazszam:
                     xPath = "JARMU/@ALVAZSZAM";
                     myName = "alvázszám";
                     break;
-                case VehicleData.MANUFACTURER:
+                case VehicleData.Gyartmany:
                     xPath = "JARMU/@GYARTMANY_KOD";
                     myName = "gyártmány";
                     break;
-                case VehicleData.VEHICLETYPE:
+                case VehicleData.JarmuFajta:
                     xPath = "JARMU/@JARMUFAJTA_KOD";
                     myName = "járműfajta";
                     break;
-                case VehicleData.CATEGORY:
+                case VehicleData.JarmuKategoria:
                     xPath = "JARMU/@JARMUKATEGORIA_KOD";
                     myName = "járműkategória";
                     break;
-                case VehicleData.AXLES:
+                case VehicleData.TengelySzam:
                     xPath = "JARMU/@TENGELYSZAM";
                     myName = "tengelyszám";
                     // For numeric items, "0" is treated as missing, the same as an absent
                     // attribute.
                     additional = "0";
                     break;
-                case VehicleData.MASS:
+                case VehicleData.Ossztomeg:
                     xPath = "JARMU/@OSSZTOMEG";
                     myName = "össztömeg";
                     additional = "0";
                     break;
-                case VehicleData.SERVICEBRAKE:
+                case VehicleData.UzemiFek:
                     xPath = "JARMU/FEK/@UZEMI_FEK_KOD";
                     myName = "üzemi fék";
                     break;
-                case VehicleData.BRAKESERVO:
+                case VehicleData.FekSzervo:
                     xPath = "JARMU/FEK/@FEKSZERVO_KOD";
                     myName = "fékszervó";
                     break;
-                case VehicleData.PARKINGBRAKE:
+                case VehicleData.RogzitoFek:
                     xPath = "JARMU/FEK/@ROGZITOFEK_KOD";
                     myName = "rögzítőfék";
                     break;
-                case VehicleData.DESIGNPRESSURE:
+                case VehicleData.TervezesiNyomas:
                     xPath = "JARMU/FEK/@TERVEZESI_NYOMAS";
                     myName = "tervezési nyomás";
                     additional = "0";
                     break;
-                case VehicleData.SLOW:
+                case VehicleData.Lsze:
                     xPath = "JARMU/FEK/@LSZE";
                     myName = "előírt lefékezettségi százalék (üzemi fék)";
                     additional = "0";
                     break;
-                case VehicleData.SLOWPARK:
+                case VehicleData.LszeRogzito:
                     xPath = "JARMU/FEK/@LSZE_ROGZ";
                     myName = "előírt lefékezettségi százalék (rögzítőfék)";
                     additional = "0";
                     break;
-                case VehicleData.AE:
+                case VehicleData.Ae:
                     xPath = "JARMU/FEK/@AE";
                     myName = "előírt lassulás (üzemi fék)";
                     additional = "0";
                     break;
-                case VehicleData.AEPARK:
+                case VehicleData.AeRogzito:
                     xPath = "JARMU/FEK/@AE_ROGZ";
                     myName = "előírt lassulás (rögzítőfék)";
                     additional = "0";
                     break;
-                case VehicleData.KT_DRUM:
+                case VehicleData.Ktd:
                     xPath = "JARMU/FEK/@KT_DOBFEK";
                     myName = "korrekciós tényező (dobfék)";
                     additional = "0";
                     break;
-                case VehicleData.KT_DISC:
+                case VehicleData.Ktt:
                     xPath = "JARMU/FEK/@KT_TARCSAFEK";
                     myName = "korrekciós tényező (tárcsafék)";
                     additional = "0";
                     break;
-                case VehicleData.AXLE_A_BRAKE_ALLOCATION:
+                case VehicleData.Ffa1:
                     xPath = "JARMU/FEK/TENGELY[@JELZES='A']/@FEKERO_FELOSZTAS";
                     myName = "'A' tengely fékerő felosztás";
                     additional = "0";
                     break;
-                case VehicleData.AXLE_B_BRAKE_ALLOCATION:
+                case VehicleData.Ffa2:
                     xPath = "JARMU/FEK/TENGELY[@JELZES='B']/@FEKERO_FELOSZTAS";
                     myName = "'B' tengely fékerő felosztás";
                     additional = "0";
                     break;
-                case VehicleData.AXLE_C_BRAKE_ALLOCATION:
+                case VehicleData.Ffa3:
                     xPath = "JARMU/FEK/TENGELY[@JELZES='C']/@FEKERO_FELOSZTAS";
                     myName = "'C' tengely fékerő felosztás";
                     additional = "0";
                     break;
-                case VehicleData.AXLE_D_BRAKE_ALLOCATION:
+                case VehicleData.Ffa4:
                     xPath = "JARMU/FEK/TENGELY[@JELZES='D']/@FEKERO_FELOSZTAS";
                     myName = "'D' tengely fékerő felosztás";
                     additional = "0";
                     break;
-                case VehicleData.AXLE_E_BRAKE_ALLOCATION:
+                case VehicleData.Ffa5:
                     xPath = "JARMU/FEK/TENGELY[@JELZES='E']/@FEKERO_FELOSZTAS";
                     myName = "'E' tengely fékerő felosztás";
                     additional = "0";
                     break;
-                case VehicleData.EURORATING:
+                case VehicleData.KornyezetvedelmiOsztaly:
                     xPath = "JARMU/MOTOR/@KORNYEZETVEDELMI_OSZTALY_KOD";
                     myName = "környezetvédelmi osztály";
                     break;
-                case VehicleData.NO_COMMUNICATION:
+                case VehicleData.NincsKommunikacio:
                     xPath = "JARMU/MOTOR/@NINCS_KOMMUNIKACIO";
                     // The empty display name means a missing value here is never reported, though
                     // "" is still returned.
                     myName = "";
                     break;
-                case VehicleData.FUELTYPE:
+                case VehicleData.Uzemanyag:
                     xPath = "JARMU/MOTOR/@UZEMANYAG_KOD";
                     myName = "üzemanyag";
                     break;
-                case VehicleData.FREQUENCY_MIN:
+                case VehicleData.FordulatszamAlapMin:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/ALAPJARAT/FORDULATSZAM/@MIN";
                     myName = "alapjárati fordulatszám minimum";
                     additional = "0";
                     break;
-                case VehicleData.FREQUENCY_MAX:
+                case VehicleData.FordulatszamAlapMax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/ALAPJARAT/FORDULATSZAM/@MAX";
                     myName = "alapjárati fordulatszám maximum";
                     additional = "0";
                     break;
-                case VehicleData.FREQUENCY_27_MIN:
+                case VehicleData.FordulatszamLeszabMin:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/FORDULATSZAM/@MIN";
                     myName = "emelt üresjárati/leszabályozási fordulatszám minimum";
                     additional = "0";
                     break;
-                case VehicleData.FREQUENCY_27_MAX:
+                case VehicleData.FordulatszamLeszabMax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/FORDULATSZAM/@MAX";
                     myName = "emelt üresjárati/leszabályozási fordulatszám maximum";
                     additional = "0";
                     break;
-                case VehicleData.FIRST_REGISTRATION:
+                case VehicleData.ElsoForgalombaHelyezes:
                     xPath = "JARMU/@ELSO_NYILVANTARTASBA_VETEL";
                     myName = "első nyilvántartásba vétel dátuma";
                     break;
-                case VehicleData.CYCLE_COUNT:
+                case VehicleData.Utemszam:
                     xPath = "JARMU/MOTOR/@UTEMSZAM";
                     myName = "ütemszám";
                     break;
-                case VehicleData.AIRSELECTCO_MAX:
+                case VehicleData.COalapMax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/ALAPJARAT/CO/@MAX";
                     myName = "alapjárati CO maximum";
                     break;
-                case VehicleData.AIR27CO_MAX:
+                case VehicleData.COleszabMax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/CO/@MAX";
                     myName = "emelt üresjárati CO maximum";
                     break;
-                case VehicleData.LAMBDA_MIN:
+                case VehicleData.LambdaLeszabMin:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/LAMBDA/@MIN";
                     myName = "emelt üresjárati lambda minimum";
                     break;
-                case VehicleData.LAMBDA_MAX:
+                case VehicleData.LambdaLeszabMax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/LAMBDA/@MAX";
                     myName = "emelt üresjárati lambda maximum";
                     break;
-                case VehicleData.SMOKE_MAX:
+                case VehicleData.Kmax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/FUSTOLES/@MAX";
                     myName = "füstölés maximum";
                     break;
-                case VehicleData.SPEEDUPTIME_MAX:
+                case VehicleData.TgyMax:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/GYORSITASI_IDO/@MAX";
                     myName = "gyorsítási idő maximum";
                     additional = "0";
                     break;
-                case VehicleData.HOLDUPTIME_MIN:
+                case VehicleData.TxMin:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/LESZABALYOZAS/TARTASI_IDO/@MIN";
                     myName = "tartási idő minimum";
                     additional = "0";
                     break;
-                case VehicleData.MODE:
+                case VehicleData.Modusz:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/@MODUSZ";
                     myName = "módusz";
                     break;
-                case VehicleData.KROT:
+                case VehicleData.Szonda:
                     xPath = "ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/@SZONDA";
                     myName = "szonda";
                     break;

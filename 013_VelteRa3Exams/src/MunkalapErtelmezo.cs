@@ -5,11 +5,12 @@ using EldaTo.Visual;
 using VelteRa3.Config;
 using System.Xml;
 using EldaTo.Toolbox;
-using EldaTo.Xml;
 using EldaTo.Devices;
 
 namespace VelteRa3.Exams
 {
+    using EldaTo.Xml;
+
     /// <summary>
     /// Turns one inspection worksheet into the settings the test steps read. All parsing happens
     /// once, in the constructor, and the results are left in public fields.
@@ -144,382 +145,382 @@ namespace VelteRa3.Exams
             switch (JARMUKATEGORIA_KOD)
             {
                 case "00205":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00206":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00211":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00212":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00207":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00208":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00209":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00210":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00213":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00214":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00215":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00216":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00217":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00218":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00219":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00220":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00228":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00201":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20101":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20102":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00202":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20201":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20202":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00203":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20310":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20311":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20312":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20320":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20321":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20322":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20330":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20331":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "20332":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00204":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00249":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00250":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00251":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00252":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00253":                
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00254":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00255":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00256":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00257":
-                    fekpadFajta = BrakeBenchType.BPS1_5000SD;
+                    fekpadFajta = BrakeBenchType.Bike;
                     break;
                 case "00229":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "22901":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "22902":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00230":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23010":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23021":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23022":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00231":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23111":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23112":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23121":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23122":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23131":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "23132":
-                    fekpadFajta = BrakeBenchType.BPS1_4000SC;
+                    fekpadFajta = BrakeBenchType.Car;
                     break;
                 case "00223":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22301":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22302":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "00224":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22401":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22402":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "00225":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22501":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22502":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "00226":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22601":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22602":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22610":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22611":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22612":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22620":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22621":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22622":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22630":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22631":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "22632":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "00227":
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
                 case "02320":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00232":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02330":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00233":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02340":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00234":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02350":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00235":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02360":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00236":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02370":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00237":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02380":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00238":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02390":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00239":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02400":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00240":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02410":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00241":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02420":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00242":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "02430":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00243":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;                
                 case "00244":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24401":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24402":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00245":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24501":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24502":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00246":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24601":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24602":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00247":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24701":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24702":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24710":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24711":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24712":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24720":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24721":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24722":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24730":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24731":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "24732":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 case "00248":
-                    fekpadFajta = BrakeBenchType.BPS4_4000SC;
+                    fekpadFajta = BrakeBenchType.Truck;
                     break;
                 default:
-                    fekpadFajta = BrakeBenchType.NotDefined;
+                    fekpadFajta = BrakeBenchType.None;
                     break;
             }
 
@@ -530,11 +531,11 @@ namespace VelteRa3.Exams
             switch (UZEMANYAG_KOD)
             {
                 case "04401":
-                    uzemanyag = FuelType.Benzin;
+                    uzemanyag = FuelType.Petrol;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04402":
-                    uzemanyag = FuelType.Benzin;
+                    uzemanyag = FuelType.Petrol;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04403":
@@ -542,31 +543,31 @@ namespace VelteRa3.Exams
                     masodlagosUzemanyag = 0;
                     break;
                 case "04404":
-                    uzemanyag = FuelType.Petroleumgaz;
+                    uzemanyag = FuelType.LPG;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04405":
-                    uzemanyag = FuelType.Metangaz;
+                    uzemanyag = FuelType.CNG;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04406":
-                    uzemanyag = FuelType.Benzin;
-                    masodlagosUzemanyag = FuelType.Petroleumgaz;
+                    uzemanyag = FuelType.Petrol;
+                    masodlagosUzemanyag = FuelType.LPG;
                     break;
                 case "04407":
                     uzemanyag = FuelType.Diesel;
-                    masodlagosUzemanyag = FuelType.Metangaz;
+                    masodlagosUzemanyag = FuelType.CNG;
                     break;
                 case "04408":
-                    uzemanyag = FuelType.Etanol;
+                    uzemanyag = FuelType.Ethanol;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04409":
-                    uzemanyag = FuelType.Elektromos;
+                    uzemanyag = FuelType.Electricity;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04410":
-                    uzemanyag = FuelType.Hidrogen;
+                    uzemanyag = FuelType.Hydrogen;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04411":
@@ -574,75 +575,75 @@ namespace VelteRa3.Exams
                     masodlagosUzemanyag = 0;
                     break;
                 case "04412":
-                    uzemanyag = FuelType.Benzin;
-                    masodlagosUzemanyag = FuelType.Flexuzem;
+                    uzemanyag = FuelType.Petrol;
+                    masodlagosUzemanyag = FuelType.Ethanol;
                     break;
                 case "04413":
                     uzemanyag = FuelType.Diesel;
-                    masodlagosUzemanyag = FuelType.Flexuzem;
+                    masodlagosUzemanyag = FuelType.Ethanol;
                     break;
                 case "04414":
-                    uzemanyag = FuelType.Flexuzem;
+                    uzemanyag = FuelType.Ethanol;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04415":
-                    uzemanyag = FuelType.Benzin;
-                    masodlagosUzemanyag = FuelType.Metangaz;
+                    uzemanyag = FuelType.Petrol;
+                    masodlagosUzemanyag = FuelType.CNG;
                     break;
                 case "04416":
-                    uzemanyag = FuelType.Benzin;
-                    masodlagosUzemanyag = FuelType.CNGgaz; ;
+                    uzemanyag = FuelType.Petrol;
+                    masodlagosUzemanyag = FuelType.CNG; ;
                     break;
                 case "04417":
                     uzemanyag = FuelType.Diesel;
-                    masodlagosUzemanyag = FuelType.Petroleumgaz;
+                    masodlagosUzemanyag = FuelType.LPG;
                     break;
                 case "04418":
-                    uzemanyag = FuelType.BiodizelB100;
+                    uzemanyag = FuelType.VeggieOil;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04419":
-                    uzemanyag = FuelType.Napenergia;
+                    uzemanyag = FuelType.Electricity;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04420":
-                    uzemanyag = FuelType.Benzin;
-                    masodlagosUzemanyag = FuelType.Hidrogen;
+                    uzemanyag = FuelType.Petrol;
+                    masodlagosUzemanyag = FuelType.Hydrogen;
                     break;
                 case "04421":
                     uzemanyag = FuelType.Diesel;
-                    masodlagosUzemanyag = FuelType.Hidrogen;
+                    masodlagosUzemanyag = FuelType.Hydrogen;
                     break;
                 case "04422":
-                    uzemanyag = FuelType.Benzin;
-                    masodlagosUzemanyag = FuelType.Petroleumgaz;
+                    uzemanyag = FuelType.Petrol;
+                    masodlagosUzemanyag = FuelType.LPG;
                     break;
                 case "04423":
                     uzemanyag = FuelType.Diesel;
-                    masodlagosUzemanyag = FuelType.Metangaz;
+                    masodlagosUzemanyag = FuelType.CNG;
                     break;
                 case "04424":
-                    uzemanyag = FuelType.Napenergia;
+                    uzemanyag = FuelType.Electricity;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04425":
                     uzemanyag = FuelType.Diesel;
-                    masodlagosUzemanyag = FuelType.BiodizelB100;
+                    masodlagosUzemanyag = FuelType.VeggieOil;
                     break;
                 case "04426":
-                    uzemanyag = FuelType.Benzin;
+                    uzemanyag = FuelType.Petrol;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04427":
-                    uzemanyag = FuelType.Metangaz;
+                    uzemanyag = FuelType.CNG;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04428":
-                    uzemanyag = FuelType.Benzin;
+                    uzemanyag = FuelType.Petrol;
                     masodlagosUzemanyag = 0;
                     break;
                 case "04429":
-                    uzemanyag = FuelType.Biodizel;
+                    uzemanyag = FuelType.VeggieOil;
                     masodlagosUzemanyag = 0;
                     break;
                 default:
@@ -661,193 +662,193 @@ namespace VelteRa3.Exams
                     OBD = false;
                     OTTO = true;
                     KVOkod = 0;
-                    EmiPrg = EmissionProgram.GPL;
+                    EmiPrg = EmissionProgram.PetrolNoCatalyst;
                     break;
                 case "01302":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 0;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01303":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 0;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01304":
                     OBD = false;
                     OTTO = true;
                     KVOkod = 1;
-                    EmiPrg = EmissionProgram.Szemcseszuro;
+                    EmiPrg = EmissionProgram.PetrolUnregulatedCatalyst;
                     break;
                 case "01305":
                     OBD = false;
                     OTTO = true;
                     KVOkod = 2;
-                    EmiPrg = EmissionProgram.Katalizator;
+                    EmiPrg = EmissionProgram.PetrolRegulatedCatalyst;
                     break;
                 case "01306":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 3;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01394":
                     OBD = false;
                     OTTO = true;
                     KVOkod = 4;
-                    EmiPrg = EmissionProgram.Katalizator;
+                    EmiPrg = EmissionProgram.PetrolRegulatedCatalyst;
                     break;
                 case "01307":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 4;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01308":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 5;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01309":
                     OBD = false;
                     OTTO = true;
                     KVOkod = 5;
-                    EmiPrg = EmissionProgram.Katalizator;
+                    EmiPrg = EmissionProgram.PetrolRegulatedCatalyst;
                     break;
                 case "01310":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 6;
-                    EmiPrg = EmissionProgram.KatalizatorOBD;
+                    EmiPrg = EmissionProgram.PetrolWithOBD;
                     break;
                 case "01311":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 7;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01312":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 8;
-                    EmiPrg = EmissionProgram.NOxOBD;
+                    EmiPrg = EmissionProgram.DieselWithOBD;
                     break;
                 case "01313":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 9;
-                    EmiPrg = EmissionProgram.KatalizatorOBD;
+                    EmiPrg = EmissionProgram.PetrolWithOBD;
                     break;
                 case "01314":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 10;
-                    EmiPrg = EmissionProgram.NOxOBD;
+                    EmiPrg = EmissionProgram.DieselWithOBD;
                     break;
                 case "01315":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 11;
-                    EmiPrg = EmissionProgram.NOxOBD;
+                    EmiPrg = EmissionProgram.DieselWithOBD;
                     break;
                 case "01316":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 12;
-                    EmiPrg = EmissionProgram.NOxOBD;
+                    EmiPrg = EmissionProgram.DieselWithOBD;
                     break;
                 case "01317":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 13;
-                    EmiPrg = EmissionProgram.NOxOBD;
+                    EmiPrg = EmissionProgram.DieselWithOBD;
                     break;
                 case "01318":
                     OBD = false;
                     OTTO = false;
                     KVOkod = 5;
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                     break;
                 case "01320":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 14;
-                    EmiPrg = EmissionProgram.KatalizatorOBD;
+                    EmiPrg = EmissionProgram.PetrolWithOBD;
                     break;
                 case "01321":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 14;
-                    EmiPrg = EmissionProgram.NOxOBD;
+                    EmiPrg = EmissionProgram.DieselWithOBD;
                     break;
                 case "01322":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 15;
-                    EmiPrg = EmissionProgram.SzemcseszuroOBD;
+                    EmiPrg = EmissionProgram.PetrolOnlyOBD;
                     break;
                 case "01323":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 15;
-                    EmiPrg = EmissionProgram.ParticulateOBD; // SCR
+                    EmiPrg = EmissionProgram.DieselOnlyOBD; // SCR
                     break;
                 case "01324":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 16;
-                    EmiPrg = EmissionProgram.SzemcseszuroOBD;
+                    EmiPrg = EmissionProgram.PetrolOnlyOBD;
                     break;
                 case "01325":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 16;
-                    EmiPrg = EmissionProgram.ParticulateOBD;
+                    EmiPrg = EmissionProgram.DieselOnlyOBD;
                     break;
                 case "01326":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 5;
-                    EmiPrg = EmissionProgram.DizelOBD;
+                    EmiPrg = EmissionProgram.ZeroEmission;
                     break;
                 case "01327":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 16;
-                    EmiPrg = EmissionProgram.SzemcseszuroOBD;
+                    EmiPrg = EmissionProgram.PetrolOnlyOBD;
                     break;
                 case "01328":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 16;
-                    EmiPrg = EmissionProgram.SzemcseszuroOBD;
+                    EmiPrg = EmissionProgram.PetrolOnlyOBD;
                     break;
                 case "01329":
                     OBD = true;
                     OTTO = true;
                     KVOkod = 5;
-                    EmiPrg = EmissionProgram.DizelOBD;
+                    EmiPrg = EmissionProgram.ZeroEmission;
                     break;
                 case "01330":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 16;
-                    EmiPrg = EmissionProgram.ParticulateOBD; // SCR
+                    EmiPrg = EmissionProgram.DieselOnlyOBD; // SCR
                     break;
                 case "01331":
                     OBD = true;
                     OTTO = false;
                     KVOkod = 16;
-                    EmiPrg = EmissionProgram.ParticulateOBD; // SCR
+                    EmiPrg = EmissionProgram.DieselOnlyOBD; // SCR
                     break;
                 default:
                     OBD = false;
                     OTTO = false;
                     KVOkod = 0x0;
-                    EmiPrg = EmissionProgram.NULL;
+                    EmiPrg = EmissionProgram.None;
                     break;
             }
 
@@ -855,21 +856,21 @@ namespace VelteRa3.Exams
             // matching program without OBD: KatalizatorOBD and SzemcseszuroOBD become Katalizator.
             // Neither result matches the next check, so the order of the two blocks does not
             // change the outcome.
-            if (EmiPrg == EmissionProgram.KatalizatorOBD || EmiPrg == EmissionProgram.SzemcseszuroOBD)
+            if (EmiPrg == EmissionProgram.PetrolWithOBD || EmiPrg == EmissionProgram.PetrolOnlyOBD)
             {
                 if(munkalap.GetAttributeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU/MOTOR/@NINCS_KOMMUNIKACIO").ToLower() == "true")
                 {
-                    EmiPrg = EmissionProgram.Katalizator;
+                    EmiPrg = EmissionProgram.PetrolRegulatedCatalyst;
                 }
             }           
 
             // NOxOBD and ParticulateOBD fall back to Dizel in the same no-communication case.
             // DizelOBD is left unchanged.
-            if (EmiPrg == EmissionProgram.NOxOBD || EmiPrg == EmissionProgram.ParticulateOBD)
+            if (EmiPrg == EmissionProgram.DieselWithOBD || EmiPrg == EmissionProgram.DieselOnlyOBD)
             {
                 if (munkalap.GetAttributeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU/MOTOR/@NINCS_KOMMUNIKACIO").ToLower() == "true")
                 {
-                    EmiPrg = EmissionProgram.Dizel;
+                    EmiPrg = EmissionProgram.Diesel;
                 }
             }
             

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using EldaTo.Toolbox;
+using Point = System.Windows.Point;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
 using System.Windows;
@@ -64,7 +65,7 @@ namespace VelteRa3.Exams
             ((UcBrakeMeasure)panel).tdAxle.Value = tengely.jelzes.ToString() + "   " + fek.fekrendszer.ToString()[0];
             ((UcBrakeMeasure)panel).tdPhase.Value = "MUN";
 
-            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ThreeRollers)
+            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                 upanel.rgGauge.SetOuterScale(15000);
             else
                 upanel.rgGauge.SetOuterScale(2500);
@@ -79,7 +80,7 @@ namespace VelteRa3.Exams
                 upanel.rgGauge.LowerDisplayVisible = false;
                 // With a single measured side, the right pin is hidden for a one-arm tester or
                 // when the combined side is left. Otherwise the left pin is hidden.
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.OneArm | osszkerekOldal == Side.Bal)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester | osszkerekOldal == Side.Left)
                 {
                     upanel.rgGauge.OuterPin2Visible = false;
                     upanel.tdBrakeRight.Visibility = Visibility.Hidden;
@@ -105,7 +106,7 @@ namespace VelteRa3.Exams
                 upanel.rgGauge.RangeVisible = false;
                 upanel.rgGauge.SetScaleCaptionInner("Fékerő átlag [N]");
                 upanel.rgGauge.SetUpperDisplayCaption("Fékerő átlag [N]");
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ThreeRollers)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     upanel.rgGauge.SetInnerScale(15000);
                 else
                     upanel.rgGauge.SetInnerScale(2500);
@@ -113,11 +114,11 @@ namespace VelteRa3.Exams
                 // scale (2500 N, or 15000 N on three rollers), both scales are doubled.
                 rangeMiddle = mertOldal[0].munkapontok[selectedMunkapontIdx].FN;
                 int rangeMinimum = 2500;
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ThreeRollers)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     rangeMinimum = 15000;
                 if (rangeMiddle > rangeMinimum)
                 {
-                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ThreeRollers)
+                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     {
                         upanel.rgGauge.SetInnerScale(30000);
                         upanel.rgGauge.SetOuterScale(30000);
@@ -133,13 +134,13 @@ namespace VelteRa3.Exams
             }
             else
             {
-                if (fek.mukodteroEro == OperatingPower.Pedalerzet)
+                if (fek.mukodteroEro == OperatingPower.PedalPower)
                 {
                     upanel.rgGauge.SetInnerScale(250);
                     upanel.rgGauge.SetScaleCaptionInner("Pedálerő [N]");
                     upanel.rgGauge.SetUpperDisplayCaption("Pedálerő [N]");
                 }
-                else	//OperatingPower.Levegonyomas
+                else	//OperatingPower.AirPressure
                 {
                     upanel.rgGauge.SetInnerScale(10);
                     upanel.rgGauge.SetScaleCaptionInner("Levegőnyomás [bar]");
@@ -148,13 +149,13 @@ namespace VelteRa3.Exams
 
                 rangeMiddle = mertOldal[0].munkapontok[selectedMunkapontIdx].PN;
                 int rangeMinimum = 250;
-                if(fek.mukodteroEro == OperatingPower.Levegonyomas)
+                if(fek.mukodteroEro == OperatingPower.AirPressure)
                     rangeMinimum = 10;
                 // If the target exceeds the base inner scale (250 N pedal or 10 bar), the inner
                 // scale is doubled. The target therefore has to fit within twice the base scale.
                 if (rangeMiddle > rangeMinimum)
                 {
-                    if(fek.mukodteroEro == OperatingPower.Levegonyomas)
+                    if(fek.mukodteroEro == OperatingPower.AirPressure)
                         upanel.rgGauge.SetInnerScale(20);
                     else
                         upanel.rgGauge.SetInnerScale(500);
@@ -177,7 +178,7 @@ namespace VelteRa3.Exams
             // A start needs the variable measurement done on both sides for a two-sided brake, or
             // on the single measured side.
             if (
-                (mertOldal.Count == 2 && (!fek.oldalak[Side.Bal].valtozoMegmerve || !fek.oldalak[Side.Jobb].valtozoMegmerve))
+                (mertOldal.Count == 2 && (!fek.oldalak[Side.Left].valtozoMegmerve || !fek.oldalak[Side.Right].valtozoMegmerve))
                 || (mertOldal.Count == 1 && !mertOldal[0].valtozoMegmerve)
                 )
             {
@@ -212,7 +213,7 @@ namespace VelteRa3.Exams
             // Only operating-force mode enables the air pressure or pedal force channel on the RF
             // driver.
             if (!fek.fekMeresMukodtetoEroNelkul) {
-                if (fek.mukodteroEro == OperatingPower.Levegonyomas)
+                if (fek.mukodteroEro == OperatingPower.AirPressure)
                     rfDrv.EnableAirPressure();
                 else
                     rfDrv.EnablePedalPower();
@@ -493,14 +494,14 @@ namespace VelteRa3.Exams
                 if (mertOldal.Count == 1)
                     fekero=data.Side[mertOldal[0].oldal].BrakePower;
                 else 
-                    fekero = (data.Side[Side.Bal].BrakePower + data.Side[Side.Jobb].BrakePower) / 2;
+                    fekero = (data.Side[Side.Left].BrakePower + data.Side[Side.Right].BrakePower) / 2;
                 upanel.rgGauge.SetInnerPinValue(fekero);
                 upanel.rgGauge.SetUpperDisplayText(fekero.ToString());
                 // On overload both scales switch to double range (5000 or 30000). They are not
                 // reduced again during this phase.
                 if (upanel.rgGauge.InnerPinOverload)
                 {
-                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ThreeRollers)
+                    if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     {
                         upanel.rgGauge.SetInnerScale(30000);
                         upanel.rgGauge.SetOuterScale(30000);
@@ -516,13 +517,13 @@ namespace VelteRa3.Exams
             {
                 upanel.rgGauge.SetInnerPinValue(data.OperatingPower);
                 double opVal = data.OperatingPower;
-                if(fek.mukodteroEro==OperatingPower.Levegonyomas)
+                if(fek.mukodteroEro==OperatingPower.AirPressure)
                     upanel.rgGauge.SetUpperDisplayText(opVal.ToString("F02"));
                 else
                     upanel.rgGauge.SetUpperDisplayText(opVal.ToString());
                 if (upanel.rgGauge.InnerPinOverload)
                 {
-                    if (fek.mukodteroEro==OperatingPower.Levegonyomas)
+                    if (fek.mukodteroEro==OperatingPower.AirPressure)
                         upanel.rgGauge.SetInnerScale(20);
                     else
                         upanel.rgGauge.SetInnerScale(500);
@@ -530,7 +531,7 @@ namespace VelteRa3.Exams
             }
             if (mertOldal.Count == 1)
             {
-                if (mertOldal[0].oldal == Side.Jobb)
+                if (mertOldal[0].oldal == Side.Right)
                 {
                     upanel.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
                     upanel.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
@@ -543,37 +544,37 @@ namespace VelteRa3.Exams
             }
             else
             {
-                upanel.rgGauge.SetOuterPin1Value(data.Side[Side.Bal].BrakePower);
-                upanel.rgGauge.SetOuterPin2Value(data.Side[Side.Jobb].BrakePower);
-                upanel.tdBrakeLeft.Value = data.Side[Side.Bal].BrakePower.ToString();
-                upanel.tdBrakeRight.Value = data.Side[Side.Jobb].BrakePower.ToString();
+                upanel.rgGauge.SetOuterPin1Value(data.Side[Side.Left].BrakePower);
+                upanel.rgGauge.SetOuterPin2Value(data.Side[Side.Right].BrakePower);
+                upanel.tdBrakeLeft.Value = data.Side[Side.Left].BrakePower.ToString();
+                upanel.tdBrakeRight.Value = data.Side[Side.Right].BrakePower.ToString();
                 int eltavolitasOsszAranya;
                 // The live imbalance is taken relative to the larger side. Example: left 500 N,
                 // right 400 N gives 20 %.
-                if (data.Side[Side.Bal].BrakePower > data.Side[Side.Jobb].BrakePower)
-                    if (data.Side[Side.Bal].BrakePower == 0)
-                        if (data.Side[Side.Jobb].BrakePower == 0)
+                if (data.Side[Side.Left].BrakePower > data.Side[Side.Right].BrakePower)
+                    if (data.Side[Side.Left].BrakePower == 0)
+                        if (data.Side[Side.Right].BrakePower == 0)
                             eltavolitasOsszAranya = 0;
                         else
                             eltavolitasOsszAranya = 100;
                     else
                         eltavolitasOsszAranya = Convert.ToInt32(
-                                            (double)(data.Side[Side.Bal].BrakePower - data.Side[Side.Jobb].BrakePower) / (double)(data.Side[Side.Bal].BrakePower) * 100);
+                                            (double)(data.Side[Side.Left].BrakePower - data.Side[Side.Right].BrakePower) / (double)(data.Side[Side.Left].BrakePower) * 100);
                 else
-                    if (data.Side[Side.Jobb].BrakePower == 0)
-                        if (data.Side[Side.Bal].BrakePower == 0)
+                    if (data.Side[Side.Right].BrakePower == 0)
+                        if (data.Side[Side.Left].BrakePower == 0)
                             eltavolitasOsszAranya = 0;
                         else
                             eltavolitasOsszAranya = 100;
                     else
                         eltavolitasOsszAranya = Convert.ToInt32(
-                                                    (double)(data.Side[Side.Jobb].BrakePower - data.Side[Side.Bal].BrakePower) / (double)(data.Side[Side.Jobb].BrakePower) * 100);
+                                                    (double)(data.Side[Side.Right].BrakePower - data.Side[Side.Left].BrakePower) / (double)(data.Side[Side.Right].BrakePower) * 100);
 
                 upanel.rgGauge.SetLowerDisplayText(eltavolitasOsszAranya.ToString());
                 int selectedLimit = 0;
                 // The live warning limit is 30 % for non-service brakes and for axle B of M1/N1
                 // vehicles, and 20 % otherwise.
-                if (fek.fekrendszer != BrakeSystem.UzemiFek)
+                if (fek.fekrendszer != BrakeSystem.Service)
                     selectedLimit = 30;
                 else
                     if (jarmu.foKategoria == "M1" || jarmu.foKategoria == "N1")
@@ -594,7 +595,7 @@ namespace VelteRa3.Exams
             // the scale.
             if ((upanel.rgGauge.OuterPin1Visible && upanel.rgGauge.OuterPin1Overload) | ((upanel.rgGauge.OuterPin2Visible && upanel.rgGauge.OuterPin2Overload)))
             {
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ThreeRollers)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                 {
                     upanel.rgGauge.SetOuterScale(30000);
                     if (fek.fekMeresMukodtetoEroNelkul)
@@ -619,7 +620,7 @@ namespace VelteRa3.Exams
                 UcBrakeResultSide ucResultSide = new UcBrakeResultSide();
                 bool valamiNemJoOldalon = false;
                 string fekRendszerMit = "üzemi fék";
-                if (fek.fekrendszer == BrakeSystem.RogzitoFek)
+                if (fek.fekrendszer == BrakeSystem.Parking)
                     fekRendszerMit = "rögzítőfék";
                 ucResults.tbTengely.Text = $"\"{fek.owner.jelzes}\" tengely {fekRendszerMit}";
                 ucResults.spOldalak.Children.Add(ucResultSide);
@@ -627,13 +628,13 @@ namespace VelteRa3.Exams
                 String oldalMicsoda = "";
                 switch (fekOldal.oldal)
                 {
-                    case Side.Bal:
+                    case Side.Left:
                         oldalMicsoda = "Bal";
                         break;
-                    case Side.Kozep:
+                    case Side.Bike:
                         oldalMicsoda = "Közép";
                         break;
-                    case Side.Jobb:
+                    case Side.Right:
                         oldalMicsoda = "Jobb";
                         break;
                 }
@@ -646,7 +647,7 @@ namespace VelteRa3.Exams
                     ucResultSide.lPmax.Content = fekOldal.Famax.ToString() + " N";
                 }
                 else
-                    if(fek.mukodteroEro==OperatingPower.Levegonyomas)
+                    if(fek.mukodteroEro==OperatingPower.AirPressure)
                         ucResultSide.lPmax.Content = fekOldal.P100.ToString() + " bar";
                     else
                         ucResultSide.lPmax.Content = fekOldal.P100.ToString() + " N";
@@ -662,7 +663,7 @@ namespace VelteRa3.Exams
                         ucPoint.lPN.Content = munkapont.FN.ToString() + " N";
                     }
                     else
-                        if(fek.mukodteroEro==OperatingPower.Levegonyomas)
+                        if(fek.mukodteroEro==OperatingPower.AirPressure)
                             ucPoint.lPN.Content = munkapont.PN.ToString() + " bar";
                         else
                             ucPoint.lPN.Content = munkapont.PN.ToString() + " N";
@@ -714,18 +715,18 @@ namespace VelteRa3.Exams
                 }
 
                 Brush lineColor = Brushes.Blue;
-                if (fekOldal.oldal == Side.Jobb)
+                if (fekOldal.oldal == Side.Right)
                     lineColor = Brushes.Green;
                 string taksikTagok = "";
                 switch (fekOldal.oldal)
                 {
-                    case Side.Bal:
+                    case Side.Left:
                         taksikTagok = "Bal";
                         break;
-                    case Side.Kozep:
+                    case Side.Bike:
                         taksikTagok = "Közép";
                         break;
-                    case Side.Jobb:
+                    case Side.Right:
                         taksikTagok = "Jobb";
                         break;
                 }
@@ -773,7 +774,7 @@ namespace VelteRa3.Exams
             // Ovality is limited to 30 % only for the service brake. For other brakes the limit is
             // high enough never to fail.
             int limit = 999999;
-            if (fek.fekrendszer == BrakeSystem.UzemiFek)
+            if (fek.fekrendszer == BrakeSystem.Service)
                 limit = 30;
             if (mkp.O > limit)
                 return false;
@@ -810,7 +811,7 @@ namespace VelteRa3.Exams
             int limit=0;
             // The pass limit is 30 % for non-service brakes. For M1/N1 service brakes it is 20 %
             // on axle A and 30 % on other axles, and 20 % for all other categories.
-            if (fek.fekrendszer != BrakeSystem.UzemiFek)
+            if (fek.fekrendszer != BrakeSystem.Service)
                 limit = 30;
             else
                 if (jarmu.foKategoria == "M1" || jarmu.foKategoria == "N1")

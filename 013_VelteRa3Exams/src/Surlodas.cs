@@ -36,6 +36,8 @@ namespace VelteRa3.Exams
         {
             this.osszkerekOldal = osszkerekOldal;
         }
+        public new UcBrakeMeasure Panel() => (UcBrakeMeasure)panel;
+
         public override void ResetPanel()
         {
             UcBrakeMeasure thisPanel = (UcBrakeMeasure)panel;
@@ -44,7 +46,7 @@ namespace VelteRa3.Exams
             thisPanel.tdAxle.Value = tengely.jelzes + "   " + fek.fekrendszer.ToString()[0];
             thisPanel.tdPhase.Value = "SUR";
 
-            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ErouMero)
+            if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
             {
                 thisPanel.rgGauge.SetOuterScale(15000);
             }
@@ -64,7 +66,7 @@ namespace VelteRa3.Exams
             {
                 thisPanel.rgGauge.SetScaleCaptionOuter("Fékerő [N]");
                 thisPanel.rgGauge.LowerDisplayVisible = false;
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.Motor || osszkerekOldal == Side.L)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
                     thisPanel.rgGauge.OuterPin2Visible = false;
                     thisPanel.tdBrakeRight.Visibility = Visibility.Hidden;
@@ -93,7 +95,7 @@ namespace VelteRa3.Exams
                 thisPanel.rgGauge.SetUpperDisplayCaption("Fékerő átlag [N]");
 
                 thisPanel.rgGauge.MiddlePinVisible = false;
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.ErouMero)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                 {
                     thisPanel.rgGauge.SetInnerScale(15000);
                 }
@@ -111,7 +113,7 @@ namespace VelteRa3.Exams
                 thisPanel.rgGauge.RangeVisible = true;
 
                 thisPanel.rgGauge.MiddlePinVisible = true;
-                if (fek.mukodteroEro == OperatingPower.PED)
+                if (fek.mukodteroEro == OperatingPower.PedalPower)
                 {
                     thisPanel.rgGauge.SetInnerScale(250);
                     thisPanel.rgGauge.SetScaleCaptionInner("Pedálerő [N]");
@@ -154,7 +156,7 @@ namespace VelteRa3.Exams
             }
             if (!fek.fekMeresMukodtetoEroNelkul)
             {
-                if (fek.mukodteroEro == OperatingPower.AIR)
+                if (fek.mukodteroEro == OperatingPower.AirPressure)
                 {
                     rfDrv.EnableAirPressure();
                 }
@@ -211,7 +213,7 @@ namespace VelteRa3.Exams
                 if (thisPanel.rgGauge.WatchStopped)
                 {
                     // For axle 'A' with the hand brake, Exponalas runs before the phase completes.
-                    if (tengely.jelzes == 'A' && fek.fekrendszer == BrakeSystem.Kezi)
+                    if (tengely.jelzes == 'A' && fek.fekrendszer == BrakeSystem.Service)
                     {
                         Exponalas();
                     }
@@ -227,7 +229,7 @@ namespace VelteRa3.Exams
                     // samples gathered so far.
                     if (data.OperatingPower <= PT)
                     {
-                        if (tengely.jelzes == 'A' && fek.fekrendszer == BrakeSystem.Kezi)
+                        if (tengely.jelzes == 'A' && fek.fekrendszer == BrakeSystem.Service)
                         {
                             Exponalas();
                         }
@@ -258,8 +260,8 @@ namespace VelteRa3.Exams
                 else
                 {
                     // Integer average of both sides; any odd remainder is dropped.
-                    act = (data.Side[Side.L].BrakePower +
-                        data.Side[Side.R].BrakePower) / 2;
+                    act = (data.Side[Side.Left].BrakePower +
+                        data.Side[Side.Right].BrakePower) / 2;
                 }
                 thisPanel.rgGauge.SetInnerPinValue(act);
                 thisPanel.rgGauge.SetUpperDisplayText(act.ToString());
@@ -268,7 +270,7 @@ namespace VelteRa3.Exams
             {
                 thisPanel.rgGauge.SetInnerPinValue(data.OperatingPower);
                 double act = data.OperatingPower;
-                if (fek.mukodteroEro != OperatingPower.AIR)
+                if (fek.mukodteroEro != OperatingPower.AirPressure)
                 {
                     thisPanel.rgGauge.SetUpperDisplayText(act.ToString());
                 }
@@ -284,7 +286,7 @@ namespace VelteRa3.Exams
                 thisPanel.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
                 // With one side measured, the value goes to the right readout only for a right
                 // all-wheel side. Pin 1 always shows it.
-                if (osszkerekOldal == Side.R)
+                if (osszkerekOldal == Side.Right)
                 {
                     thisPanel.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
@@ -295,20 +297,20 @@ namespace VelteRa3.Exams
             }
             else
             {
-                thisPanel.rgGauge.SetOuterPin1Value(data.Side[Side.L].BrakePower);
-                thisPanel.rgGauge.SetOuterPin2Value(data.Side[Side.R].BrakePower);
-                thisPanel.tdBrakeLeft.Value = data.Side[Side.L].BrakePower.ToString();
-                thisPanel.tdBrakeRight.Value = data.Side[Side.R].BrakePower.ToString();
+                thisPanel.rgGauge.SetOuterPin1Value(data.Side[Side.Left].BrakePower);
+                thisPanel.rgGauge.SetOuterPin2Value(data.Side[Side.Right].BrakePower);
+                thisPanel.tdBrakeLeft.Value = data.Side[Side.Left].BrakePower.ToString();
+                thisPanel.tdBrakeRight.Value = data.Side[Side.Right].BrakePower.ToString();
 
                 // Imbalance is shown as a percentage of the larger force, e.g. L 400 N, R 300 N
                 // gives 25.
-                if (data.Side[Side.L].BrakePower > data.Side[Side.R].BrakePower)
+                if (data.Side[Side.Left].BrakePower > data.Side[Side.Right].BrakePower)
                 {
                     // The larger side is never 0 here when the other side is not, so in practice
                     // this guard only yields "0" when both are 0.
-                    if (data.Side[Side.L].BrakePower == 0)
+                    if (data.Side[Side.Left].BrakePower == 0)
                     {
-                        if (data.Side[Side.R].BrakePower == 0)
+                        if (data.Side[Side.Right].BrakePower == 0)
                         {
                             thisPanel.rgGauge.SetLowerDisplayText("0");
                         }
@@ -319,14 +321,14 @@ namespace VelteRa3.Exams
                     }
                     else
                     {
-                        thisPanel.rgGauge.SetLowerDisplayText(Convert.ToInt32((double)(data.Side[Side.L].BrakePower - data.Side[Side.R].BrakePower) / data.Side[Side.L].BrakePower * 100).ToString());
+                        thisPanel.rgGauge.SetLowerDisplayText(Convert.ToInt32((double)(data.Side[Side.Left].BrakePower - data.Side[Side.Right].BrakePower) / data.Side[Side.Left].BrakePower * 100).ToString());
                     }
                 }
                 else
                 {
-                    if (data.Side[Side.R].BrakePower == 0)
+                    if (data.Side[Side.Right].BrakePower == 0)
                     {
-                        if (data.Side[Side.L].BrakePower == 0)
+                        if (data.Side[Side.Left].BrakePower == 0)
                         {
                             thisPanel.rgGauge.SetLowerDisplayText("0");
                         }
@@ -337,7 +339,7 @@ namespace VelteRa3.Exams
                     }
                     else
                     {
-                        thisPanel.rgGauge.SetLowerDisplayText(Convert.ToInt32((double)(data.Side[Side.R].BrakePower - data.Side[Side.L].BrakePower) / data.Side[Side.R].BrakePower * 100).ToString());
+                        thisPanel.rgGauge.SetLowerDisplayText(Convert.ToInt32((double)(data.Side[Side.Right].BrakePower - data.Side[Side.Left].BrakePower) / data.Side[Side.Right].BrakePower * 100).ToString());
                     }
                 }
             }

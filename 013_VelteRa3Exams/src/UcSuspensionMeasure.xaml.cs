@@ -6,6 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 
 using EldaTo.Toolbox;
+using Point = System.Windows.Point;
 using EldaTo.Visual;
 using EldaTo.Log;
 using EldaTo.Hardware.Drivers;

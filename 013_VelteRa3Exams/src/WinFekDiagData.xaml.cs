@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using EldaTo.Hardware.Drivers;
 using EldaTo.Log;
 using EldaTo.Toolbox;
-using EldaTo.Visual.Graph;
 using System.IO;
 using System.Text;
 using System.Windows;

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Windows;
 using System.Windows.Media;
 using VelteRa;
-using PeTi.Visual;
 using System.Collections.Generic;
 using VelteRa.Common;
 
@@ -44,7 +43,7 @@ namespace VelteRa3.Exams
                     string brakeSystem = "Üzemi";
                     // Any system other than Üzemi is looked up under the Rögzítő node.
                     // fillAxleList uses the same mapping, so both places must change together.
-                    if (f.fekrendszer != BrakeSystem.Üzemi)
+                    if (f.fekrendszer != BrakeSystem.Service)
                     {
                         brakeSystem = "Rögzítő";
                     }
@@ -58,7 +57,7 @@ namespace VelteRa3.Exams
                             missings += "\r\n";
                         }
                         string brakeType = "üzemi fék";
-                        if (f.fekrendszer != BrakeSystem.Üzemi)
+                        if (f.fekrendszer != BrakeSystem.Service)
                         {
                             brakeType = "rögzítőfék";
                         }
@@ -201,7 +200,7 @@ namespace VelteRa3.Exams
                 {
                     Tengely tSor = new Tengely {
                         jelzes = t.jelzes,
-                        uzemi = (f.fekrendszer == BrakeSystem.Üzemi),
+                        uzemi = (f.fekrendszer == BrakeSystem.Service),
                     };
 
                     string brakeSystem = "Üzemi";

@@ -1,5 +1,4 @@
 using VelteRa;
-using PeTi.Visual;
 using System;
 using System.Windows;
 using System.Windows.Controls;

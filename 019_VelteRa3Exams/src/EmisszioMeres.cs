@@ -61,18 +61,18 @@ namespace VelteRa3.Exams
 
                 // For these four emission programs the BRAKE_2 value decides whether the model
                 // checks below run; for the others the engine value stays in itemMissing.
-                if(sheetInterpreter.EmiPrg == EmisszioProgram.Benzin || sheetInterpreter.EmiPrg == EmisszioProgram.Otto || sheetInterpreter.EmiPrg == EmisszioProgram.Felulvizsgalati || sheetInterpreter.EmiPrg == EmisszioProgram.GazIGF)
+                if(sheetInterpreter.EmiPrg == EmissionProgram.PetrolRegulatedCatalyst || sheetInterpreter.EmiPrg == EmissionProgram.PetrolNoCatalyst || sheetInterpreter.EmiPrg == EmissionProgram.PetrolWithOBD || sheetInterpreter.EmiPrg == EmissionProgram.ZeroEmission)
                 {
                     itemMissing = dataChecker.CheckData(VehicleData.BRAKE_2, ref badData);
                 }
 
                 // The Egyeb program needs nothing beyond the engine field.
-                if (itemMissing != "" && sheetInterpreter.EmiPrg != EmisszioProgram.Egyeb)
+                if (itemMissing != "" && sheetInterpreter.EmiPrg != EmissionProgram.None)
                 {
                     if(sheetInterpreter.OTTO)
                     {
                         // Under OTTO, the Otto program itself needs no extra fields.
-                        if(sheetInterpreter.EmiPrg != EmisszioProgram.Otto)
+                        if(sheetInterpreter.EmiPrg != EmissionProgram.PetrolNoCatalyst)
                         {
                             //Modell
                             dataChecker.CheckData(VehicleData.DRIVER_TYPE, ref badData);
@@ -99,7 +99,7 @@ namespace VelteRa3.Exams
                             }
                         }
                     }
-                    else if(sheetInterpreter.EmiPrg != EmisszioProgram.GazIGF)
+                    else if(sheetInterpreter.EmiPrg != EmissionProgram.ZeroEmission)
                     {
                         //Modell
                         dataChecker.CheckData(VehicleData.DRIVER_TYPE, ref badData);                        

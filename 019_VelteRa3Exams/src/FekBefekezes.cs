@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using VelteRa.Common;
 using VelteRa3.Config;
-using VelteRa3.Exams.Utils;
 using EldaTo.Xml;
 
 #endregion

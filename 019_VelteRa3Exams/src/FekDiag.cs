@@ -4,15 +4,15 @@ using System;
 using System.Collections.Generic;
 using VelteRa.Common;
 using VelteRa3.Config;
-using VelteRa3.Exams.Utils;
 using EldaTo.Devices;
 using EldaTo.Toolbox;
-using EldaTo.Xml;
 
 #endregion
 
 namespace VelteRa3.Exams
 {
+    using EldaTo.Xml;
+
     /// <summary>
     /// Brake diagnostics. Validates the brake data and the bench relay setup, then runs
     /// FekDiagMeresVezerlo.
@@ -123,7 +123,7 @@ namespace VelteRa3.Exams
 
             switch (razor.fekpadFajta)
             {
-                case BrakeBenchType.Szemelygepkocsi:
+                case BrakeBenchType.Car:
                     // Base path for the relay sequences. The trailing slash lets the sequence
                     // names below be appended directly.
                     xpath = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/RELE_SZEKVENCIAK/";
@@ -131,11 +131,11 @@ namespace VelteRa3.Exams
                     // config is incomplete.
                     prefix = "Személy ";
                     break;
-                case BrakeBenchType.Tehergepkocsi:
+                case BrakeBenchType.Truck:
                     xpath = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                     prefix = "Teher ";
                     break;
-                case BrakeBenchType.Motorkerekpar:
+                case BrakeBenchType.Bike:
                     xpath = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                     prefix = "Motorkerékpár ";
                     break;
@@ -144,19 +144,19 @@ namespace VelteRa3.Exams
             // This switch relies on the ELEKTRONIKA node existing for the selected bench type.
             switch (razor.fekpadFajta)
             {
-                case BrakeBenchType.Szemelygepkocsi:
+                case BrakeBenchType.Car:
                     if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                     {
                         inverterControlled = true;
                     }
                     break;
-                case BrakeBenchType.Tehergepkocsi:
+                case BrakeBenchType.Truck:
                     if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                     {
                         inverterControlled = true;
                     }
                     break;
-                case BrakeBenchType.Motorkerekpar:
+                case BrakeBenchType.Bike:
                     if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                     {
                         inverterControlled = true;
@@ -176,7 +176,7 @@ namespace VelteRa3.Exams
 
             if (!inverterControlled)
             {
-                if (razor.fekpadFajta != BrakeBenchType.Motorkerekpar)
+                if (razor.fekpadFajta != BrakeBenchType.Bike)
                 {
                     // All-wheel drive needs start and stop sequences for both left and right
                     // forward runs. It takes priority over the limited-slip check.

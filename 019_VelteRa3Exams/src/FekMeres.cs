@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using EldaTo.Xml;
 using VelteRa.Common;
 using VelteRa3.Config;
 using EldaTo.Devices;
 using EldaTo.Toolbox;
-using EldaTo.Database.BaseX;
 
 namespace VelteRa3.Exams
 {
+    using EldaTo.Xml;
+
     /// <summary>
     /// Brake test module; the worksheet checks cover the brake data and the start check covers the
     /// bench relay sequences.
@@ -108,19 +108,19 @@ namespace VelteRa3.Exams
             // look under an empty path.
             switch (sheetInterpreter.fekpadFajta)
             {
-                case BrakeBenchType.Szemely:
+                case BrakeBenchType.Car:
                     {
                         Path = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                         BenchType = "Személy ";
                     }
                     break;
-                case BrakeBenchType.Teher:
+                case BrakeBenchType.Truck:
                     {
                         Path = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                         BenchType = "Teher ";
                     }
                     break;
-                case BrakeBenchType.Motor:
+                case BrakeBenchType.Bike:
                     {
                         Path = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                         BenchType = "Motorkerékpár ";
@@ -131,7 +131,7 @@ namespace VelteRa3.Exams
             // that node must exist in the config for the chosen bench type.
             switch (sheetInterpreter.fekpadFajta)
             {
-                case BrakeBenchType.Szemely:
+                case BrakeBenchType.Car:
                     {
                         if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                         {
@@ -139,7 +139,7 @@ namespace VelteRa3.Exams
                         }
                         break;
                     }
-                case BrakeBenchType.Teher:
+                case BrakeBenchType.Truck:
                     {
                         if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                         {
@@ -147,7 +147,7 @@ namespace VelteRa3.Exams
                         }
                         break;
                     }
-                case BrakeBenchType.Motor:
+                case BrakeBenchType.Bike:
                     {
                         if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                         {
@@ -166,7 +166,7 @@ namespace VelteRa3.Exams
             // Inverter benches skip the relay-sequence checks entirely.
             if (!isBrakeBenchInverter)
             {
-                if(sheetInterpreter.fekpadFajta != BrakeBenchType.Motor)
+                if(sheetInterpreter.fekpadFajta != BrakeBenchType.Bike)
                 {
                     // All-wheel-drive vehicles need left and right forward start/stop sequences in
                     // place of the normal or sperr set.

@@ -4,13 +4,13 @@ using System.Linq;
 using VelteRa.Common;
 using VelteRa.Exams;
 using VelteRa3.Config;
+using EldaTo.Toolbox;
 
 namespace VelteRa3.Exams
 {
     using System.Xml;
     using EldaTo.Devices;
     using EldaTo.Xml;
-    using EldaTo.Toolbox;
 
     /// <summary>
     /// Reads a deceleration meter over a serial port and writes the service brake and parking brake
@@ -88,17 +88,17 @@ namespace VelteRa3.Exams
             // same node the results are written into.
             Vehicle vehicle = Vehicle.FromXml(workSheet.SelectSingleNode("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU") as XmlElement);
 
-            IdoFormatum timestampMode = IdoFormatum.None;
+            PhotoDateFormat timestampMode = PhotoDateFormat.None;
             // Any value other than the two listed leaves the mode at None, which is written as a
             // date only.
             switch (config.GetValueAsString("KONFIG/GLOBALIS/KOKIR/ORAPERC_BEKAPCSOL/@ERTEK"))
             {
                 case "Csak dátum":
-                    timestampMode = IdoFormatum.OnlyDate;
+                    timestampMode = PhotoDateFormat.DateOnly;
                     break;
 
                 case "Dátum és idő":
-                    timestampMode = IdoFormatum.DateAndTime;
+                    timestampMode = PhotoDateFormat.DateAndTime;
                     break;
             }
 
@@ -135,8 +135,8 @@ namespace VelteRa3.Exams
                 var statement = outWorksheet.AddNodeWithPath(@"MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/MERESEK/MUSZAKI_VIZSGA/FEK/MERES[new()]") as XmlExtendedElement;
 
                 statement.AddAttribute("MERES_TIPUS", "Nem hatósági");
-                statement.AddAttribute("MINOSITES", result.Qualification == Qualification.Suitable ? "Alkalmas" : "Alkalmatlan");
-                if (timestampMode == IdoFormatum.DateAndTime)
+                statement.AddAttribute("MINOSITES", result.Qualification == Qualification.Passed ? "Alkalmas" : "Alkalmatlan");
+                if (timestampMode == PhotoDateFormat.DateAndTime)
                     statement.AddAttribute("KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
                 else
                     statement.AddAttribute("KELT", DateTime.Now.ToString("yyyy-MM-dd"));
@@ -149,7 +149,7 @@ namespace VelteRa3.Exams
                         XmlExtendedElement zMotorkerekpar = statement.AddNodeWithPath(@"MOTORKEREKPAR[new()]") as XmlExtendedElement;
                         
                         zMotorkerekpar.AddAttribute("MERESI_MOD", "Lassulás");
-                        zMotorkerekpar.AddAttribute("MINOSITES", result.ServiceBrake.Qualification == Qualification.Suitable ? "Alkalmas" : "Alkalmatlan");
+                        zMotorkerekpar.AddAttribute("MINOSITES", result.ServiceBrake.Qualification == Qualification.Passed ? "Alkalmas" : "Alkalmatlan");
                         AddLassulasElement(zMotorkerekpar, result.ServiceBrake, "üzemi fék");
                         // When no minimum deceleration is set, the braking rate is reported in the
                         // note together with its required value.
@@ -168,7 +168,7 @@ namespace VelteRa3.Exams
                     if (result.ServiceBrake != null)
                     {
                         XmlExtendedElement uzemi = gepkocsi.AddNodeWithPath(@"UZEMI[new()]") as XmlExtendedElement;
-                        uzemi.AddAttribute("MINOSITES", result.ServiceBrake.Qualification == Qualification.Suitable ? "Alkalmas" : "Alkalmatlan");
+                        uzemi.AddAttribute("MINOSITES", result.ServiceBrake.Qualification == Qualification.Passed ? "Alkalmas" : "Alkalmatlan");
                         AddLassulasElement(uzemi, result.ServiceBrake, "üzemi fék");
                         if (vehicle.DriveTrain.DecelerationMinService <= 0)
                         {
@@ -180,7 +180,7 @@ namespace VelteRa3.Exams
                     if (result.ParkingBrake != null)
                     {
                         XmlExtendedElement rogzito = gepkocsi.AddNodeWithPath(@"ROGZITO[new()]") as XmlExtendedElement;
-                        rogzito.AddAttribute("MINOSITES", result.ParkingBrake.Qualification == Qualification.Suitable ? "Alkalmas" : "Alkalmatlan");
+                        rogzito.AddAttribute("MINOSITES", result.ParkingBrake.Qualification == Qualification.Passed ? "Alkalmas" : "Alkalmatlan");
                         AddLassulasElement(rogzito, result.ParkingBrake, "rögzítőfék");
                         if (vehicle.DriveTrain.DecelerationMinParking <= 0)
                         {

@@ -1,26 +1,21 @@
-using VelteRa3.Exams.Generic.Pages;
 using VelteRa.Exams;
-using EldaTo.Xml;
 using EldaTo.Devices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using VelteRa.Common;
 using EldaTo.Toolbox;
-using VelteRa3.TemaTema;
 using System.Xml;
 using System.Diagnostics;
-using VelteRa3.XmlAdapters;
 using EldaTo.Hardware;
-using VelteRa3.DevicesForSale;
 using EldaTo.DataBase;
 using System.IO;
-using VelteRa3.Config.Binding;
-using EldaTo.Exceptions;
 using VelteRa3.Utility;
 
 namespace VelteRa3.Exams
 {
+    using EldaTo.Xml;
+
     public class ObfcmMeres : IExam
     {
 		#region ObdIf
@@ -69,8 +64,8 @@ namespace VelteRa3.Exams
 
             var wsdc = new MunkalapDataChecker(workSheet);
 
-            wsdc.CheckData(VehicleData.OwnerName | VehicleData.OwnerAddress | VehicleData.OwnerType | 
-                VehicleData.VIN | VehicleData.Comment, ref returntext);
+            foreach (var data in new[] { VehicleData.OwnerName, VehicleData.OwnerAddress, VehicleData.OwnerType, VehicleData.Alvazszam, VehicleData.Comment })
+                wsdc.CheckData(data, ref returntext);
 
             return returntext;
         }
@@ -87,11 +82,11 @@ namespace VelteRa3.Exams
             // Order matters: "cap4220" also contains "cap", so it must be tested first or CAP4220
             // readers would be classified as plain CAP. Matching is case-insensitive and by
             // substring.
-            if (obdType_s.ToLower().Contains("cap4220")) obdType = ObfcmType.CAP4220;
-            else if (obdType_s.ToLower().Contains("cap")) obdType = ObfcmType.CAP;
-            else if (obdType_s.ToLower().Contains("eldato")) obdType = ObfcmType.EldaTo;
-            else if (obdType_s.ToLower().Contains("texa")) obdType = ObfcmType.Texa;
-            else if (obdType_s.ToLower().Contains("ixdalin")) obdType = ObfcmType.Ixdalin;
+            if (obdType_s.ToLower().Contains("cap4220")) obdType = ObfcmType.CapelecCAP4220orOlder;
+            else if (obdType_s.ToLower().Contains("cap")) obdType = ObfcmType.CapelecCAP4250orNewer;
+            else if (obdType_s.ToLower().Contains("eldato")) obdType = ObfcmType.EldaToOBD;
+            else if (obdType_s.ToLower().Contains("texa")) obdType = ObfcmType.TexaRc3;
+            else if (obdType_s.ToLower().Contains("ixdalin")) obdType = ObfcmType.IxdalinEsiTronic;
 
 
             string errtext = "";
@@ -118,7 +113,7 @@ namespace VelteRa3.Exams
         /// </summary>
         public XmlExtendedDocument Measure(XmlExtendedDocument workSheet, XmlExtendedDocument config, XmlExtendedDocument szotar)
         {
-            if (obdType == ObfcmType.Ixdalin) return MeasureIxdalin(workSheet, config, szotar);
+            if (obdType == ObfcmType.IxdalinEsiTronic) return MeasureIxdalin(workSheet, config, szotar);
 
             return MeasureNew(workSheet, config, szotar);
         }
@@ -137,10 +132,10 @@ namespace VelteRa3.Exams
 
             switch (this.obdType)
             {
-                case ObfcmType.CAP4220: obdType = ObfcmType.CAP4220; break;
-                case ObfcmType.CAP: obdType = ObfcmType.CAP; break;
-                case ObfcmType.EldaTo: obdType = ObfcmType.EldaTo; break;
-                case ObfcmType.Texa: obdType = ObfcmType.Texa; break;
+                case ObfcmType.CapelecCAP4220orOlder: obdType = ObfcmType.CapelecCAP4220orOlder; break;
+                case ObfcmType.CapelecCAP4250orNewer: obdType = ObfcmType.CapelecCAP4250orNewer; break;
+                case ObfcmType.EldaToOBD: obdType = ObfcmType.EldaToOBD; break;
+                case ObfcmType.TexaRc3: obdType = ObfcmType.TexaRc3; break;
 			}
 
             ObfcmExam exam = new ObfcmExam(v, obdType, port, baud);
@@ -152,13 +147,13 @@ namespace VelteRa3.Exams
                 var result = exam.Result as ObfcmResult;
                 if (result != null)
                 {
-                    IdoFormatum idoFormatum = IdoFormatum.NincsIdo;
+                    PhotoDateFormat idoFormatum = PhotoDateFormat.None;
                     // An unrecognised or missing setting keeps NincsIdo, which writes the KELT
                     // attribute as date only, the same as "Csak dátum".
                     switch (config.GetValueAsString("KONFIG/GLOBALIS/KOKIR/ORAPERC_BEKAPCSOL/@ERTEK"))
                     {
-                        case "Csak dátum": idoFormatum = IdoFormatum.CsakDatum; break;
-                        case "Dátum és idő": idoFormatum = IdoFormatum.DatumEsIdo; break;
+                        case "Csak dátum": idoFormatum = PhotoDateFormat.DateOnly; break;
+                        case "Dátum és idő": idoFormatum = PhotoDateFormat.DateAndTime; break;
                     }
 
                     // MERES[new()] appends a fresh measurement node each time rather than
@@ -166,7 +161,7 @@ namespace VelteRa3.Exams
                     XmlExtendedElement merNode = workSheet.AddNodeWithPath("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/MERESEK/MUSZAKI_VIZSGA/OBFCM/MERES[new()]") as XmlExtendedElement;
                     merNode.AddNodeWithPath("@MERES_TIPUS", "Nem hatósági");
                     merNode.AddNodeWithPath("@MINOSITES", "Alkalmas");
-                    if (idoFormatum == IdoFormatum.DatumEsIdo)
+                    if (idoFormatum == PhotoDateFormat.DateAndTime)
                         XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
 					else
                         XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-dd"));
@@ -174,7 +169,7 @@ namespace VelteRa3.Exams
                     merNode.AddNodeWithPath("@SIKERES", (result.Successful ? "true" : "false"));
                     // Any dataset other than BEV or PHEV is recorded as conventional
                     // ("Hagyományos").
-                    merNode.AddNodeWithPath("@ADATCSOMAG", (result.Dataset == ObfcmDataset.BEV ? "Elektromos" : (result.Dataset == ObfcmDataset.PHEV ? "Plugin" : "Hagyományos")));
+                    merNode.AddNodeWithPath("@ADATCSOMAG", (result.Dataset == ObfcmDataset.Electric ? "Elektromos" : (result.Dataset == ObfcmDataset.PluginHybrid ? "Plugin" : "Hagyományos")));
                     merNode.AddNodeWithPath("@VIN", result.VIN ?? "");
 
                     merNode.AddNodeWithPath("@KM_OSSZ", result.KmSum);
@@ -226,23 +221,23 @@ namespace VelteRa3.Exams
                 var result = exam.Result as ObfcmResult;
                 if (result != null)
                 {
-                    IdoFormatum idoFormatum = IdoFormatum.NincsIdo;
+                    PhotoDateFormat idoFormatum = PhotoDateFormat.None;
                     switch (config.GetValueAsString("KONFIG/GLOBALIS/KOKIR/ORAPERC_BEKAPCSOL/@ERTEK"))
                     {
-                        case "Csak dátum": idoFormatum = IdoFormatum.CsakDatum; break;
-                        case "Dátum és idő": idoFormatum = IdoFormatum.DatumEsIdo; break;
+                        case "Csak dátum": idoFormatum = PhotoDateFormat.DateOnly; break;
+                        case "Dátum és idő": idoFormatum = PhotoDateFormat.DateAndTime; break;
                     }
 
                     XmlExtendedElement merNode = workSheet.AddNodeWithPath("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/MERESEK/MUSZAKI_VIZSGA/OBFCM/MERES[new()]") as XmlExtendedElement;
                     merNode.AddNodeWithPath("@MERES_TIPUS", "Nem hatósági");
                     merNode.AddNodeWithPath("@MINOSITES", "Alkalmas");
-                    if (idoFormatum == IdoFormatum.DatumEsIdo)
+                    if (idoFormatum == PhotoDateFormat.DateAndTime)
                         XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
                     else
                         XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-dd"));
 
                     merNode.AddNodeWithPath("@SIKERES", (result.Successful ? "true" : "false"));
-                    merNode.AddNodeWithPath("@ADATCSOMAG", (result.Dataset == ObfcmDataset.BEV ? "Elektromos" : (result.Dataset == ObfcmDataset.PHEV ? "Plugin" : "Hagyományos")));
+                    merNode.AddNodeWithPath("@ADATCSOMAG", (result.Dataset == ObfcmDataset.Electric ? "Elektromos" : (result.Dataset == ObfcmDataset.PluginHybrid ? "Plugin" : "Hagyományos")));
                     merNode.AddNodeWithPath("@VIN", result.VIN ?? "");
 
                     merNode.AddNodeWithPath("@KM_OSSZ", result.KmSum);

@@ -1,6 +1,4 @@
-using VelteRa.Config;
 using EldaTo;
-using EldaTo.Database.BaseX;
 using EldaTo.Hardware;
 using EldaTo.Visual;
 using System;

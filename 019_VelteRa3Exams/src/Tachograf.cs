@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using VelteRa.Common;
-using VelteRa3.Exams.Utils;
 using EldaTo.Xml;
 
 #endregion

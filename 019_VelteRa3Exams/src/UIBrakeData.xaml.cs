@@ -2,7 +2,6 @@ using VelteRa3.Config;
 using VelteRa3.Exams;
 using VelteRa3.Utility;
 using EldaTo.Toolbox;
-using EldaTo.XML;
 using EldaTo.Visual;
 using EldaTo.DataBase;
 using System;
@@ -11,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Xml.XPath;
-using EldaTo.XML.XIL;
 
 namespace VelteRa3.Exams
 {
@@ -165,7 +163,7 @@ namespace VelteRa3.Exams
             IBaseX database = AT3DB_Access.OpenAT3DB(ConfigProvider.Instance.wcfdatabase.DatabaseAddress.DataSource);
             try
             {
-                XmlParser srg = database.QueryToXml("ROOT/KAT")[0];
+                XmlDocument srg = database.QueryToXml("ROOT/KAT")[0];
 
                 string kategoria = getNodeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU/@JARMUKATEGORIA_KOD");
                 // With no category code, an empty string is passed to the category window as it

@@ -79,7 +79,7 @@ namespace VelteRa3.Exams
                 {
                     // The petrol dynamic programme hides the manual fields unless there is no
                     // communication, in which case the values must be entered by hand.
-                    if ((mle.EmiPrg != EmissionProgram.Magyar_Dinamikus) || (nincsKommunikacio))
+                    if ((mle.EmiPrg != EmissionProgram.PetrolOnlyOBD) || (nincsKommunikacio))
                     {
                         gUzemanyag.Visibility = Visibility.Visible;
                         gElsoNyilvantartasbaVetel.Visibility = Visibility.Visible;
@@ -120,7 +120,7 @@ namespace VelteRa3.Exams
                 {
                     // The diesel counterpart: the dynamic diesel programme hides the manual fields
                     // unless there is no communication.
-                    if ((mle.EmiPrg != EmissionProgram.Magyar_Dinamikus_Dizel) || (nincsKommunikacio))
+                    if ((mle.EmiPrg != EmissionProgram.DieselOnlyOBD) || (nincsKommunikacio))
                     {
                         gUzemanyag.Visibility = Visibility.Visible;
                         gElsoNyilvantartasbaVetel.Visibility = Visibility.Visible;
@@ -234,29 +234,32 @@ namespace VelteRa3.Exams
                     string temp = "1";
                     switch (mle.EmiPrg)
                     {
-                        case EmissionProgram.Magyar_Statikus:
+                        case EmissionProgram.PetrolNoCatalyst:
                             temp = "1";
                             break;
-                        case EmissionProgram.Osztrak:
+                        case EmissionProgram.PetrolUnregulatedCatalyst:
                             temp = "2";
                             break;
-                        case EmissionProgram.EU:
+                        case EmissionProgram.PetrolRegulatedCatalyst:
                             temp = "3";
                             break;
-                        case EmissionProgram.Magyar_Egyszerusitett:
+                        case EmissionProgram.PetrolWithOBD:
                             temp = "4";
                             break;
-                        case EmissionProgram.Magyar_Dinamikus:
+                        case EmissionProgram.PetrolOnlyOBD:
                             temp = "7";
                             break;
-                        case EmissionProgram.EU_I_M_vegrehajtas:
+                        case EmissionProgram.Diesel:
                             temp = "5";
                             break;
-                        case EmissionProgram.EU_II_M_vegrehajtas:
+                        case EmissionProgram.DieselWithOBD:
                             temp = "6";
                             break;
-                        case EmissionProgram.Magyar_Dinamikus_Dizel:
+                        case EmissionProgram.DieselOnlyOBD:
                             temp = "8";
+                            break;
+                        case EmissionProgram.ZeroEmission:
+                            temp = "9";
                             break;
                     }
                     if (getNodeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU/MOTOR/@MERESI_PROGRAM_KOD") != temp)
@@ -267,7 +270,7 @@ namespace VelteRa3.Exams
 
                 if (mle.OTTO)
                 {
-                    if ((mle.EmiPrg != EmissionProgram.Magyar_Dinamikus) || (nincsKommunikacio))
+                    if ((mle.EmiPrg != EmissionProgram.PetrolOnlyOBD) || (nincsKommunikacio))
                     {
                         // Only blank values are filled, so operator-entered limits survive
                         // repeated checks. The same pattern applies to every "== """ test below.
@@ -396,14 +399,14 @@ namespace VelteRa3.Exams
 
                     // The fuel code is set for petrol or an unset fuel type. Other petrol-engine
                     // fuels keep their existing code.
-                    if ((mle.uzemanyag == FuelType.Benzin) || (mle.uzemanyag == FuelType.NONE))
+                    if ((mle.uzemanyag == FuelType.Petrol) || (mle.uzemanyag == FuelType.None))
                     {
                         setNodeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU/MOTOR/@UZEMANYAG_KOD", "04402");
                     }
                 }
                 else
                 {
-                    if ((mle.EmiPrg != EmissionProgram.Magyar_Dinamikus_Dizel) || (nincsKommunikacio))
+                    if ((mle.EmiPrg != EmissionProgram.DieselOnlyOBD) || (nincsKommunikacio))
                     {
                         if (getNodeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/ADATOK/MUSZAKI_VIZSGA/ZOLDKARTYA/MOTORHOMERSEKLET/@MIN") == "")
                         {
@@ -476,7 +479,7 @@ namespace VelteRa3.Exams
                     }
 
                     // The diesel fuel code is set only for diesel or an unset fuel type.
-                    if ((mle.uzemanyag == FuelType.Dizel) || (mle.uzemanyag == FuelType.NONE))
+                    if ((mle.uzemanyag == FuelType.Diesel) || (mle.uzemanyag == FuelType.None))
                     {
                         setNodeValue("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/JARMU/MOTOR/@UZEMANYAG_KOD", "04403");
                     }

@@ -5,12 +5,12 @@ using VelteRa.Common;
 using VelteRa3.Config;
 using EldaTo.Devices;
 using EldaTo.Toolbox;
-using BaseXClient;
 using System.Windows.Controls;
-using EldaTo.Xml;
 
 namespace VelteRa3.Exams
 {
+    using EldaTo.Xml;
+
     public class VizsgasoriMeres : DelphiExam
     {
         private Int32 LinkedDllModule;
@@ -111,15 +111,15 @@ namespace VelteRa3.Exams
             // prefixing each message; an unlisted type leaves both empty.
             switch (o.fekpadFajta)
             {
-                case BrakeBenchType.Szemely:
+                case BrakeBenchType.Car:
                     xpath = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                     fapad = "Személy ";
                     break;
-                case BrakeBenchType.Teher:
+                case BrakeBenchType.Truck:
                     xpath = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                     fapad = "Teher ";
                     break;
-                case BrakeBenchType.Motor:
+                case BrakeBenchType.Bike:
                     xpath = "KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA/RELE_SZEKVENCIAK/";
                     fapad = "Motorkerékpár ";
                     break;
@@ -128,19 +128,19 @@ namespace VelteRa3.Exams
             // An inverter-driven bench skips every relay-sequence check below.
             switch (o.fekpadFajta)
             {
-                case BrakeBenchType.Szemely:
+                case BrakeBenchType.Car:
                     if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                     {
                         invertered = true;
                     }
                     break;
-                case BrakeBenchType.Teher:
+                case BrakeBenchType.Truck:
                     if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                     {
                         invertered = true;
                     }
                     break;
-                case BrakeBenchType.Motor:
+                case BrakeBenchType.Bike:
                     if (cfg.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA").GetValueAsBoolean("INVERTERES/@ERTEK"))
                     {
                         invertered = true;
@@ -161,7 +161,7 @@ namespace VelteRa3.Exams
 
             if (!invertered)
             {
-                if (o.fekpadFajta != BrakeBenchType.Motor)
+                if (o.fekpadFajta != BrakeBenchType.Bike)
                 {
                     if (o.osszkerekes)
                     {

@@ -1,5 +1,4 @@
 using VelteRa3.Config;
-using VelteRa3.TemaTema;
 using VelteRa3.Utility;
 using EldaTo.Toolbox;
 using System.ComponentModel;
@@ -7,10 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
-using EldaTo.Xml;
 
 namespace VelteRa3.Exams
 {
+    using EldaTo.Xml;
+
     /// <summary>
     /// Interaction logic for WinHatargorbe.xaml
     /// </summary>
