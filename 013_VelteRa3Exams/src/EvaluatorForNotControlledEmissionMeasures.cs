@@ -200,17 +200,8 @@ namespace VelteRa3.Exams
                     if(munkalap.KVOkod != 0)
                         {
                             eredmények.AddNodeWithPath(("LESZABALYOZAS")+"/"+("FORDULATSZAM")+"/@"+("MINOSITES"), MeresUtil.MinositesToString(Minosites.Alkalmas));
-                            // Configured lambda limits win. Only a missing or zero bound falls
-                            // back to 1 and 99.
-                            minLambda = setIfZero(minLambda, 1);
-                            maxLambda = setIfZero(maxLambda, 99);
-
                             if(munkalap.KVOkod != 1)
                                 {
-                                    // Minimum and maximum lambda were already set to 1 and 99
-                                    // above whenever they were zero, so these 0.97 and 1.03
-                                    // defaults never take effect. Narrowing the window means
-                                    // moving these calls before the ones above.
                                     minLambda = setIfZero(minLambda, 0.97);
                                     maxLambda = setIfZero(maxLambda, 1.03);
                                     if(elsőForgalombaVétel < Convert.ToDateTime(("2002.07.01.")))
@@ -247,6 +238,11 @@ namespace VelteRa3.Exams
                                                 }
                                         }
                                 }
+
+                            // Configured lambda limits win. A missing or zero bound falls back to
+                            // 0.97 and 1.03 above, or else to 1 and 99.
+                            minLambda = setIfZero(minLambda, 1);
+                            maxLambda = setIfZero(maxLambda, 99);
 
                             double alapjaratLambda = XmlDoubleStringToDouble(eredmények.GetAttributeValue(("LESZABALYOZAS")+"/"+("LAMBDA")+"/@"+("MERT"))); 
                             if(alapjaratLambda < minLambda || alapjaratLambda > maxLambda)

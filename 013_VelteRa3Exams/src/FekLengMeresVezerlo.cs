@@ -300,9 +300,8 @@ namespace VelteRa3.Exams
 
         protected override void DriverValtas(MeresiFazis fazis)
         {
-            // This compares the runtime type against the base types. It is true only when the
-            // phase type is FekMeresiFazis itself or one of its base types.
-            if (fazis.GetType().IsAssignableFrom(typeof(FekMeresiFazis)))
+            // Brake phases switch to the brake tester, suspension phases to the suspension tester.
+            if (typeof(FekMeresiFazis).IsAssignableFrom(fazis.GetType()))
             {
                 // Only one tester is enabled at a time. The other is disabled first, then this one
                 // is enabled.
@@ -310,7 +309,7 @@ namespace VelteRa3.Exams
                 fekDrv.Enable();
             }
 
-            if (fazis.GetType().IsAssignableFrom(typeof(LengMeresiFazis)))
+            if (typeof(LengMeresiFazis).IsAssignableFrom(fazis.GetType()))
             {
                 if (lengDrv is SuspensionTesterSimulator)
                     (lengDrv as SuspensionTesterSimulator).AxleMarker = (fazis as LengMeresiFazis).Axle.ToString();

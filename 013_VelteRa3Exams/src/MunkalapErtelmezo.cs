@@ -889,10 +889,8 @@ namespace VelteRa3.Exams
                 ae = teljesitmenyN.GetValueAsDouble("@AE");
                 ae_r = teljesitmenyN.GetValueAsDouble("@AE_ROGZ");
 
-                // ktt reads @KTD and ktd reads @KTT. Keep this pairing in mind when comparing
-                // these fields with the dictionary.
-                ktt = teljesitmenyN.GetValueAsDouble("@KTD");
-                ktd = teljesitmenyN.GetValueAsDouble("@KTT");
+                ktt = teljesitmenyN.GetValueAsDouble("@KTT");
+                ktd = teljesitmenyN.GetValueAsDouble("@KTD");
 
                 ffa1 = teljesitmenyN.GetValueAsDouble("@FFA1");
                 ffa2 = teljesitmenyN.GetValueAsDouble("@FFA2");

@@ -16,12 +16,9 @@ namespace VelteRa3.Exams
         {
         }
 
-        /// <summary>
-        /// Returns the same display name as the bench zeroing module.
-        /// </summary>
         public override string MeasureName()
         {
-            return "Fékpad nullázás";
+            return "Rádiós pedál kalibrálás";
         }
 
         public override int RequiredAccessLevel()
