@@ -4,7 +4,7 @@ using System.Windows;
 using System.IO;
 using System.Threading;
 
-using EldaTo.File;
+using EldaTo.Toolbox;
 using VelteRa3.Utility;
 using System.Windows.Data;
 using System.Globalization;
@@ -26,19 +26,37 @@ namespace VelteRa3
 		/// The settings file is the executable's path with an .ini extension, e.g. VelteRa3.exe
 		/// becomes VelteRa3.ini.
 		/// </summary>
-		public static EldaTo.File.IniFile IniFile = new IniFile(
+		public static IniFile IniFile = new IniFile(
 				Path.ChangeExtension(System.Windows.Forms.Application.ExecutablePath, "ini")
 			);
-		public static Window MainWindow = null;
+		public static WinMain MainWindow = null;
 
 		/// <summary>
-		/// Milliseconds since system start. The int wraps to negative after about 24.9 days.
+		/// Milliseconds since system start, masked to stay non-negative like the other App classes.
 		/// </summary>
 		public static int TickCount
 		{
 			get
 			{
-				return Environment.TickCount;
+				return Environment.TickCount & int.MaxValue;
+			}
+		}
+
+		public static Random Rnd = new Random();
+		public static String ExePath = System.Windows.Forms.Application.ExecutablePath;
+
+		/// <summary>
+		/// Password of the measurement backup zips, in the pattern of the other App classes.
+		/// </summary>
+		internal static string IamVIP
+		{
+			get
+			{
+				string Password = "";
+				byte[] EncodedPassword = new byte[] { /* ENCODED_PASSWORD_PLACEHOLDER */ };
+				foreach( byte c in EncodedPassword )
+					Password += (char)(Util.RotateLeft( c, (Password.Length + 1) * 3 ) ^ 170);
+				return Password;
 			}
 		}
 
@@ -70,6 +88,7 @@ namespace VelteRa3
 			}
 			catch {
 			}
+			EldaTo.Log.Log.Start();
 			// Startup runs on the UI thread, so Current here is the WPF dispatcher context.
 			wcfDatabase.UIContext = SynchronizationContext.Current;
 			Directory.CreateDirectory( TmpDir );
@@ -97,7 +116,7 @@ namespace VelteRa3
 				// The mutex is only opened, never acquired: its existence alone marks a running
 				// instance. The name has no "Global\" prefix, so the check applies per user
 				// session.
-				ApplicationMutex = new Mutex( false, "MyMutex12254872646", out createdNewMutex );
+				ApplicationMutex = new System.Threading.Mutex( false, "MyMutex12254872646", out createdNewMutex );
 				if( !createdNewMutex ) {
 					if( MessageBox.Show(
 							"Az VelteRa3 alkalmazása csak egyszer indítható!\r\n" +
@@ -115,6 +134,21 @@ namespace VelteRa3
 
 			}
 
+		}
+
+		/// <summary>
+		/// The + and - buttons of a relay sequence setting add a row to it or drop its last row.
+		/// </summary>
+		private void btnRelaySequenceAdd_Click( object sender, RoutedEventArgs e ) {
+			VelteRa3.Config.RelaySequenceButtons.AddLine( (EldaTo.Xml.XmlExtendedElement)((FrameworkElement)sender).DataContext );
+		}
+
+		private void btnRelaySequenceRemove_Click( object sender, RoutedEventArgs e ) {
+			VelteRa3.Config.RelaySequenceButtons.RemoveLastLine( (EldaTo.Xml.XmlExtendedElement)((FrameworkElement)sender).DataContext );
+		}
+
+		private void Application_Exit( object sender, ExitEventArgs e ) {
+			EldaTo.Log.Log.Stop();
 		}
 
 		private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) {
@@ -139,7 +173,7 @@ namespace VelteRa3
 		/// Holding the mutex in a field keeps it alive for the whole process, so later instances
 		/// keep seeing it.
 		/// </summary>
-		private Mutex ApplicationMutex;
+		private System.Threading.Mutex ApplicationMutex;
 
 		public void KillOtherAT3() {
 			Process thisProc = Process.GetCurrentProcess();

@@ -1,7 +1,7 @@
 using System;
 
 
-using EldaTo.File;
+using EldaTo.Toolbox;
 using EldaTo.Xml;
 
 using VelteRa3.Worksheet;

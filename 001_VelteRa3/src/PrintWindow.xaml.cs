@@ -20,7 +20,7 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Windows.Media;
 using Ionic.Zip;
-using VelteRa3.Worksheet.Chart;
+using VelteRa.Common;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
 
@@ -1276,7 +1276,7 @@ namespace VelteRa3
 
                 if (m.GetName("..") == "TENGELYTERHELES")
                 {
-                    var minusTon = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(5)};
+                    var minusTon = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(5)};
                     XmlNodeList i1 = m.SelectNodes("TENGELY");
                     foreach (XmlNode tengely in i1)
                     {
@@ -1428,17 +1428,17 @@ namespace VelteRa3
                 {
                     UcObfcmVehicle fy = new UcObfcmVehicle(
                         success: m.GetValueAsBooleanNullable("@SIKERES") ?? true,
-                        isPluginHybrid: m.GetValueAsBooleanNullable("@PLUGIN") ?? true,
+                        dataset: (m.GetValueAsBooleanNullable("@PLUGIN") ?? true) ? ObfcmDataset.PluginHybrid : ObfcmDataset.NonHybridOrMildHybrid,
                         vin: m.GetValue("@VIN"),
-                        km_total: m.GetValueAsDouble("@KM_OSSZ"),
-                        liter_total: m.GetValueAsDouble("@LITER_OSSZ"),
-                        km_measure_start: m.GetValueAsDouble("@KM_MERIT_BE"),
-                        km_measure_end: m.GetValueAsDouble("@KM_MERIT_KI"),
-                        liter_measure: m.GetValueAsDouble("@LITER_MERIT"),
-                        km_fueling: m.GetValueAsDouble("@KM_TOLT"),
-                        liter_fueling: m.GetValueAsDouble("@LITER_TOLT"),
-                        kwh_total: m.GetValueAsDouble("@KWH_OSSZ"),
-                        quality: m.GetValue("@MINOSITES"));
+                        kmSum: m.GetValueAsDouble("@KM_OSSZ"),
+                        literSum: m.GetValueAsDouble("@LITER_OSSZ"),
+                        kmDepEngOn: m.GetValueAsDouble("@KM_MERIT_BE"),
+                        kmDepEngOff: m.GetValueAsDouble("@KM_MERIT_KI"),
+                        literDepSum: m.GetValueAsDouble("@LITER_MERIT"),
+                        kmChargeSum: m.GetValueAsDouble("@KM_TOLT"),
+                        literChargeSum: m.GetValueAsDouble("@LITER_TOLT"),
+                        kWhSum: m.GetValueAsDouble("@KWH_OSSZ"),
+                        qualification: m.GetValue("@MINOSITES"));
                     page.stpContent.Children.Add(fy);
                 }
 
@@ -1626,7 +1626,7 @@ namespace VelteRa3
                         RenderTargetBitmap rtb = new RenderTargetBitmap((int)docPage.Size.Width, (int)docPage.Size.Height, 96, 96, PixelFormats.Default);
                         rtb.Render(docPage.Visual);
 
-                        BitmapEncoder pngEncoder = new GifBitmapEncoder();
+                        BitmapEncoder pngEncoder = new PngBitmapEncoder();
                         pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
                         using (var ms = new MemoryStream())
                         {

@@ -1,6 +1,5 @@
 using VelteRa3.Config;
 using EldaTo.Toolbox;
-using EldaTo.Xml;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -13,6 +12,8 @@ using wf= System.Windows.Forms;
 
 namespace VelteRa3
 {
+    using EldaTo.Xml;
+
     /// <summary>
     /// Interaction logic for UILicenceShop.xaml
     /// </summary>

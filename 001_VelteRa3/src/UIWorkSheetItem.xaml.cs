@@ -4,6 +4,7 @@ using VelteRa3.Exams;
 using VelteRa3.Utility;
 using VelteRa3.Worksheet;
 using Ionic.Zip;
+using EldaTo.Devices;
 using EldaTo.Hardware;
 using EldaTo.Log;
 using EldaTo.Toolbox;
@@ -313,20 +314,20 @@ namespace VelteRa3
             switch (kameraTipus)
             {
                 case "Web-kamera (snapshot)":
-                    WinMain.CameraType = CameraType.WebCamSnapshot;
+                    WinMain.CameraType = CameraType.WebCameraSnapshot;
                     break;
                 case "Web-kamera (moniker)":
-                    WinMain.CameraType = CameraType.WebCamMoniker;
+                    WinMain.CameraType = CameraType.WebCameraMoniker;
                     break;
                 case "IP-kamera":
-                    WinMain.CameraType = CameraType.IPCam;
+                    WinMain.CameraType = CameraType.IPCamera;
                     break;
                 case "IP-kamera (nincs mjpeg)":
-                    WinMain.CameraType = CameraType.IPCamNoMjpeg;
+                    WinMain.CameraType = CameraType.IPCameraWithoutMjpeg;
                     break;
                 case "Web-kamera":
                 default:
-                    WinMain.CameraType = CameraType.WebCam;
+                    WinMain.CameraType = CameraType.WebCamera;
                     break;
             }
         }
@@ -339,14 +340,14 @@ namespace VelteRa3
             switch (fekpadFajta)
             {
                 case BrakeBenchType.Car:
-                    muszerek.Add(Muszer.PedalEromero);
+                    muszerek.Add(Muszer.Pedaleromero);
                     muszerek.Add(Muszer.SzemelyFekpad);
                     break;
                 case BrakeBenchType.Truck:
                     muszerek.Add(Muszer.Nyomastavado);
                     muszerek.Add(Muszer.TeherFekpad);
                     break;
-                case BrakeBenchType.Motorcycle:
+                case BrakeBenchType.Bike:
                     muszerek.Add(Muszer.MotorFekpad);
                     break;
             }
@@ -364,7 +365,7 @@ namespace VelteRa3
                     return "a gázelemző műszer";
                 case Muszer.Fustolesmero:
                     return "a füstölésmérő műszer";
-                case Muszer.PedalEromero:
+                case Muszer.Pedaleromero:
                     return "a pedálerőmérő";
                 case Muszer.Nyomastavado:
                     return "a nyomástávadó";
@@ -374,7 +375,7 @@ namespace VelteRa3
                     return "a teher fékpad";
                 case Muszer.MotorFekpad:
                     return "a motorkerékpár fékpad";
-                case Muszer.Lengescsillapitas:
+                case Muszer.Lengpad:
                     return "a lengéscsillapítottság vizsgáló";
                 case Muszer.TengelyTerhelesMero:
                     return "a tengelyterhelés-mérő";
@@ -427,7 +428,7 @@ namespace VelteRa3
                         exam = new LengDiag();
                     else
                         exam = new LengesMeres();
-                    muszerek.Add(Muszer.Lengescsillapitas);
+                    muszerek.Add(Muszer.Lengpad);
                     break;
                 case VizsgalatTipus.Futomu:
                     exam = new FutomuMeres();
@@ -436,7 +437,7 @@ namespace VelteRa3
                     SetCamType(VizsgalatTipus.Vizsgasor, konfig);
                     exam = new VizsgasoriMeres();
                     AddFekpadMuszerek(muszerek, ertelmezo.fekpadFajta);
-                    muszerek.Add(Muszer.Lengescsillapitas);
+                    muszerek.Add(Muszer.Lengpad);
                     break;
                 case VizsgalatTipus.TengelyTerheles:
                     exam = new TengelyTerhelesMeres();
@@ -989,7 +990,7 @@ namespace VelteRa3
                 MunkalapErtelmezo ertelmezo = new MunkalapErtelmezo(Worksheet);
                 string figyelmeztetes = "";
                 bool motorkerekparMeres = utolsoFekMeres.SelectSingleNode("MOTORKEREKPAR") != null;
-                bool motorkerekparJarmu = ertelmezo.fekpadFajta == BrakeBenchType.Motorcycle;
+                bool motorkerekparJarmu = ertelmezo.fekpadFajta == BrakeBenchType.Bike;
 
                 if (!motorkerekparJarmu && motorkerekparMeres)
                     figyelmeztetes = "Az utolsó fékmérés egy motorkerékpár-fékmérés, viszont a jármű nem motorkerékpár, ezért nem küldhető be hozzá motorkerékpár-fékmérés.";

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using VelteRa3.Properties;
 using System.Xml;
 
 namespace VelteRa3
@@ -13,6 +12,14 @@ namespace VelteRa3
 
             Version ver1 = new Version(System.Windows.Forms.Application.ProductVersion);
             lVerzio.Text = "Verzió: " + ver1.Major + "." + ver1.Minor + "." + ver1.Build;
+            lFingerPrint.Text = Config.ConfigProvider.Instance.workstation.fingerprint.Hashstring;
+        }
+
+        private void btnFnCheck_Click(object sender, RoutedEventArgs e)
+        {
+            WinCheckFunctions win = new WinCheckFunctions(Config.FullConfigProvider.GetFullConfig());
+            win.Owner = this;
+            win.ShowDialog();
         }
 
 

@@ -1,4 +1,4 @@
-using EldaTo.Json;
+using Newtonsoft.Json;
 using EldaTo.Toolbox;
 using System;
 using System.Collections.Generic;

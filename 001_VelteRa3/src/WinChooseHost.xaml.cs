@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using VelteRa3.Utility;
 
 namespace VelteRa3
 {
@@ -8,12 +10,26 @@ namespace VelteRa3
     /// </summary>
     public partial class WinChooseHost : Window
     {
-        /// <summary>
-        /// The window holds no logic of its own beyond its markup.
-        /// </summary>
         public WinChooseHost()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Lists the hosts that answered the search; OK connects the client to the chosen one.
+        /// </summary>
+        public WinChooseHost(List<string> hosts) : this()
+        {
+            lbHosts.ItemsSource = hosts;
+            lbHosts.SelectedIndex = 0;
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            if (lbHosts.SelectedItem == null)
+                return;
+            wcfBase.HostIP = (string)lbHosts.SelectedItem;
+            DialogResult = true;
         }
     }
 }

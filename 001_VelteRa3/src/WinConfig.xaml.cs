@@ -9,6 +9,8 @@ using EldaTo.Toolbox;
 using EldaTo.Visual;
 using System.Xml;
 using VelteRa3.Config;
+using UserManager = VelteRa3.Config.UserManager;
+using User = EldaTo.Toolbox.User;
 
 
 namespace VelteRa3
@@ -126,7 +128,7 @@ namespace VelteRa3
             String databaseLocation    = "<DB_USER>";
             String databasePassword    = "<DB_PASSWORD>";
 
-            IBaseX remoteDatabase                   = new NewBaseX("registration.example", 1984, "PRSDB", databaseLocation, databasePassword);
+            IBaseX remoteDatabase                   = new NewBaseX(App.IniFile.GetString("beallitasok", "RegistrationServer", "127.0.0.1"), 1984, "PRSDB", databaseLocation, databasePassword);
             
             XmlDocument[] allEngineersDocument      = remoteDatabase.QueryToXml("ROOT/KALIBRALO");
             

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using EldaTo.Hardware;
 using EldaTo.Xml;
-using EldaTo.File;
+using EldaTo.Toolbox;
 using EldaTo.Log;
 using VelteRa3.Config;
 using VelteRa3.Exams;
@@ -18,6 +18,7 @@ using VelteRa3.Worksheet;
 using EldaTo.Visual;
 using EldaTo.License;
 using VelteRa3.Utility;
+using UserManager = VelteRa3.Config.UserManager;
 
 namespace VelteRa3
 {
@@ -37,7 +38,7 @@ namespace VelteRa3
         EldaTo.Hardware.Drivers.PveSuspensionTesterDriver lengDrv = new EldaTo.Hardware.Drivers.PveSuspensionTesterDriver();
         EldaTo.Hardware.Drivers.PveWeightTesterDriver terhDrv = new EldaTo.Hardware.Drivers.PveWeightTesterDriver();
         int[] fifo = new int[100];
-        EldaTo.File.IniFile ini = new EldaTo.File.IniFile(System.IO.Path.ChangeExtension(System.Windows.Forms.Application.ExecutablePath, "ini"));
+        EldaTo.Toolbox.IniFile ini = new EldaTo.Toolbox.IniFile(System.IO.Path.ChangeExtension(System.Windows.Forms.Application.ExecutablePath, "ini"));
         EldaTo.Xml.XmlExtendedElement lokalis;
         int rajzolasSzamlalo = 0;
         int fifoMintak = 0;
@@ -216,11 +217,11 @@ namespace VelteRa3
                 }
                 if ((bool)rbSzemelyBal.IsChecked || (bool)rbTeherBal.IsChecked || (bool)rbMotor.IsChecked)
                 {
-                    meresiAdat = brakeData.Side[EldaTo.Hardware.Drivers.Side.Left].BrakePowerAnalog;
+                    meresiAdat = brakeData.Side[EldaTo.Toolbox.Side.Left].BrakePowerAnalog;
                 }
                 if ((bool)rbSzemelyJobb.IsChecked || (bool)rbTeherJobb.IsChecked)
                 {
-                    meresiAdat = brakeData.Side[EldaTo.Hardware.Drivers.Side.Right].BrakePowerAnalog;
+                    meresiAdat = brakeData.Side[EldaTo.Toolbox.Side.Right].BrakePowerAnalog;
                 }
 
                 fifohozHozzaad(meresiAdat);
@@ -262,8 +263,8 @@ namespace VelteRa3
             {
                 int meresiAdat = 0;
                 SuspensionData suspensionData = ((SuspensionDataReceivedEventArgs)o).SuspensionData;
-                if ((bool)rbLengesBal.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Hardware.Drivers.Side.Left].WeightAnalog;
-                if ((bool)rbLengesJobb.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Hardware.Drivers.Side.Right].WeightAnalog;
+                if ((bool)rbLengesBal.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Toolbox.Side.Left].WeightAnalog;
+                if ((bool)rbLengesJobb.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Toolbox.Side.Right].WeightAnalog;
                 fifohozHozzaad(meresiAdat);
                 if (++rajzolasSzamlalo > 9)
                 {
@@ -283,8 +284,8 @@ namespace VelteRa3
             {
                 int meresiAdat = 0;
                 SuspensionData suspensionData = ((SuspensionDataReceivedEventArgs)o).SuspensionData;
-                if ((bool)rbTengelyTerhelesBal.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Hardware.Drivers.Side.Left].WeightAnalog;
-                if ((bool)rbTengelyTerhelesJobb.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Hardware.Drivers.Side.Right].WeightAnalog;
+                if ((bool)rbTengelyTerhelesBal.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Toolbox.Side.Left].WeightAnalog;
+                if ((bool)rbTengelyTerhelesJobb.IsChecked) meresiAdat = suspensionData.Side[EldaTo.Toolbox.Side.Right].WeightAnalog;
                 fifohozHozzaad(meresiAdat);
                 if (++rajzolasSzamlalo > 9)
                 {
@@ -312,7 +313,7 @@ namespace VelteRa3
                 // falls back to 0.
                 s = "Pedálerő";
                 szAktualis = szPedal;
-                fekDrv.OperatingPower = PveBrakeTesterDriver.OperatingPowers.Pedal;
+                fekDrv.OperatingPower = PveBrakeTesterDriver.OperatingPowers.PedalPower;
                 eszk = "F";
                 pbErtek.Maximum = 1000;
                 lTerhelesMertekegyseg.Content = "N";
@@ -321,7 +322,7 @@ namespace VelteRa3
             {
                 s = "Nyomás";
                 szAktualis = szNyomas;
-                fekDrv.OperatingPower = PveBrakeTesterDriver.OperatingPowers.Compr;
+                fekDrv.OperatingPower = PveBrakeTesterDriver.OperatingPowers.AirPressure;
                 eszk = "F";
                 pbErtek.Maximum = 10;
                 lTerhelesMertekegyseg.Content = "bar";
@@ -333,7 +334,7 @@ namespace VelteRa3
                 // OperatingPower and MechType are set before Enable(), so the brake driver starts
                 // in the mode of the chosen device. The pedal and pressure branches leave MechType
                 // as it was.
-                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.Personal;
+                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.CarBrakeTester;
                 eszk = "F";
                 pbErtek.Maximum = 5000;
                 lTerhelesMertekegyseg.Content = "N";
@@ -342,7 +343,7 @@ namespace VelteRa3
             {
                 s = "FékSzemélyJobb";
                 szAktualis = szSzemelyJobb;
-                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.Personal;
+                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.CarBrakeTester;
                 eszk = "F";
                 pbErtek.Maximum = 5000;
                 lTerhelesMertekegyseg.Content = "N";
@@ -351,7 +352,7 @@ namespace VelteRa3
             {
                 s = "FékTeherBal";
                 szAktualis = szTeherBal;
-                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.Truck;
+                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.TruckBrakeTester;
                 eszk = "F";
                 pbErtek.Maximum = 30000;
                 lTerhelesMertekegyseg.Content = "N";
@@ -360,7 +361,7 @@ namespace VelteRa3
             {
                 s = "FékTeherJobb";
                 szAktualis = szTeherJobb;
-                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.Truck;
+                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.TruckBrakeTester;
                 eszk = "F";
                 pbErtek.Maximum = 30000;
                 lTerhelesMertekegyseg.Content = "N";
@@ -369,7 +370,7 @@ namespace VelteRa3
             {
                 s = "FékMotor";
                 szAktualis = szMotor;
-                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.Motorcycle;
+                fekDrv.MechType = PveBrakeTesterDriver.MechTypes.BikeBrakeTester;
                 eszk = "F";
                 pbErtek.Maximum = 3000;
                 lTerhelesMertekegyseg.Content = "N";

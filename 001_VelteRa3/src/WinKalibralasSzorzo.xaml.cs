@@ -5,7 +5,7 @@ using System.Windows.Controls.Primitives;
 using EldaTo.Hardware;
 using EldaTo.Hardware.Drivers;
 
-using EldaTo.File;
+using EldaTo.Toolbox;
 using System.Windows.Forms;
 
 namespace VelteRa3

@@ -4,17 +4,17 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Xml;
-using EldaTo.Xml;
 using EldaTo.Toolbox;
 using VelteRa3.Worksheet;
 using VelteRa3.Utility;
 using EldaTo.DataBase;
 using System.Text;
 using VelteRa3.Config;
-using EldaTo.Json;
 
 namespace VelteRa3
 {
+    using EldaTo.Xml;
+
     public partial class WinKartonozo : Window
     {
         #region members

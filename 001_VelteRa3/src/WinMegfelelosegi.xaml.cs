@@ -104,6 +104,21 @@ namespace VelteRa3
             Close();
         }
 
+        /// <summary>
+        /// The declaration names the licensed measuring functions it covers: brake, exhaust gas,
+        /// opacity and CO measurement, as the station's functions say.
+        /// </summary>
+        public WinMegfelelosegi(bool brake, bool exhaust, bool exhaustOpacity, bool exhaustCO) : this()
+        {
+            var funkciok = new System.Collections.Generic.List<string>();
+            if (brake) funkciok.Add("fékmérés");
+            if (exhaust) funkciok.Add("kipufogógáz-vizsgálat");
+            if (exhaustOpacity) funkciok.Add("opacitásmérés");
+            if (exhaustCO) funkciok.Add("CO-mérés");
+            if (funkciok.Count > 0)
+                tbComment.Text += "\r\n\r\nA nyilatkozat a következő funkciókra terjed ki: " + string.Join(", ", funkciok) + ".";
+        }
+
         public WinMegfelelosegi()
         {
             InitializeComponent();

@@ -7,8 +7,8 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Xml;
 using EldaTo.Xml;
-using VelteRa3.Exams.Muszaki;
 using VelteRa3.Utility;
+using VelteRa.Common;
 
 namespace VelteRa3.Exams
 {
@@ -108,28 +108,28 @@ namespace VelteRa3.Exams
                     string mprogKod = "1";
                     switch (me.EmiPrg)
                     {
-                        case EmisszioMeroprogram.OttoEjszakai:
+                        case EmissionProgram.PetrolNoCatalyst:
                             mprogKod = "1";
                             break;
-                        case EmisszioMeroprogram.OttoNappali:
+                        case EmissionProgram.PetrolUnregulatedCatalyst:
                             mprogKod = "2";
                             break;
-                        case EmisszioMeroprogram.Dizel:
+                        case EmissionProgram.PetrolRegulatedCatalyst:
                             mprogKod = "3";
                             break;
-                        case EmisszioMeroprogram.MotorF50:
+                        case EmissionProgram.PetrolWithOBD:
                             mprogKod = "4";
                             break;
-                        case EmisszioMeroprogram.OttoFekvoMotor:
+                        case EmissionProgram.PetrolOnlyOBD:
                             mprogKod = "7";
                             break;
-                        case EmisszioMeroprogram.MotorPos:
+                        case EmissionProgram.Diesel:
                             mprogKod = "5";
                             break;
-                        case EmisszioMeroprogram.MotorNeg:
+                        case EmissionProgram.DieselWithOBD:
                             mprogKod = "6";
                             break;
-                        case EmisszioMeroprogram.OttoNappaliEjszakaiNelkul:
+                        case EmissionProgram.DieselOnlyOBD:
                             mprogKod = "8";
                             break;
                         default:

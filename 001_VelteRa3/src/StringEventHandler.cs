@@ -1,0 +1,4 @@
+namespace VelteRa3
+{
+    public delegate void StringEventHandler(object sender, StringEventArgs e);
+}
