@@ -34,12 +34,13 @@ namespace VelteRa3
 		}
 
 		/// <summary>
-		/// Flips IsChecked on every click. A TwoWay binding on IsChecked carries the change back to
-		/// its source.
+		/// Flips IsChecked on a click while IsChangeable is set. A TwoWay binding on IsChecked
+		/// carries the change back to its source.
 		/// </summary>
 		private void tbPipa_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			this.IsChecked = !this.IsChecked;
+			if (this.IsChangeable)
+				this.IsChecked = !this.IsChecked;
 		}
 
 		/// <summary>

@@ -28,7 +28,10 @@ namespace VelteRa3
     {
         public int CampaignNumber { get; set; }
 
-        private static string campaignFtpRoot = "ftp://www.campaigns.example/campaign";
+        /// <summary>
+        /// VelteRa3.ini [beallitasok] CampaignFtpRoot; without it the local machine.
+        /// </summary>
+        private static string campaignFtpRoot = App.IniFile.GetString("beallitasok", "CampaignFtpRoot", "ftp://127.0.0.1/campaign");
 
         public static void CampaignCheckThread()
         {

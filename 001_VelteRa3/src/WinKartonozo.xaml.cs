@@ -272,7 +272,7 @@ namespace VelteRa3
                 // Tag is bound with XPath to @AZONOSITO, so it holds an XmlAttribute. The full
                 // worksheet is fetched again because the list row holds only summary columns. With
                 // no hit or an error, doc stays null and nothing is printed.
-                doc = baseX.QueryToXml("ROOT/MUNKALAP[@AZONOSITO = '{0}']", (btn.Tag as XmlAttribute).Value.ToString())[0];
+                doc = baseX.QueryToXml("ROOT/MUNKALAP[@AZONOSITO = '{0}']", (btn.Tag as XmlAttribute).Value.ToString().Replace("&", "&amp;").Replace("'", "''"))[0];
             }
             catch
             {

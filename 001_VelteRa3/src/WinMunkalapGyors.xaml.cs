@@ -403,11 +403,11 @@ namespace VelteRa3
                     MOTOR.AddAttribute("MERESI_PROGRAM_KOD", "6");
                     JARMU.AddAttribute("ELSO_NYILVANTARTASBA_VETEL", "2014-01-01");
 
-                    double ddd = 1.5;
+                    double ddd;
                     // TryParse uses the current culture, so "1,5" parses where the comma is the
-                    // decimal separator. If parsing fails, ddd becomes 0 rather than keeping its
-                    // initial value.
-                    double.TryParse(tbKmax.Text, out ddd);
+                    // decimal separator. If parsing fails, the preset 1.5 is kept.
+                    if (!double.TryParse(tbKmax.Text, out ddd))
+                        ddd = 1.5;
                     System.Xml.XmlElement FUSTOLES1 = LESZABALYOZAS1.AddElement("FUSTOLES");
                     // Always written with a dot decimal, e.g. 1.5 becomes "1.5", whatever the
                     // culture.
@@ -419,8 +419,9 @@ namespace VelteRa3
                     MOTOR.AddAttribute("MERESI_PROGRAM_KOD", "5");
                     JARMU.AddAttribute("ELSO_NYILVANTARTASBA_VETEL", "2006-01-01");
 
-                    double ddd = 2.5;
-                    double.TryParse(tbKmax.Text, out ddd);
+                    double ddd;
+                    if (!double.TryParse(tbKmax.Text, out ddd))
+                        ddd = 2.5;
                     System.Xml.XmlElement FUSTOLES1 = LESZABALYOZAS1.AddElement("FUSTOLES");
                     FUSTOLES1.AddAttribute("MAX", ddd.ToString().Replace(",", "."));
                 }
