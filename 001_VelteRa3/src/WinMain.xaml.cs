@@ -47,6 +47,7 @@ namespace VelteRa3
             ((ObjectDataProvider)Application.Current.FindResource("dpWorksheetCollection")).ObjectInstance = worksheetCollection;
             worksheetCollection.ConnectionFailedEvent += worksheetCollection_ConnectionFailedEvent;
 
+            uiOra.lEldaTo.Content = "v" + new Version(System.Windows.Forms.Application.ProductVersion).Build;
             uiActiveUser.UserName = UserManager.Instance.ActiveUser.Name;
             UserManager.Instance.ActiveUserChangedEvent += UserManager_ActiveUserChangedEvent;
 
