@@ -207,7 +207,7 @@ namespace VelteRa3.Exams
                 if (!fekek.ContainsKey(fek)) {
                     fek = BrakeSystem.Parking;
                 }
-                // A brake measured with a single Side.Bike side selects the LIN tester type,
+                // A brake measured with a single Side.Bike side selects the bike tester type,
                 // whatever the vehicle kind.
                 if (fekek[fek].oldalak.ContainsKey(Side.Bike)) {
                     return PveBrakeTesterDriver.MechTypes.BikeBrakeTester;
