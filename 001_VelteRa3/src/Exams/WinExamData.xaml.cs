@@ -132,6 +132,9 @@ namespace VelteRa3.Exams
                         case EmissionProgram.DieselOnlyOBD:
                             mprogKod = "8";
                             break;
+                        case EmissionProgram.ZeroEmission:
+                            mprogKod = "9";
+                            break;
                         default:
                             break;
                     }
