@@ -8,7 +8,7 @@
     <xsl:variable name="vizsgalat" select="VIZSGALATOK/VIZSGALAT[last()]"/>
     <xsl:variable name="meres" select="($vizsgalat/MERESEK/*/*/MERES)[1]"/>
     <html>
-      <head><meta charset="UTF-8"/><title>Tanúsítvány <xsl:value-of select="@AZONOSITO"/></title></head>
+      <head><title>Tanúsítvány <xsl:value-of select="@AZONOSITO"/></title></head>
       <body>
         <h1>Tanúsítvány</h1>
         <p><xsl:value-of select="FELULVIZSGALO_HELY/@MEGNEVEZES"/></p>

@@ -561,9 +561,9 @@ namespace VelteRa3Host
         private static bool IsInsideFolder(string folder, string path)
         {
             // The trailing separator stops a sibling such as "database2" from passing as inside
-            // "database".
-            string baseFull = Path.GetFullPath(folder).TrimEnd('\\') + "\\";
-            return Path.GetFullPath(path).StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
+            // "database". Both separators count as one (Mono with MONO_IOMAP turns '\\' into '/').
+            string baseFull = Path.GetFullPath(folder).Replace('\\', '/').TrimEnd('/') + "/";
+            return Path.GetFullPath(path).Replace('\\', '/').StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
         }
 
         public static string TransformXMLToHTML(string inputXml, string xsltString)

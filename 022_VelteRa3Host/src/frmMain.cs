@@ -63,6 +63,9 @@ namespace VelteRa3Host
         {
             Log.Instance.PublicLogMessageSent += Log_PublicLogMessageSent;
             Log.Add("[VelteRa3Host indítása...]");
+            // Under Mono the first HttpUtility call (AT3DB_Access.GetAT3Schema) would read the ASP.NET
+            // settings and put them in place of this program's configuration (endpoints, appSettings).
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
 
             DatabaseHost.DatabaseAddress = new DatabaseConnection() { DataSource = ConfigurationManager.AppSettings["DatabaseIP"], Database = "AT3DB" };
             DatabaseHost.AT2DatabaseAddress = new DatabaseConnection() { DataSource = "", Database = "" };
@@ -98,6 +101,17 @@ namespace VelteRa3Host
             OpenServiceHost(typeof(Common), typeof(Common), "net.tcp://localhost:8000/Common", 10);
 
             hostCertificate = new udpHostCertificate();
+
+            // Mono finds a configured client contract through a cache that is not thread-safe; it is
+            // filled here, before the threads below create their clients.
+            try
+            {
+                new BRIVOTOLicenseGateway.LicenseSoapClient().Abort();
+            }
+            catch (Exception ex)
+            {
+                Log.Add(ex);
+            }
 
             try
             {
@@ -176,16 +190,18 @@ namespace VelteRa3Host
         /// </summary>
         static void ReadSupportFileInfo()
         {
-            BRIVOTOLicenseGateway.LicenseSoapClient soap = new BRIVOTOLicenseGateway.LicenseSoapClient();
+            BRIVOTOLicenseGateway.LicenseSoapClient soap = null;
             try
             {
+                soap = new BRIVOTOLicenseGateway.LicenseSoapClient();
                 supportFileVersion = soap.GetSupportFileVersion() ?? "";
                 supportFilePath = soap.GetSupportFilePath() ?? "";
                 soap.Close();
             }
             catch (Exception ex)
             {
-                soap.Abort();
+                if (soap != null)
+                    soap.Abort();
                 Log.Add("[A támogató fájl adatai nem kérdezhetők le: {0}]", ex.Message);
             }
         }
@@ -196,9 +212,10 @@ namespace VelteRa3Host
         /// </summary>
         public static void SendInforamtion()
         {
-            BRIVOTOConfigServiceGateway.ConfigSoapClient soap = new BRIVOTOConfigServiceGateway.ConfigSoapClient();
+            BRIVOTOConfigServiceGateway.ConfigSoapClient soap = null;
             try
             {
+                soap = new BRIVOTOConfigServiceGateway.ConfigSoapClient();
                 string info = string.Format("<INFORMACIO GEP=\"{0}\" VERZIO=\"{1}\" KLIENSEK=\"{2}\" TALCA=\"{3}\" />",
                     System.Security.SecurityElement.Escape(Environment.MachineName), Application.ProductVersion,
                     DatabaseHost.CountActiveClient(), DatabaseHost.stWorksheetIDCollection().Length);
@@ -209,7 +226,8 @@ namespace VelteRa3Host
             }
             catch (Exception ex)
             {
-                soap.Abort();
+                if (soap != null)
+                    soap.Abort();
                 Log.Add("[Az információ küldése sikertelen: {0}]", ex.Message);
             }
         }
@@ -221,10 +239,11 @@ namespace VelteRa3Host
         /// </summary>
         public static void SyncConfig()
         {
-            BRIVOTOConfigServiceGateway.ConfigSoapClient soap = new BRIVOTOConfigServiceGateway.ConfigSoapClient();
+            BRIVOTOConfigServiceGateway.ConfigSoapClient soap = null;
             IBaseX BaseX = DatabaseHost.CreateBaseX();
             try
             {
+                soap = new BRIVOTOConfigServiceGateway.ConfigSoapClient();
                 XmlDocument config = BaseX.QueryToXml("ROOT/KONFIG[@AZONOSITO != 'default']")[0];
                 int version;
                 int.TryParse(config.DocumentElement.GetAttribute("VERZIO"), out version);
@@ -258,7 +277,8 @@ namespace VelteRa3Host
             }
             catch (Exception ex)
             {
-                soap.Abort();
+                if (soap != null)
+                    soap.Abort();
                 Log.Add("[A konfiguráció szinkronizálása sikertelen: {0}]", ex.Message);
             }
             finally

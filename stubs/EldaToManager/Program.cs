@@ -18,8 +18,14 @@ namespace EldaToManager
         static void Main(string[] args)
         {
             string plugin = Path.GetFullPath(args.Length > 0 ? args[0] : "VelteRa3Host.exe");
-            // The plug-in reads its own settings (database address, service endpoints).
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", plugin + ".config");
+            // The plug-in runs in a domain of its own, with its own settings (database address,
+            // service endpoints).
+            if (AppDomain.CurrentDomain.FriendlyName != plugin)
+            {
+                AppDomainSetup setup = new AppDomainSetup() { ApplicationBase = Path.GetDirectoryName(plugin), ConfigurationFile = plugin + ".config" };
+                AppDomain.CreateDomain(plugin, null, setup).ExecuteAssembly(typeof(Program).Assembly.Location, new string[] { plugin });
+                return;
+            }
             List<IEldaToService> services = new List<IEldaToService>();
             foreach (Type type in Assembly.LoadFrom(plugin).GetTypes())
                 if (typeof(IEldaToService).IsAssignableFrom(type) && !type.IsAbstract)
