@@ -399,7 +399,14 @@ namespace VelteRa3Host
             if (IsKOKIRTeszt == kokirTesztToolStripMenuItem.Checked)
                 return;
             IsKOKIRTeszt = kokirTesztToolStripMenuItem.Checked;
-            settings["KOKIRTeszt"] = IsKOKIRTeszt.ToString();
+            try
+            {
+                settings["KOKIRTeszt"] = IsKOKIRTeszt.ToString();
+            }
+            catch (Exception ex)
+            {
+                Log.Add(ex);
+            }
             Log.Add("[KÖKIR teszt rendszer: {0}]", IsKOKIRTeszt);
         }
 
