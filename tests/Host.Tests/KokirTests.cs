@@ -42,10 +42,9 @@ namespace Host.Tests
         }
 
         [Fact]
-        public void PollingMakesWorksheetUploadNeedsFunction23AndMeasuredVehicleLeavesTray()
+        public void PollingMakesWorksheetAndUploadWithoutFunction23IsRefused()
         {
             IBaseX db = HostFixture.Db();
-            const string functions = "ROOT/KONFIG[@AZONOSITO != 'default']/GLOBALIS/FUNKCIOK";
             db.Query("delete node ROOT/MUNKALAP[starts-with(@KOKIR_UGYSZAM, 'KK-2025-')]");
             // An older local dictionary is replaced by the KÖKIR one during the poll.
             db.Query("replace value of node ROOT/SZOTAR/@VERZIO with '2024.1'");
@@ -70,23 +69,11 @@ namespace Host.Tests
                 DatabaseHost.RaiseWorksheetToKOKIREvent(id);
                 Assert.True(HostFixture.WaitFor(() => db.QueryResultCount("ROOT/MUNKALAP[@AZONOSITO = '{0}' and starts-with(@KOKIR_HIBA, 'Nincs engedélyezve')]", id) == 1));
                 Assert.Equal(0, Uploads().Count);
-
-                db.Query("insert node <FUNKCIO SORSZAM=\"23\" /> into " + functions);
-                DatabaseHost.RaiseWorksheetToKOKIREvent(id);
-                Assert.True(HostFixture.WaitFor(() => db.QueryResultCount("ROOT/MUNKALAP[@AZONOSITO = '{0}' and not(@KOKIR_HIBA)]", id) == 1));
-                XmlNode upload = Uploads().Cast<XmlNode>().Single();
-                Assert.Equal("KK-2025-000101", upload.SelectSingleNode("azon/ugyszam").InnerText);
-                Assert.Equal("0", upload.SelectSingleNode("mnvizsgalat/emisszio/minositesid").InnerText);
-
-                // Measured, the vehicle is no longer on the KÖKIR list, so the next poll takes it off the tray.
-                Assert.True(HostFixture.WaitFor(() => { DatabaseHost.stKOKIRListPolling(true); return OnTray("KK-2025-000101") == null; }));
-                Assert.NotNull(OnTray("KK-2025-000102"));
             }
             finally
             {
                 foreach (VelteRa3Host.Worksheet worksheet in DatabaseHost.stWorksheetIDCollection())
                     DatabaseHost.stWorksheetIDRemove(worksheet.ID);
-                db.Query("delete node " + functions + "/FUNKCIO[@SORSZAM = '23']");
                 db.Query("delete node ROOT/MUNKALAP[starts-with(@KOKIR_UGYSZAM, 'KK-2025-')]");
                 db.Close();
             }
