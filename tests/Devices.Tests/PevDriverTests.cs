@@ -52,7 +52,7 @@ namespace Devices.Tests
             Assert.True(Simulator.WaitUntil(() => startedSeen != null));
             Assert.True(startedSeen);
             Assert.True(watch.ElapsedMilliseconds >= 290);
-            Assert.True(sim.Received.ToList().IndexOf("DOU(01,00)") < sim.Received.ToList().IndexOf("DOU(03,00)"));
+            Assert.True(Simulator.WaitUntil(() => sim.Received.Where(c => c.StartsWith("DOU")).SequenceEqual(new[] { "DOU(01,00)", "DOU(03,00)" })));
 
             // Raw 600 / 700 / 300 times the configured multipliers, once the filters have settled.
             Assert.True(Simulator.WaitUntil(() => last != null && last.Side[Side.Left].BrakePower == 900 && last.Side[Side.Right].BrakePower == 1400 && last.OperatingPower == 150));
@@ -60,7 +60,7 @@ namespace Devices.Tests
             drv.Stop();
             Assert.True(Simulator.WaitUntil(() => stoppedSeen != null));
             Assert.False(stoppedSeen);
-            Assert.Contains("DOU(00,00)", sim.Received);
+            Assert.True(Simulator.WaitUntil(() => sim.Received.Contains("DOU(00,00)")));
             drv.Disable();
             Assert.True(Simulator.WaitUntil(() => sim.Received.Contains("STO")));
         }
@@ -87,8 +87,7 @@ namespace Devices.Tests
             drv.Start(Side.Right);
             Assert.True(Simulator.WaitUntil(() => stoppedAt >= 0));
             Assert.InRange(stoppedAt, 1400, 3000);
-            var relays = sim.Received.Where(c => c.StartsWith("DOU")).ToList();
-            Assert.Equal(new[] { "DOU(08,00)", "DOU(00,00)" }, relays);
+            Assert.True(Simulator.WaitUntil(() => sim.Received.Where(c => c.StartsWith("DOU")).SequenceEqual(new[] { "DOU(08,00)", "DOU(00,00)" })));
             drv.Disable();
         }
 

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using EldaTo.Hardware.Drivers;
 using Xunit;
 
@@ -6,7 +7,7 @@ namespace Devices.Tests
     public class RFDriverTests
     {
         [Fact]
-        public void FindsMasterAndReportsButtonPressAndPedalForce()
+        public async Task FindsMasterAndReportsButtonPressAndPedalForce()
         {
             using var sim = new Simulator("rfmaster.py");
             var drv = new RFDriver { ManualComPort = sim.Port };
@@ -15,15 +16,15 @@ namespace Devices.Tests
             drv.ButtonPressed += (s, e) => pressed = e.ButtonPressed;
 
             drv.Enable();
-            Assert.True(Simulator.WaitUntil(() => drv.MasterPresent && drv.RemoteControllers.Count == 1 && drv.AirPressureMeters.Count == 1, 10000));
+            Assert.True(await Simulator.Until(() => drv.MasterPresent && drv.RemoteControllers.Count == 1 && drv.AirPressureMeters.Count == 1, 10000));
             Assert.Equal(new byte[] { 0x11, 0x31 }, drv.InstalledDevices);
 
             sim.Set("button=8");
-            Assert.True(Simulator.WaitUntil(() => pressed != null));
+            Assert.True(await Simulator.Until(() => pressed != null));
             Assert.Equal(RFButton.OK, pressed);
 
             drv.EnablePedalPower();
-            Assert.True(Simulator.WaitUntil(() => drv.PedalPower == 123 && drv.MeasureFrequency > 0));
+            Assert.True(await Simulator.Until(() => drv.PedalPower == 123 && drv.MeasureFrequency > 0));
             drv.Disable();
         }
     }

@@ -4,9 +4,9 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.IO.Ports;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using EldaTo.Hardware.Drivers;
 
@@ -87,6 +87,18 @@ namespace Devices.Tests
                 }
             }) { IsBackground = true }.Start();
             return stop;
+        }
+
+        /// <summary>Waits without holding a pool thread (the drivers' own timers and reads run on the pool).</summary>
+        public static async Task<bool> Until(Func<bool> condition, int timeoutMs = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs) return false;
+                await Task.Delay(5);
+            }
+            return true;
         }
 
         /// <summary>Runs this thread's Windows Forms messages (the drivers' timers) until the condition holds.</summary>
