@@ -21,6 +21,7 @@ namespace Devices.Tests
         public readonly string Port;
         public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
         readonly Process process;
+        readonly string tmp;
 
         static Simulator()
         {
@@ -28,17 +29,17 @@ namespace Devices.Tests
             CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU");
         }
 
-        public Simulator(string script, string args = "")
+        public Simulator(string script, string port = null)
         {
             if (!(Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libptyshim"))
                 throw new InvalidOperationException("Mono's SerialPort needs LD_PRELOAD=stubs/ptyshim/bin/libptyshim.so for pseudo-terminals.");
             string dir = Path.GetDirectoryName(typeof(Simulator).Assembly.Location);
             while (!Directory.Exists(Path.Combine(dir, "stubs", "DeviceSimulators")))
                 dir = Path.GetDirectoryName(dir);
-            string tmp = Path.Combine(Path.GetTempPath(), "devsim-" + Guid.NewGuid().ToString("N"));
+            tmp = Path.Combine(Path.GetTempPath(), "devsim-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(tmp);
-            Port = Path.Combine(tmp, "COM3");
-            process = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(dir, "stubs", "DeviceSimulators", script)}\" \"{Port}\" {args}")
+            Port = port ?? Path.Combine(tmp, "COM3");
+            process = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(dir, "stubs", "DeviceSimulators", script)}\" \"{Port}\"")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -63,6 +64,7 @@ namespace Devices.Tests
         {
             process.StandardInput.Close();
             if (!process.WaitForExit(3000)) process.Kill();
+            try { Directory.Delete(tmp, true); } catch { }
         }
 
         /// <summary>
