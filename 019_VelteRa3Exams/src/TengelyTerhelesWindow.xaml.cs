@@ -258,7 +258,7 @@ namespace VelteRa3.Exams
 							// Kiirom a beallitasba
 							if(tengelyTerhelesBal[0] != 0 && tengelyTerhelesJobb[0] != 0)
 							{
-								IniFile iniFile = new IniFile(System.Windows.Forms.Application.ExecutablePath.ToUpper().Replace(".EXE", ".INI"));
+								IniFile iniFile = new IniFile(System.IO.Path.ChangeExtension(System.Windows.Forms.Application.ExecutablePath, ".ini"));
 								iniFile.WriteValue("Nullázás", "TengelyTerhelésBal", tengelyTerhelesBal[0]);
 								iniFile.WriteValue("Nullázás", "TengelyTerhelésJobb", tengelyTerhelesJobb[0]);
 								Close();
