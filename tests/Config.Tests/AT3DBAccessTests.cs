@@ -2,6 +2,7 @@ using System.Linq;
 using EldaTo.DataBase;
 using VelteRa3.Utility;
 using Xunit;
+using BaseXServer = DataBase.Tests.BaseXServer;
 
 namespace Config.Tests
 {
