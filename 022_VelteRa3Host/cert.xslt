@@ -1,7 +1,7 @@
 <?xml version="1.0" encoding="UTF-8"?>
 <!-- Certificate backup of the last measurement of a worksheet (DatabaseHost.BackupLastMeasureToHtml).
      [dateBoundaryPlaceholder] is replaced by KONFIG/GLOBALIS/KOKIR/ORAPERC_BEKAPCSOL/@ERTEK:
-     with "true" the date is printed with hour and minute. -->
+     with "Dátum és idő" (or "true") the date is printed with hour and minute. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="UTF-8"/>
   <xsl:template match="/MUNKALAP">
@@ -20,7 +20,7 @@
           <tr><td>Mérés típusa</td><td><xsl:value-of select="$meres/@MERES_TIPUS"/></td></tr>
           <tr><td>Időpont</td><td>
             <xsl:choose>
-              <xsl:when test="'[dateBoundaryPlaceholder]' = 'true'"><xsl:value-of select="translate(substring($meres/@KELT, 1, 16), 'T', ' ')"/></xsl:when>
+              <xsl:when test="'[dateBoundaryPlaceholder]' = 'Dátum és idő' or '[dateBoundaryPlaceholder]' = 'true'"><xsl:value-of select="translate(substring($meres/@KELT, 1, 16), 'T', ' ')"/></xsl:when>
               <xsl:otherwise><xsl:value-of select="substring($meres/@KELT, 1, 10)"/></xsl:otherwise>
             </xsl:choose>
           </td></tr>
