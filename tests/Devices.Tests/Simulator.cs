@@ -32,7 +32,7 @@ namespace Devices.Tests
         public Simulator(string script, string port = null)
         {
             if (!(Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libptyshim"))
-                throw new InvalidOperationException("Mono's SerialPort needs LD_PRELOAD=stubs/ptyshim/bin/libptyshim.so for pseudo-terminals.");
+                throw new InvalidOperationException("Mono's SerialPort needs LD_PRELOAD=stubs/ptyshim/bin/libptyshim.so (make -C stubs/ptyshim) for pseudo-terminals.");
             string dir = Path.GetDirectoryName(typeof(Simulator).Assembly.Location);
             while (!Directory.Exists(Path.Combine(dir, "stubs", "DeviceSimulators")))
                 dir = Path.GetDirectoryName(dir);
@@ -53,6 +53,9 @@ namespace Devices.Tests
                 if (e.Data.StartsWith("RX ")) Received.Enqueue(e.Data.Substring(3));
             };
             process.BeginOutputReadLine();
+            // Mono starts a Windows Forms timer only on a thread that has a message queue, as
+            // the program's UI thread has: give the test's thread its queue now.
+            Application.DoEvents();
             if (!ready.Wait(10000))
                 throw new TimeoutException(script + " did not start.");
         }
