@@ -1,12 +1,12 @@
 using System;
 
-namespace EldaTo.Devices
+namespace EldaTo.Toolbox
 {
     /// <summary>
     /// Butterworth low-pass of even order as cascaded second-order sections (bilinear transform with
     /// pre-warped cut-off). Keeps its state from sample to sample, starting from rest.
     /// </summary>
-    public class ButterworthFilter : IButterworthFilter
+    public class ButterworthFilter
     {
         // Per section: b0 (= b2), b1, a1, a2; and the two delay states.
         private readonly double[,] c;
