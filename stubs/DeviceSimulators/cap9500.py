@@ -7,7 +7,7 @@ W04 + (measure, block 1..5) -> W14 + 10 bytes of the measure record; J04 + (meas
 -> J14 + 10 bytes of its curve (45 big-endian int16, hundredths of m/s2)."""
 import struct, sys
 sys.dont_write_bytecode = True  # keeps __pycache__ out of the checkout
-from simport import SimPort, log
+from simport import SimPort, log, stx_etx
 
 STX, ETX = '\x02', '\x03'
 measures = [  # date (yy, mm, dd, hh, mi, ss), average and maximum deceleration m/s2, plate, speed km/h, distance m, curve
@@ -15,7 +15,6 @@ measures = [  # date (yy, mm, dd, hh, mi, ss), average and maximum deceleration 
          curve=[min(i * 0.25, 6.9) for i in range(45)]),
     dict(date=(24, 5, 6, 10, 20, 5), avg=6.1, max=7.2, label='XYZ-987', speed=52, distance=17, curve=None),
 ]
-rx = ''
 
 
 def record(n):
@@ -54,15 +53,6 @@ def frame(f):
         send('J', curve(data[0] - 1)[(data[1] - 1) * 10:data[1] * 10].ljust(10, b'\0'))
 
 
-def received(b):
-    global rx
-    rx += b.decode('latin-1')
-    while STX in rx and ETX in rx[rx.find(STX):]:
-        rx = rx[rx.find(STX):]
-        frame(rx[:rx.find(ETX) + 1])
-        rx = rx[rx.find(ETX) + 1:]
-
-
 if __name__ == '__main__':
     port = SimPort(sys.argv[1])
-    port.run(received)
+    port.run(stx_etx(frame))

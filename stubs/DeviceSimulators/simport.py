@@ -66,6 +66,20 @@ class SimPort:
                 on_bytes(b)
 
 
+def stx_etx(on_frame):
+    """A byte handler that hands each STX ... ETX frame (both included) to on_frame."""
+    rx = ''
+
+    def received(b):
+        nonlocal rx
+        rx += b.decode('latin-1')
+        while '\x02' in rx and '\x03' in rx[rx.find('\x02'):]:
+            rx = rx[rx.find('\x02'):]
+            on_frame(rx[:rx.find('\x03') + 1])
+            rx = rx[rx.find('\x03') + 1:]
+    return received
+
+
 def log(*words):
     print(*words, flush=True)
 

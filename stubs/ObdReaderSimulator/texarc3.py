@@ -9,12 +9,11 @@ SAE J1979 gives them (0.1 km, 0.01 l, 0.1 kWh); "set km=... vin=..." changes the
 import os, struct, sys
 sys.dont_write_bytecode = True  # keeps __pycache__ out of the checkout
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', 'DeviceSimulators'))
-from simport import SimPort, log, settings
+from simport import SimPort, log, settings, stx_etx
 
 STX, ETX, ETB = '\x02', '\x03', '\x17'
 car = dict(vin='WVWZZZ1KZ8W123456', km=123456.7, litre=9876.54, km_cd_off=1500.2, km_cd_on=2300.4,
            km_ci=4100.8, litre_cd=85.25, litre_ci=310.75, kwh=812.3)
-rx = ''
 
 
 def u32(value, scale):
@@ -58,15 +57,6 @@ def frame(f):
         send(payload + ETB + '-')
 
 
-def received(b):
-    global rx
-    rx += b.decode('latin-1')
-    while STX in rx and ETX in rx[rx.find(STX):]:
-        rx = rx[rx.find(STX):]
-        frame(rx[:rx.find(ETX) + 1])
-        rx = rx[rx.find(ETX) + 1:]
-
-
 if __name__ == '__main__':
     port = SimPort(sys.argv[1])
-    port.run(received, lambda words: settings(words, car))
+    port.run(stx_etx(frame), lambda words: settings(words, car))
