@@ -78,7 +78,7 @@ class Store:
                 return "<kokirmeroxmlmeresvalasz>%s</kokirmeroxmlmeresvalasz>" % hiba(20, "Nincs mérésre váró jármű ezzel az ügyszámmal: " + ugyszam)
             if request.findtext("azon/fogadasid", "") != jarmu.findtext("fogadasid"):
                 return "<kokirmeroxmlmeresvalasz>%s</kokirmeroxmlmeresvalasz>" % hiba(90001, "Hibás adat: fogadasid: nem egyezik")
-            request.set("erkezett", datetime.datetime.now().isoformat(timespec="seconds"))
+            request.set("erkezett", now())
             root.find("meresek").append(request)
             jarmu.set("mert", "true")
             ET.ElementTree(root).write(self.kokir_path, encoding="utf-8", xml_declaration=True)
@@ -96,9 +96,10 @@ class Store:
             return "<ErrorCode>0</ErrorCode>"
         if op == "UploadConfig":
             version = len(configs) + 1
-            ET.SubElement(root, "CONFIG", VERSION=str(version), DATE=now()).text = child_text(body, "ConfigXml")
+            date = now()
+            ET.SubElement(root, "CONFIG", VERSION=str(version), DATE=date).text = child_text(body, "ConfigXml")
             ET.ElementTree(root).write(self.config_path, encoding="utf-8", xml_declaration=True)
-            return "<ErrorCode>0</ErrorCode><Config><Version>%d</Version><Date>%s</Date></Config>" % (version, now())
+            return "<ErrorCode>0</ErrorCode><Config><Version>%d</Version><Date>%s</Date></Config>" % (version, date)
         if op in ("GetLastConfigVersion", "DownloadLastConfig"):
             if not configs:
                 return "<ErrorCode>1</ErrorCode><ErrorText>Nincs tárolt konfiguráció.</ErrorText>"

@@ -31,7 +31,7 @@ namespace Host.Tests
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "database", "start-basex.sh")))
                 root = Path.GetDirectoryName(root);
-            Run("bash", Path.Combine(root, "database", "start-basex.sh"));
+            new DataBase.Tests.BaseXServer();
 
             standIn = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port 18090 --state \"{1}\"",
                 Path.Combine(root, "stubs", "SoapStandIn", "soap_standin.py"), StandInState)) { UseShellExecute = false, RedirectStandardOutput = true });
@@ -65,17 +65,6 @@ namespace Host.Tests
             // The tray file goes beside the executable, which is the test runner here.
             typeof(DatabaseHost).GetField("WSLFileName", BindingFlags.Static | BindingFlags.NonPublic)
                 .SetValue(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host-tests.wsl"));
-        }
-
-        static void Run(string file, string args)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                string error = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                    throw new Exception(file + " " + args + " failed: " + error);
-            }
         }
 
         public static IBaseX Db()
