@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using EldaTo.Toolbox;
 using Microsoft.Win32;
 
 namespace EldaTo.Hardware
@@ -30,7 +31,7 @@ namespace EldaTo.Hardware
             {
                 Hash = md5.ComputeHash(Encoding.UTF8.GetBytes(Info));
             }
-            Hashstring = BitConverter.ToString(Hash).Replace("-", "");
+            Hashstring = Hash.ToHex();
         }
 
         public byte[] Hash { get; private set; }

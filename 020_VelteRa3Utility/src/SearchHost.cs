@@ -32,13 +32,10 @@ namespace VelteRa3.Utility
             }
         }
 
-        private SynchronizationContext Context;
-
         public List<string> AllHost { get; private set; }
 
         public SearchHost(SynchronizationContext Context)
         {
-            this.Context = Context;
             AllHost = new List<string>();
         }
 
