@@ -40,7 +40,7 @@ namespace VelteRa.Common
         public BindingList<BrakeExamTemp> Brakes
         {
             get => _Brakes;
-            set => SetAndNotifyList(ref value, ref _Brakes, BrakesChanged);
+            set => SetAndNotifyList(ref value, ref _Brakes, "Brakes", ref BrakesChanged);
         }
         /// <summary>
         /// Looks up the first brake tagged Service, so duplicates beyond the first are never

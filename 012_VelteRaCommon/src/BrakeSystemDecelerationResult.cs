@@ -111,7 +111,7 @@ namespace VelteRa.Common
 		public System.ComponentModel.BindingList<AxleLoadAxleResult> Axles
 		{
 			get => _Axles;
-			set => SetAndNotifyList(ref value, ref _Axles, AxlesChanged);
+			set => SetAndNotifyList(ref value, ref _Axles, "Axles", ref AxlesChanged);
 		}
 
 		private int _StaticLoad;

@@ -24,14 +24,6 @@ namespace EldaTo.Toolbox
             }
         }
 
-        // The handler is passed by value here, so it is not kept for detaching from the old list.
-        protected void SetAndNotifyList<T>(ref BindingList<T> value, ref BindingList<T> property,
-                                        ListChangedEventHandler changed,
-                                        [CallerMemberName] string propertyName = null)
-        {
-            SetAndNotifyList(ref value, ref property, propertyName, ref changed);
-        }
-
         // Update within having to rebind
         protected void SetAndNotifyList<T>(ref BindingList<T> value,
                                         ref BindingList<T> property,
