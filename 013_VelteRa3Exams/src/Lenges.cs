@@ -20,7 +20,6 @@ namespace VelteRa3.Exams
 
         private Side oldal;
         private int inditasTick, oldalKezdet, motorStop;
-        private List<SuspensionData> oldalMintak = new List<SuspensionData>();
         private List<Point> ujPontok = new List<Point>();
 
         public Lenges(ISuspensionTesterDriver drv, RFDriver rfDrv, Jarmu jarmu, Lengescsillapito lengescsillapito)
@@ -93,15 +92,14 @@ namespace VelteRa3.Exams
                 return;
             }
 
-            oldalMintak.Add(data);
             ujPontok.Add(new Point((data.time - oldalKezdet) / 1000.0, data.Side[oldal].Weight / g));
             if (data.time - oldalKezdet < oldalIdo) return;
 
             // Side finished: lowest load after the motor stopped (the resonance), highest over
             // the whole run.
-            var utana = oldalMintak.Where(d => d.time - oldalKezdet >= Math.Max(motorStop, 0)).ToList();
+            var utana = dataList.Where(d => d.time - oldalKezdet >= Math.Max(motorStop, 0)).ToList();
             int FTmin = utana.Min(d => d.Side[oldal].Weight);
-            int FTmax = oldalMintak.Max(d => d.Side[oldal].Weight);
+            int FTmax = dataList.Max(d => d.Side[oldal].Weight);
             if (oldal == Side.Left)
             {
                 lengescsillapito.FTminBal = FTmin;
@@ -136,7 +134,7 @@ namespace VelteRa3.Exams
             this.oldal = oldal;
             oldalKezdet = data.time;
             motorStop = -1;
-            oldalMintak.Clear();
+            dataList.Clear();
             ujPontok.Clear();
             Uzenet(oldal == Side.Left ? "BAL OLDAL" : "JOBB OLDAL");
             drv.Start(oldal);
