@@ -42,7 +42,7 @@ namespace VelteRa3
 			}
 		}
 
-		public static Random Rnd = new Random();
+		public static Random Rnd = Util.Rnd;
 		public static String ExePath = System.Windows.Forms.Application.ExecutablePath;
 
 		/// <summary>
