@@ -45,7 +45,10 @@ namespace VelteRa3.Exams
 
         void drv_BrakingFinished(object sender, EventArgs e)
         {
-            exit();
+            // The driver is shared with the measurement's own braking phase: only a braking this
+            // view started (while it is shown) closes it.
+            if (Parent != null)
+                exit();
         }
 
         /// <summary>
