@@ -6,9 +6,8 @@ hex digits. The reader runs the STL application: "STL 0 ID" -> TEXA identificati
 protocol digit (5 = ISO 15765 CAN), "STL 0 SP 09xx" -> echo, 49, then the vehicle's bytes in hex.
 Anything else (also "RPM ...") is refused with a "-" field. Numbers are big-endian u32 scaled as
 SAE J1979 gives them (0.1 km, 0.01 l, 0.1 kWh); "set km=... vin=..." changes them."""
-import os, struct, sys
+import struct, sys
 sys.dont_write_bytecode = True  # keeps __pycache__ out of the checkout
-sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', 'DeviceSimulators'))
 from simport import SimPort, log, settings, stx_etx
 
 STX, ETX, ETB = '\x02', '\x03', '\x17'
