@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Xml;
 using EldaTo.Devices;
 using VelteRa.Common;
 using VelteRa3.Exams;
@@ -11,7 +13,7 @@ namespace Exams.Tests
         [Fact]
         public void PetrolCarTruckAndMotorcycleAreReadFromTheWorksheet()
         {
-            Sheets.Szotar(null);
+            Sheets.Szotar(false);
             var car = new MunkalapErtelmezo(Sheets.Worksheet(Sheets.Jarmu("00205", "04402", "01313")));
             Assert.Equal(BrakeBenchType.Car, car.fekpadFajta);
             Assert.Equal(FuelType.Petrol, car.uzemanyag);
@@ -46,19 +48,33 @@ namespace Exams.Tests
         }
 
         [Fact]
-        public void CategoryLimitsComeFromTheDictionaryWithDrumAndDiscFactorsInPlace()
+        public void SeedCategoriesCarryJarmusNameAndTheirLimitsTable()
         {
-            Sheets.Szotar("<ELEM ID='00209' MEGNEVEZES='N3' LSZE='45' LSZE_ROGZ='15' AE='4.5' AE_ROGZ='1.5' KTD='0.8' KTT='0.9' FFA1='40' FFA2='30' FFA3='30' FFA4='0' FFA5='0' FFA6='0'/>");
+            XmlDocument seed = Sheets.Seed();
+            Sheets.Szotar(true);
             try
             {
-                var truck = new MunkalapErtelmezo(Sheets.Worksheet(Sheets.Jarmu("00209", "04403", "01306")));
-                Assert.Equal("N3", truck.JKkod);
-                Assert.Equal(45, truck.lsze);
-                Assert.Equal(0.8, truck.ktd);
-                Assert.Equal(0.9, truck.ktt);
-                Assert.Equal(30, truck.ffa3);
+                foreach (XmlElement elem in seed.SelectNodes("ROOT/SZOTAR/JARMUKATEGORIA/ELEM"))
+                {
+                    string kod = elem.GetAttribute("ID");
+                    var ertelmezo = new MunkalapErtelmezo(Sheets.Worksheet(Sheets.Jarmu(kod, "04403", "01306")));
+                    var jarmu = new Jarmu(Sheets.Worksheet(Sheets.Jarmu(kod, "04403", "01306")), Sheets.Konfig(), new XmlDocument());
+                    Assert.Equal(jarmu.kategoria.ToString(), ertelmezo.JKkod);
+                    XmlElement kat = (XmlElement)seed.SelectSingleNode("ROOT/KAT/SOR[@MEGNEVEZES='" + ertelmezo.JKkod + "']");
+                    Assert.NotNull(kat);
+                    Assert.Equal(double.Parse(kat.GetAttribute("LSZE"), CultureInfo.InvariantCulture), ertelmezo.lsze);
+                    Assert.Equal(double.Parse(kat.GetAttribute("AE"), CultureInfo.InvariantCulture), ertelmezo.ae);
+                    Assert.Equal(double.Parse(kat.GetAttribute("KTD"), CultureInfo.InvariantCulture), ertelmezo.ktd);
+                    Assert.Equal(double.Parse(kat.GetAttribute("KTT"), CultureInfo.InvariantCulture), ertelmezo.ktt);
+                    Assert.Equal(100, ertelmezo.ffa1 + ertelmezo.ffa2 + ertelmezo.ffa3 + ertelmezo.ffa4 + ertelmezo.ffa5 + ertelmezo.ffa6);
+                }
+
+                var truck = new MunkalapErtelmezo(Sheets.Worksheet(Sheets.Jarmu("00210", "04403", "01306")));
+                Assert.Equal(BrakeBenchType.Truck, truck.fekpadFajta);
+                Assert.Equal("N2", truck.JKkod);
+                Assert.NotEqual(59.1, truck.lsze);
             }
-            finally { Sheets.Szotar(null); }
+            finally { Sheets.Szotar(false); }
         }
     }
 }

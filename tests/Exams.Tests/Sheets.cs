@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -44,17 +45,28 @@ namespace Exams.Tests
             "<" + nev + "><MAHA ERTEK='false'/><LENYOMAS_MUKODES ERTEK='Záró'/><LENYOMAS_FIGYELES ERTEK='true'/><SEBESSEG ERTEK='2.7'/>" +
             "<KAMERA_TIPUS ERTEK='Web-kamera'/><ELEKTRONIKA><INVERTERES ERTEK='false'/>" + elektronika + "</ELEKTRONIKA></" + nev + ">";
 
+        /// <summary>The seed database (database/AT3DB.xml) the lane starts from.</summary>
+        public static XmlDocument Seed()
+        {
+            string dir = Path.GetDirectoryName(typeof(Sheets).Assembly.Location);
+            while (!File.Exists(Path.Combine(dir, "database", "AT3DB.xml")))
+                dir = Path.GetDirectoryName(dir);
+            var seed = new XmlDocument();
+            seed.Load(Path.Combine(dir, "database", "AT3DB.xml"));
+            return seed;
+        }
+
         /// <summary>
-        /// Gives ConfigProvider.Instance the dictionary only (it is otherwise built by the program
-        /// start from the host and the database); null removes it again.
+        /// Gives ConfigProvider.Instance the seed's dictionary only (it is otherwise built by the
+        /// program start from the host and the database); false removes it again.
         /// </summary>
-        public static void Szotar(string jarmukategoria)
+        public static void Szotar(bool seed)
         {
             ConfigProvider provider = null;
-            if (jarmukategoria != null)
+            if (seed)
             {
                 provider = (ConfigProvider)FormatterServices.GetUninitializedObject(typeof(ConfigProvider));
-                typeof(ConfigProvider).GetProperty("Szotar").SetValue(provider, Xml("<SZOTAR><JARMUKATEGORIA>" + jarmukategoria + "</JARMUKATEGORIA></SZOTAR>"));
+                typeof(ConfigProvider).GetProperty("Szotar").SetValue(provider, Xml(Seed().SelectSingleNode("ROOT/SZOTAR").OuterXml));
             }
             typeof(ConfigProvider).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public).SetValue(null, provider);
         }
