@@ -89,6 +89,7 @@ namespace VelteRa3
 			catch {
 			}
 			EldaTo.Log.Log.Start();
+			EldaTo.Log.Log.EnableUdpLogReceiver();
 			// Startup runs on the UI thread, so Current here is the WPF dispatcher context.
 			wcfDatabase.UIContext = SynchronizationContext.Current;
 			Directory.CreateDirectory( TmpDir );

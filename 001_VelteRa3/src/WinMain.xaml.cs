@@ -18,7 +18,8 @@ namespace VelteRa3
 {
     /// <summary>
     /// The main window: the worksheet tray, the active user with the menu, the clock and the falling
-    /// stars; it runs the campaign check, the IP camera frames and the CAP3300 timer.
+    /// stars; it runs the campaign check, the IP camera frames and the CAP3300 timer, and serves the
+    /// measure windows' camera messages.
     /// </summary>
     public partial class WinMain : Window
     {
@@ -38,6 +39,9 @@ namespace VelteRa3
         private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 1000 };
         private System.Windows.Forms.Timer capelecTimer = new System.Windows.Forms.Timer() { Interval = 60000 };
         private bool connectionFailedShown = false;
+        private IntPtr previewPanel = IntPtr.Zero;
+        private System.Drawing.Size previewSize;
+        private static bool webCameraLogged = false;
 
         public WinMain()
         {
@@ -60,6 +64,48 @@ namespace VelteRa3
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             ConfigProvider.Instance.WinMainHandle = new WindowInteropHelper(this).Handle;
+            (PresentationSource.FromVisual(this) as HwndSource).AddHook(WndProc);
+        }
+
+        /// <summary>
+        /// The measure windows drive the camera through this window: 1181 starts the preview in the
+        /// panel whose handle is wParam (lParam = width + height * 10000), 1180 takes a shot into
+        /// inherited\webcam.jpg, 1182 stops the preview. Only the IP cameras are served.
+        /// </summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg < 1180 || msg > 1182)
+                return IntPtr.Zero;
+            handled = true;
+            if (CameraType != CameraType.IPCamera && CameraType != CameraType.IPCameraWithoutMjpeg)
+            {
+                if (!webCameraLogged)
+                    Log.Add("[Web camera: this build has no capture library, no preview or shot is made.]");
+                webCameraLogged = true;
+                return IntPtr.Zero;
+            }
+            switch (msg)
+            {
+                case 1181:
+                    previewSize = new System.Drawing.Size(lParam.ToInt32() % 10000, lParam.ToInt32() / 10000);
+                    previewPanel = wParam;
+                    break;
+                case 1180:
+                    string folder = Path.Combine(App.ExeDir, "inherited");
+                    try
+                    {
+                        File.Copy(Path.Combine(folder, "ipcam.jpg"), Path.Combine(folder, "webcam.jpg"), true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Add(ex);
+                    }
+                    break;
+                case 1182:
+                    previewPanel = IntPtr.Zero;
+                    break;
+            }
+            return IntPtr.Zero;
         }
 
         private void Window_Activated(object sender, EventArgs e)
@@ -145,8 +191,9 @@ namespace VelteRa3
         }
 
         /// <summary>
-        /// Keeps the latest frame of an IP camera in inherited\ipcam.jpg while a measure runs. The
-        /// first JPEG of the answer is taken, so both a snapshot URL and an MJPEG stream work.
+        /// Keeps the latest frame of an IP camera in inherited\ipcam.jpg while a measure runs, and
+        /// draws it into the preview panel while the preview runs. The first JPEG of the answer is
+        /// taken, so both a snapshot URL and an MJPEG stream work.
         /// </summary>
         private void CameraThread()
         {
@@ -178,6 +225,11 @@ namespace VelteRa3
                         {
                             Directory.CreateDirectory(Path.GetDirectoryName(file));
                             File.WriteAllBytes(file, jpeg.ToArray());
+                            IntPtr panel = previewPanel;
+                            if (panel != IntPtr.Zero)
+                                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(panel))
+                                using (System.Drawing.Image frame = System.Drawing.Image.FromStream(new MemoryStream(jpeg.ToArray())))
+                                    graphics.DrawImage(frame, 0, 0, previewSize.Width, previewSize.Height);
                         }
                     }
                 }

@@ -73,8 +73,12 @@ namespace VelteRa3
             }
 
             int lastAccepted = App.IniFile.GetInt32("beallitasok", "LastAcceptedVersion", 0);
-            if (lastAccepted < new Version(System.Windows.Forms.Application.ProductVersion).Build)
-                new WinVersionInfo(lastAccepted).ShowDialog();
+            if (lastAccepted < new Version(System.Windows.Forms.Application.ProductVersion).Build
+                && new WinVersionInfo(lastAccepted).ShowDialog() != true)
+            {
+                Application.Current.Shutdown();
+                return;
+            }
 
             tbAllapot.Text = "Munkalapok betöltése...";
             WinMain main = new WinMain();
