@@ -223,12 +223,13 @@ namespace VelteRa3
                         }
                         if (jpeg.Length > 0)
                         {
+                            byte[] frameBytes = jpeg.ToArray();
                             Directory.CreateDirectory(Path.GetDirectoryName(file));
-                            File.WriteAllBytes(file, jpeg.ToArray());
+                            File.WriteAllBytes(file, frameBytes);
                             IntPtr panel = previewPanel;
                             if (panel != IntPtr.Zero)
                                 using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(panel))
-                                using (System.Drawing.Image frame = System.Drawing.Image.FromStream(new MemoryStream(jpeg.ToArray())))
+                                using (System.Drawing.Image frame = System.Drawing.Image.FromStream(new MemoryStream(frameBytes)))
                                     graphics.DrawImage(frame, 0, 0, previewSize.Width, previewSize.Height);
                         }
                     }

@@ -11,7 +11,7 @@ namespace Exams.Tests
 
         static XmlExtendedDocument Rated(string uzemanyag, string kvo, string mert)
         {
-            Sheets.Szotar(false);
+            Sheets.Szotar(null);
             var ws = Sheets.Worksheet(Sheets.Jarmu("00205", uzemanyag, kvo), "<MUSZAKI_VIZSGA><ZOLDKARTYA/></MUSZAKI_VIZSGA>",
                 "<MUSZAKI_VIZSGA><ZOLDKARTYA><MERES><MOTORHOMERSEKLET MERT='85'/>" + mert + "</MERES></ZOLDKARTYA></MUSZAKI_VIZSGA>");
             new EvaluatorForNotControlledEmissionMeasures(ws, Sheets.Konfig()).Evaluate();

@@ -13,7 +13,7 @@ namespace Exams.Tests
         [Fact]
         public void PetrolCarTruckAndMotorcycleAreReadFromTheWorksheet()
         {
-            Sheets.Szotar(false);
+            Sheets.Szotar(null);
             var car = new MunkalapErtelmezo(Sheets.Worksheet(Sheets.Jarmu("00205", "04402", "01313")));
             Assert.Equal(BrakeBenchType.Car, car.fekpadFajta);
             Assert.Equal(FuelType.Petrol, car.uzemanyag);
@@ -51,14 +51,14 @@ namespace Exams.Tests
         public void SeedCategoriesCarryJarmusNameAndTheirLimitsTable()
         {
             XmlDocument seed = Sheets.Seed();
-            Sheets.Szotar(true);
+            Sheets.Szotar(seed.SelectSingleNode("ROOT/SZOTAR"));
             try
             {
                 foreach (XmlElement elem in seed.SelectNodes("ROOT/SZOTAR/JARMUKATEGORIA/ELEM"))
                 {
-                    string kod = elem.GetAttribute("ID");
-                    var ertelmezo = new MunkalapErtelmezo(Sheets.Worksheet(Sheets.Jarmu(kod, "04403", "01306")));
-                    var jarmu = new Jarmu(Sheets.Worksheet(Sheets.Jarmu(kod, "04403", "01306")), Sheets.Konfig(), new XmlDocument());
+                    string jarmuXml = Sheets.Jarmu(elem.GetAttribute("ID"), "04403", "01306");
+                    var ertelmezo = new MunkalapErtelmezo(Sheets.Worksheet(jarmuXml));
+                    var jarmu = new Jarmu(Sheets.Worksheet(jarmuXml), Sheets.Konfig(), new XmlDocument());
                     Assert.Equal(jarmu.kategoria.ToString(), ertelmezo.JKkod);
                     XmlElement kat = (XmlElement)seed.SelectSingleNode("ROOT/KAT/SOR[@MEGNEVEZES='" + ertelmezo.JKkod + "']");
                     Assert.NotNull(kat);
@@ -74,7 +74,7 @@ namespace Exams.Tests
                 Assert.Equal("N2", truck.JKkod);
                 Assert.NotEqual(59.1, truck.lsze);
             }
-            finally { Sheets.Szotar(false); }
+            finally { Sheets.Szotar(null); }
         }
     }
 }

@@ -57,16 +57,16 @@ namespace Exams.Tests
         }
 
         /// <summary>
-        /// Gives ConfigProvider.Instance the seed's dictionary only (it is otherwise built by the
-        /// program start from the host and the database); false removes it again.
+        /// Gives ConfigProvider.Instance the dictionary only (it is otherwise built by the program
+        /// start from the host and the database); null removes it again.
         /// </summary>
-        public static void Szotar(bool seed)
+        public static void Szotar(XmlNode szotar)
         {
             ConfigProvider provider = null;
-            if (seed)
+            if (szotar != null)
             {
                 provider = (ConfigProvider)FormatterServices.GetUninitializedObject(typeof(ConfigProvider));
-                typeof(ConfigProvider).GetProperty("Szotar").SetValue(provider, Xml(Seed().SelectSingleNode("ROOT/SZOTAR").OuterXml));
+                typeof(ConfigProvider).GetProperty("Szotar").SetValue(provider, Xml(szotar.OuterXml));
             }
             typeof(ConfigProvider).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public).SetValue(null, provider);
         }
