@@ -222,7 +222,7 @@ namespace VelteRa3
 				case "KOKIR/BAUD3":
 				case "KOKIR/BAUD4":
 				case "OBD/BAUD":
-					return new List<string>() { "9600", "19200", "38400", "56600", "115200" };
+					return new List<string>() { "9600", "19200", "38400", "57600", "115200" };
 				case "SZEMELY/LENYOMAS_MUKODES":
 				case "TEHER/LENYOMAS_MUKODES":
 				case "MOTOR/LENYOMAS_MUKODES":
