@@ -273,8 +273,9 @@ namespace VelteRa3.Exams
             }
             catch (Exception ex)
             {
-                // Any exception keeps the window open; the document may still be unbound at this
-                // point.
+                // Any exception keeps the window open; the document is bound again so editing can
+                // continue.
+                ((XmlDataProvider)this.FindResource("dpWorkSheet")).Document = xml;
                 MessageBox.Show("Hiba az adatokban, ellenőrizze a beviteli mezőket!\n\nHiba:\n" + ex.Message);
                 enableDataCheckOnTabs();
             }
