@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace VelteRa3
@@ -42,11 +43,11 @@ namespace VelteRa3
                 if (valueNode != null)
                 {
                     value = valueNode.Value;
-                    // The dot is swapped for a comma before parsing with the current culture. With
+                    // A comma is swapped for a dot before parsing with the invariant culture. With
                     // a comma-decimal culture, "12.36" with decimals 1 gives "12,4", and with the
                     // default 0 decimals "7.6" gives "8". Text that does not parse is returned
                     // unchanged.
-                    if (double.TryParse(value.Replace(".", ","), out dbl))
+                    if (double.TryParse(value.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out dbl))
                         value = dbl.ToString("F" + decimals.ToString());
                 }
 

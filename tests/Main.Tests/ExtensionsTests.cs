@@ -28,6 +28,11 @@ namespace Main.Tests
             Assert.Null(meres.GetValue("@NINCS", "kN"));
             Assert.Equal("MERES", meres.GetName("."));
             Assert.False(meres.Exists("[nem xpath"));
+
+            // A dot-decimal culture reads the stored dot the same way.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try { Assert.Equal("12.4 kN", meres.GetValue("@ERO", 1, "kN")); }
+            finally { Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU"); }
         }
     }
 }
