@@ -72,6 +72,8 @@ namespace VelteRa3
             // WPF windows need an STA thread with their own dispatcher, separate from the caller's
             // busy thread.
             thread.SetApartmentState( System.Threading.ApartmentState.STA );
+            aborted = false;
+            stopFlag = false;
             thread.Start();
         }
 
@@ -95,7 +97,6 @@ namespace VelteRa3
             stepCount = 0;
             win = new WinProgressWheel();
             win.Show();
-            stopFlag = false;
             timer = new System.Windows.Forms.Timer();
             timer.Interval = 10;
             timer.Tick += timer_Tick;
@@ -135,7 +136,7 @@ namespace VelteRa3
             {
                 aborted = true;
                 // Only sets stopFlag here; the window closes in the same tick below.
-                ProgressWheel.Hide();
+                stopFlag = true;
             }
             if ( stopFlag ) // Close
             {
