@@ -34,10 +34,11 @@ namespace VelteRa3
                         return Owner.FindResource("dtSerachTextBox") as DataTemplate;
                     else
                     {
-                        // Setting the binding here switches the column to text display for
-                        // ordinary rows; returning null leaves them to that binding.
-                        OwnerColumn.DisplayMemberBinding = binding;
-                        return null;
+                        // Ordinary rows get a text template that shows the column's
+                        // plain display binding.
+                        FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
+                        text.SetBinding(TextBlock.TextProperty, binding);
+                        return new DataTemplate { VisualTree = text };
                     }
                 }
             }
