@@ -21,7 +21,7 @@ namespace VelteRa3
 
                     foreach (XmlNode child in (item as XmlElement).ChildNodes)
                     {
-                        if (child.Attributes["FA"] != null && child.Attributes["FA"].Value.ToLower() == "true")
+                        if (child.Attributes != null && child.Attributes["FA"] != null && child.Attributes["FA"].Value.ToLower() == "true")
                         {
                             templatesource = "dtFa";
                         }
