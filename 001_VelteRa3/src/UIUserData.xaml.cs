@@ -188,7 +188,17 @@ namespace VelteRa3
         /// </summary>
         void ReadImage(Image image, string FileName)
         {
-            using (System.Drawing.Image img = new System.Drawing.Bitmap(FileName))
+            System.Drawing.Image source;
+            try
+            {
+                source = new System.Drawing.Bitmap(FileName);
+            }
+            catch (ArgumentException)
+            {
+                // The file is not a readable image, so the current photo is kept.
+                return;
+            }
+            using (System.Drawing.Image img = source)
             {
                 using (System.Drawing.Image newImage = new System.Drawing.Bitmap((int)image.Width, (int)image.Height))
                 {
