@@ -627,8 +627,10 @@ namespace VelteRa3
                     Log.Add("[Measure cancelled or ended without result.]");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Add(ex);
+                eredmeny = null;
             }
             finally
             {
@@ -643,7 +645,9 @@ namespace VelteRa3
         private static Bitmap Base64StringToBitmap(string base64String)
         {
             MemoryStream stream = new MemoryStream(Convert.FromBase64String(base64String)) { Position = 0L };
-            Bitmap bitmap = (Bitmap)System.Drawing.Image.FromStream(stream);
+            System.Drawing.Image forras = System.Drawing.Image.FromStream(stream);
+            Bitmap bitmap = new Bitmap(forras);
+            forras.Dispose();
             stream.Close();
             return bitmap;
         }
