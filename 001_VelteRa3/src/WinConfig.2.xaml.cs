@@ -137,10 +137,10 @@ namespace VelteRa3
                     {
                         strTemplateName = "dtFaLevel";
                         // Child nodes without attributes, such as text nodes, have null
-                        // Attributes, so this indexer throws for them.
+                        // Attributes, so they are skipped.
                         foreach (System.Xml.XmlNode n in task.ChildNodes)
                         {
-                            if (n.Attributes["FA"] != null)
+                            if (n.Attributes != null && n.Attributes["FA"] != null)
                             {
                                 if (n.Attributes["FA"].Value.ToLower() == "true")
                                 {
