@@ -791,24 +791,32 @@ namespace VelteRa3
 
             Mouse.OverrideCursor = Cursors.Wait;
 
-            var service = new wcfPRSmirror();
-
-            // This is a synchronous service call on the UI thread, so the window does not respond
-            // until it returns. An exception here skips the line that restores the cursor.
-            var erintkezesValasz = service.PRSmirrorService.DeviceCalibration(tbKalibraloKod.Text.Replace(" ", ""), xeDelmeresi.DocumentElement.OuterXml);
-
-            Mouse.OverrideCursor = null;
-
-            if (erintkezesValasz.errorCodeField != 0)
+            try
             {
-                MessageBox.Show("Hiba a válaszkód lekérése közben!\n\rPróbálja meg ismét, vagy hívja munkatársunkat a +36 1 555 0100 telefonszámon.\n\r\n\rA hiba szövege:\n\r" + erintkezesValasz.errorTextField, "Hiba", MessageBoxButton.OK, MessageBoxImage.Hand);
-                return;
+                var service = new wcfPRSmirror();
+
+                // This is a synchronous service call on the UI thread, so the window does not respond
+                // until it returns. An exception here is caught below, which restores the cursor.
+                var erintkezesValasz = service.PRSmirrorService.DeviceCalibration(tbKalibraloKod.Text.Replace(" ", ""), xeDelmeresi.DocumentElement.OuterXml);
+
+                Mouse.OverrideCursor = null;
+
+                if (erintkezesValasz.errorCodeField != 0)
+                {
+                    MessageBox.Show("Hiba a válaszkód lekérése közben!\n\rPróbálja meg ismét, vagy hívja munkatársunkat a +36 1 555 0100 telefonszámon.\n\r\n\rA hiba szövege:\n\r" + erintkezesValasz.errorTextField, "Hiba", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
+                else
+                {
+                    // The answer code gets the same 4-4-4-4 grouping as the calibration code, and it
+                    // is unspaced again in btnRogzites_Click.
+                    tbValaszKod.Text = erintkezesValasz.answerCalibrationCodeField.Insert(12, " ").Insert(8, " ").Insert(4, " ");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                // The answer code gets the same 4-4-4-4 grouping as the calibration code, and it
-                // is unspaced again in btnRogzites_Click.
-                tbValaszKod.Text = erintkezesValasz.answerCalibrationCodeField.Insert(12, " ").Insert(8, " ").Insert(4, " ");
+                Mouse.OverrideCursor = null;
+                EldaTo.Log.Log.ToErrorFileAndDialog(ex);
             }
         }
 
