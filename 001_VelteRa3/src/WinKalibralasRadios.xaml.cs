@@ -56,6 +56,8 @@ namespace VelteRa3
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            timer.Stop();
+            timer.Dispose();
             drv.Disable();
             System.Threading.Thread.Sleep(200);
         }
