@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -226,10 +227,14 @@ namespace VelteRa3
                 fillWorksheet(workSheetInstance);
                 if (workSheetInstance.SaveToDatabase()) wc.Add(workSheetInstance);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             finally { if (BXdb != null) BXdb.Close(); }
-            // The window closes whether or not the save succeeded. Any exceptions were caught
-            // above, so nothing is reported to the operator.
+            // The window closes once no exception was thrown. An exception is shown to the
+            // operator above and the window stays open.
             Close();
         }
 
@@ -325,10 +330,10 @@ namespace VelteRa3
                     fustolesack.AddAttribute("MAX", "2.5");
                 }
                 // Overrides the default smoke limit with the operator's K max when it parses.
-                // Double.Parse uses the current culture, so "1,5" parses under a comma-decimal
-                // culture. The comma is then turned into a dot so the XML holds "1.5". Unparsable
+                // A comma is turned into a dot and the text is parsed with the invariant culture,
+                // so "1,5" gives 1.5 under any culture and the XML holds "1.5". Unparsable
                 // or empty text keeps the preset limit.
-                try { fustolesack.AddAttribute("MAX", Double.Parse(tbKmax.Text).ToString().Replace(",", ".")); }
+                try { fustolesack.AddAttribute("MAX", Double.Parse(tbKmax.Text.Replace(",", "."), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)); }
                 catch { }
             }
             if (selCat == "M1" || selCat == "N1")
