@@ -202,7 +202,17 @@ namespace VelteRa3
 
 		private void ReadImage(System.Windows.Controls.Image image, string FileName)
 		{
-			using (System.Drawing.Bitmap originalBMP = new System.Drawing.Bitmap(FileName))
+			System.Drawing.Bitmap loadedBMP;
+			try
+			{
+				loadedBMP = new System.Drawing.Bitmap(FileName);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+				return;
+			}
+			using (System.Drawing.Bitmap originalBMP = loadedBMP)
 			{
 				// The photo is drawn into a bitmap the size of the image control (120×160),
 				// filling the whole rectangle, so a 300×300 source is stretched to 120×160.
