@@ -325,6 +325,7 @@ namespace VelteRa3.Exams
                             saveMunkalap = true;
                             closable = true;
                             this.Close();
+                            return;
                         }
                     }
                 }
