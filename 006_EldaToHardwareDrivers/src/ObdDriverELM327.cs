@@ -236,6 +236,11 @@ namespace EldaTo.Hardware.Drivers
 					base.Disable();
 					// Alternates two rates per round: 9600, then 9600 + 28800 = 38400.
 					int baudRate = 9600 + portSearchRoundCount * 28800;
+					if (ports.Count == 0)
+					{
+						log("No serial port found");
+						break;
+					}
 					log("Searching device on " + ports[portSearchCount] + " (" + baudRate + ")...");
 					this.Initialize(ports[portSearchCount], baudRate, Parity.None, 8, StopBits.One, (char?)null, '\r', 0);
 					if (base.Enable())
