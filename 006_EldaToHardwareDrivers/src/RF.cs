@@ -1122,6 +1122,7 @@ namespace EldaTo.Hardware.Drivers
                 switch (ProgrammingState)
                 {
                     case RFProgrammingState.Disabled:
+                        ProgrammingTimer.Stop();
                         Mode = RFMode.Normal;
                         RFUtil.Log("Switch to normal mode OK.");
                         break;
@@ -1173,6 +1174,7 @@ namespace EldaTo.Hardware.Drivers
                 else
                 {
                     RFUtil.Log("Flash write with unknown packet ID received.");
+                    ProgrammingTimer.Start();
                 }
             }
             else
