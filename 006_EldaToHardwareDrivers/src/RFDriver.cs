@@ -141,7 +141,7 @@ namespace EldaTo.Hardware.Drivers
             RFPacket mPacket = null;
             // The loop ends after one full round back at the starting index, so an all-empty set
             // of queues sends nothing instead of spinning.
-            int LastDeviceIndex = this.PacketSendLastDeviceIndex;
+            int LastDeviceIndex = Math.Min(this.PacketSendLastDeviceIndex, Slaves.Count - 1);
             
             do
             {
@@ -847,7 +847,7 @@ namespace EldaTo.Hardware.Drivers
         /// </summary>
         public void Disable()
         {
-            if (!IsEnabled)
+            if (!IsEnabled && !searchMasterTimer.Enabled && !packetStackTimer.Enabled && !activityTimer.Enabled)
             {
                 return;
             }
