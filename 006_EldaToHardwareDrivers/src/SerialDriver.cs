@@ -199,10 +199,10 @@ namespace EldaTo.Hardware.Drivers
 				if (bytes > 0)
 				{
 					byte[] Data = new byte[bytes];
-					this.Port.Read(Data, 0, bytes);
+					int read = this.Port.Read(Data, 0, bytes);
 					string s = "";
 					// Each byte becomes the char with the same code, mirroring Send.
-					foreach (var b in Data) s += ((char)b);
+					for (int i = 0; i < read; i++) s += ((char)Data[i]);
 					this.Buffer.Append(s);
 				}
 
