@@ -85,6 +85,7 @@ namespace EldaToWiFiInterface
         private object ValueBoxLock = new object();
         private IntPtr MapFileHandle = IntPtr.Zero;
         private object VisibleDevicesLock = new object();
+        private object DevicesLock = new object();
         private int LastValueBoxFill = App.TickCount;
         private System.Windows.Forms.NotifyIcon NotifyIcon = null;
         private Dictionary<string, DateTime> VisibleDevices = new Dictionary<string, DateTime>();
@@ -177,6 +178,8 @@ namespace EldaToWiFiInterface
                 IniFile ini = new IniFile(deviceKey);
                 IniFile appIni = new IniFile(appKey);
 
+                lock (DevicesLock)
+                {
                 Devices.Clear();
 
                 for (int n = 1; n <= 10; n++)
@@ -188,6 +191,7 @@ namespace EldaToWiFiInterface
                         device.Number = n;
                         Devices.Add(value, device);
                         }
+                }
                 }
 
                 for (int n = 1; n <= 10; n++)
@@ -419,6 +423,9 @@ namespace EldaToWiFiInterface
                     if (ProcessUdpPacket(packet, out string Id, out int Counter, out double Pressure, out double Voltage))
                     {
                         flash = true;
+                        PressureMeter dev = null;
+                        lock (DevicesLock)
+                        {
                         if (Devices.ContainsKey(Id))
                         {
                             Devices[Id].PacketID = Counter;
@@ -429,10 +436,12 @@ namespace EldaToWiFiInterface
                             Devices[Id].PenultDataTime = Devices[Id].LastDataTime;
                             Devices[Id].LastDataTime = DateTime.Now;
                         }
+                        dev = GetDevice(Id);
+                        }
 
-                        if (GetDevice(Id) != null)
+                        if (dev != null)
                         {
-                            switch (GetDevice(Id).Number)
+                            switch (dev.Number)
                             {
                                 case 1:
                                     WriteMap(oNyomas1, (int)Pressure);
