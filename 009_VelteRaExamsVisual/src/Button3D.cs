@@ -39,8 +39,8 @@ public class Button3D : Button
         outerBorderDark.SetValue(Border.BorderThicknessProperty, new Thickness(1, 1, 0, 0));
         outerBorderDark.SetValue(Border.BorderBrushProperty, dark);
         outerBorderDark.SetValue(UIElement.SnapsToDevicePixelsProperty, true);
-        // Only the outermost border paints the background, bound to the button's Background so the
-        // hover trigger's change shows through.
+        // Only the outermost border paints the background, bound to the button's Background; the
+        // hover trigger sets this border's Background directly.
         outerBorderDark.SetBinding(Border.BackgroundProperty, new Binding("Background") { RelativeSource = RelativeSource.TemplatedParent });
 
         var outerBorderLight = new FrameworkElementFactory(typeof(Border));
@@ -80,9 +80,9 @@ public class Button3D : Button
         var hover = new Trigger();
         hover.Property = UIElement.IsMouseOverProperty;
         hover.Value = true;
-        // With no target name, this setter changes the button's own Background, which the outer
-        // border picks up through its binding.
-        hover.Setters.Add(new Setter(Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(232, 232, 232))));
+        // This setter targets the outer border's Background, which outranks both its binding and
+        // the button's local Background.
+        hover.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(232, 232, 232)), "OuterDark"));
         template.Triggers.Add(hover);
 
         var pressed = new Trigger();
