@@ -411,7 +411,7 @@ namespace VelteRa.Exams.Visual
             else
             {
                 // Disabling clears the selection, so re-enabling starts again at the first button.
-                SelectedButton = null;
+                _SelectedButton = null;
                 // This centers the whole row instead. With 5 buttons the margin is -(5 * 60 / 2) =
                 // -150.
                 this.itcButtons.Margin = new Thickness(-(itcButtons.Items.Count * 60 / 2), 0, 0, 0);
@@ -706,14 +706,15 @@ namespace VelteRa.Exams.Visual
         {
             if (!IsScrollEnabled) { return; }
 
-            // oldVal is taken before the setter changes the selection, so Scroll below gets the
+            // oldVal is taken before the selection changes, so Scroll below gets the
             // previous button. Nothing happens at the first button or with no selection (index
             // -1).
             BarButton oldVal = SelectedButton;
             int i = itcButtons.Items.IndexOf(SelectedButton);
             if (i > 0)
             {
-                SelectedButton = itcButtons.Items[--i] as BarButton;
+                if (IsLocked) { throw new Exception("Cannot modify selection while locked."); }
+                _SelectedButton = itcButtons.Items[--i] as BarButton;
                 Scroll(oldVal, this.SelectedButton, autoStep ? ZoomTimeSecAuto : ZoomTimeSecManual);
             }
         }
