@@ -202,7 +202,7 @@ public partial class ChassisConfigAxle : UserControl
                 beamR = System.Math.Max(wheelX, AxleCenterX);
             }
 
-            this.rctBeam.Visibility = Visibility.Collapsed;
+            this.rctBeam.Visibility = Visibility.Visible;
         }
 
         // The span is computed so that fromX is never greater than toX, which keeps Width
