@@ -28,6 +28,7 @@ namespace VelteRa.Exams.Visual
         /// </summary>
         private int allDevicesConnectedCount = 0;
         private int allDevicesConnectedCountThreshold = 10;
+        private volatile bool isWindowClosed = false;
         private bool isInfoPanelOpened = false;
         private bool infoPanelWasOpenedOrClosedByHand = false;
         private List<string> messages = new List<string>();
@@ -59,6 +60,7 @@ namespace VelteRa.Exams.Visual
 
             checkDevicesConnected.Elapsed += CheckDevicesConnected_Elapsed;
             checkDevicesConnected.Start();
+            Closed += ExamWindow_Closed;
 
             messageTimer.Interval = 666;
             messageTimer.Tick += MessageTimer_Tick;
@@ -72,6 +74,13 @@ namespace VelteRa.Exams.Visual
             // on each side. The close storyboard has no To, so it animates back to this base
             // value.
             ttrDevicePanelHorizontalOffset.X = (grdInfoPanel.ActualWidth + 2) * -1;
+        }
+
+        private void ExamWindow_Closed(object sender, EventArgs e)
+        {
+            isWindowClosed = true;
+            checkDevicesConnected.Stop();
+            checkDevicesConnected.Elapsed -= CheckDevicesConnected_Elapsed;
         }
 
         private void CheckDevicesConnected_Elapsed(object sender, ElapsedEventArgs e)
@@ -128,7 +137,8 @@ namespace VelteRa.Exams.Visual
             catch { }
             finally
             {
-                checkDevicesConnected.Start();
+                if (!isWindowClosed)
+                    checkDevicesConnected.Start();
             }
         }
 
