@@ -224,7 +224,7 @@ namespace VelteRa.Exams.Visual
             double value = Value;
             double barTop = rctBar.Margin.Top;
             double barWidth = rctBar.ActualWidth - rctBar.Margin.Left - rctBar.Margin.Right;
-            double barheight = rctBar.ActualHeight - rctBar.Margin.Top - rctBar.Margin.Bottom;
+            double barheight = rctBar.ActualHeight;
             // With no Marker the midpoint of the range is used, so the geometry stays defined
             // while the line is hidden.
             double marker = Marker == null ? (Minimum + Maximum) / 2.0 : (double)Marker;
@@ -236,9 +236,9 @@ namespace VelteRa.Exams.Visual
             // The zoom window is 1 / Zoom of the bar height. For example, Zoom 10 on a 200 px bar
             // shows 20 px around the marker.
             double zoomHeight = 1 / Zoom * barheight;
-            double zoomPos = markerPos - zoomHeight / 2 + barTop;
+            double zoomPos = markerPos - zoomHeight / 2;
 
-            linMarker.Margin = new Thickness(0, barTop + markerPos - .5, 0, 0);
+            linMarker.Margin = new Thickness(0, markerPos - .5, 0, 0);
             // Absolute viewbox units: the magnifier brush copies this rectangle of dcpDisplay and
             // stretches it to fill the ellipse.
             vbrZoom.Viewbox = new Rect(0, zoomPos, barWidth, zoomHeight);
