@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -305,11 +306,11 @@ namespace EldaTo.Xml
         {
             try
             {
-                // Every "." is turned into "," before parsing with the current culture. Under a
-                // culture whose decimal separator is a comma, "3.5" becomes "3,5" and parses as
+                // Every "." and "," is turned into the current culture's decimal separator before
+                // parsing with the current culture, so "3.5" and "3,5" both parse as
                 // 3.5. A missing node, empty text or unparsable text returns 0, which cannot be
                 // told apart from a stored zero.
-                return Double.Parse(node.GetValueAsString().Replace(".", ","));
+                return Double.Parse(node.GetValueAsString().Replace(",", ".").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
             }
             catch
             {
@@ -329,7 +330,7 @@ namespace EldaTo.Xml
             {
                 // Same conversion as the path-less overload. A path that matches nothing yields
                 // "", which fails to parse and returns 0.
-                return Double.Parse(node.GetValueAsString(path).Replace(".", ","));
+                return Double.Parse(node.GetValueAsString(path).Replace(",", ".").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
             }
             catch
             {
@@ -520,9 +521,9 @@ namespace EldaTo.Xml
         {
             try
             {
-                // Same "." to "," conversion as GetValueAsDouble, but a failed parse returns null
+                // Same separator conversion as GetValueAsDouble, but a failed parse returns null
                 // instead of 0.
-                return Double.Parse(node.GetValueAsString().Replace(".", ","));
+                return Double.Parse(node.GetValueAsString().Replace(",", ".").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
             }
             catch
             {
@@ -540,7 +541,7 @@ namespace EldaTo.Xml
         {
             try
             {
-                return Double.Parse(node.GetValueAsString(path).Replace(".", ","));
+                return Double.Parse(node.GetValueAsString(path).Replace(",", ".").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
             }
             catch
             {
