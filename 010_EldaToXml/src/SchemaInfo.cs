@@ -96,9 +96,9 @@ namespace EldaTo.Xml
             if (schemaType is XmlSchemaComplexType)
             {
                 XmlSchemaComplexType ct = (XmlSchemaComplexType)schemaType;
-                // Only simple content is expected here; the cast fails if the complex type's
-                // content model is not XmlSchemaSimpleContent.
-                XmlSchemaSimpleContentRestriction r = ((XmlSchemaSimpleContent)ct.ContentModel).Content as XmlSchemaSimpleContentRestriction;
+                // Only simple content carries facets; any other content model contributes none.
+                XmlSchemaSimpleContent sc = ct.ContentModel as XmlSchemaSimpleContent;
+                XmlSchemaSimpleContentRestriction r = (sc == null) ? null : sc.Content as XmlSchemaSimpleContentRestriction;
                 if (r != null)
                     PrintFacets(r.Facets);
                 // Walks up the derivation chain so facets from base types are appended after the
@@ -113,6 +113,7 @@ namespace EldaTo.Xml
             // up the base chain.
             if ((st == null) || (st.QualifiedName.Namespace == XmlSchema.Namespace)) return;
             XmlSchemaDatatypeVariety ve = st.Datatype.Variety;
+            if (st.Content is XmlSchemaSimpleTypeRestriction) ve = XmlSchemaDatatypeVariety.Atomic;
             switch (ve)
             {
                 // For a list, the facets reported are those of the item type, not the list itself.
