@@ -139,6 +139,7 @@ namespace EldaTo.Xml
         public void GeneratePossibleNodes()
         {
             _PossibleSubElementNames = new Queue<string>();
+            if (NullXml != null)
             foreach (XmlNode n in NullXml.SelectNodes("*"))
             {
                 if (n is XmlElement)
@@ -244,7 +245,7 @@ namespace EldaTo.Xml
                 // A document with no schema type of its own reports the sample document's schema
                 // info.
                 if ((base.SchemaInfo == null) || (base.SchemaInfo.SchemaType == null))
-                    return NullXml.SchemaInfo;
+                    return NullXml != null ? NullXml.SchemaInfo : base.SchemaInfo;
                 return base.SchemaInfo;
             }
         }
