@@ -462,11 +462,10 @@ namespace EldaTo.Xml
 
             for(int i=0; i<ChildNodes.Count; i++)
             {
-                // Only element and text positions are checked; other node kinds, or a text facing
-                // a non-text, pass unchecked.
+                // Only element and text positions are checked; other node kinds pass unchecked.
                 if ((ChildNodes[i].NodeType == XmlNodeType.Element) && !(ChildNodes[i] as XmlExtendedElement).IsEquivalentTo(Node.ChildNodes[i])) return false;
-                if ((ChildNodes[i].NodeType == XmlNodeType.Text) && (Node.ChildNodes[i].NodeType == XmlNodeType.Text)
-                  && (ChildNodes[i].Value != Node.ChildNodes[i].Value)) return false;                
+                if ((ChildNodes[i].NodeType == XmlNodeType.Text) && ((Node.ChildNodes[i].NodeType != XmlNodeType.Text)
+                  || (ChildNodes[i].Value != Node.ChildNodes[i].Value))) return false;                
             }
 
             return true;
