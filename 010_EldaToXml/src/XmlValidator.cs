@@ -29,7 +29,7 @@ namespace EldaTo.Xml
             // The value is converted to the stored text form first, so the schema sees what will
             // actually be saved.
             if (Owner.ValueConverter != null)
-                value = Owner.ValueConverter.ConvertBack(value, typeof(string), Owner.ConverterParameter, Owner.Node, Owner.ConverterCulture).ToString();
+                value = Owner.ValueConverter.ConvertBack(value, typeof(string), Owner.ConverterParameter, Owner.Node, Owner.ConverterCulture);
             
 
             XmlDocument doc = Owner.Node.OwnerDocument;
