@@ -40,7 +40,7 @@ namespace EldaTo.Xml
         {
             if ((value != null) && (value is DateTime))
             {
-                return ((DateTime)value). ToString("yyyy-MM-ddTHH:mm:ss");
+                return ((DateTime)value). ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             }
             return null;
         }
@@ -109,7 +109,7 @@ namespace EldaTo.Xml
         {
             if ((value != null) && (value is DateTime))
             {
-                return ((DateTime)value).ToString("HH:mm:ss");
+                return ((DateTime)value).ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             }
             return null;
         }
