@@ -120,8 +120,10 @@ namespace VelteRa3.Worksheet.Chart
                 float pixelpermodpoint = pixelperpoint * modX;
                 int xcounter = 0;
                 int xmod = 0;
-                // Finds the first multiple of the step at or above MinX. This only works for a
-                // MinX that is zero or positive.
+                // Finds the first multiple of the step at or above MinX, stepping down first when
+                // MinX is negative.
+                while (xmod - modX >= extends.MinX)
+                    xmod -= modX;
                 while (xmod < extends.MinX)
                     xmod += modX;
                 drawlabels = true;
