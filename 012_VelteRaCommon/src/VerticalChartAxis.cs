@@ -23,7 +23,7 @@ namespace VelteRa.Common
         public System.Drawing.Pen Grid { get; set; }
         /// <summary>
         /// Size of the widest expected label, from the labels for MinY and MaxY. Draw may raise the
-        /// height if a label in between is taller.
+        /// width or height if a label in between is wider or taller.
         /// </summary>
         private System.Drawing.SizeF LabelSize(Chart Owner, System.Drawing.Graphics g)
         {
@@ -41,8 +41,8 @@ namespace VelteRa.Common
                 smax.Height = tmp;
             }
 
-            if (smin.Height > smax.Height) return smin;
-            return smax;
+            if (smin.Height > smax.Height) return new System.Drawing.SizeF(System.Math.Max(smin.Width, smax.Width), smin.Height);
+            return new System.Drawing.SizeF(System.Math.Max(smin.Width, smax.Width), smax.Height);
         }
         /// <summary>
         /// Reserves full height, and a width equal to the rotated name plus the widest label, plus
@@ -125,9 +125,8 @@ namespace VelteRa.Common
                 float perpx = (float)(newrect.Height) / (float)(minMaxDiffrence);
                 float perdist = perpx * LabelDistance;
                 int labelprint = 0;
-                int actuallabel = 0;
-                // The first label is the smallest multiple of the step that is at least MinY. It
-                // starts at 0, so for a negative MinY the first label is 0.
+                int actuallabel = (min.MinY / LabelDistance) * LabelDistance;
+                // The first label is the smallest multiple of the step that is at least MinY.
                 while (actuallabel < min.MinY)
                 {
                     actuallabel += LabelDistance;
@@ -143,6 +142,7 @@ namespace VelteRa.Common
                     if (i < min.MaxY)
                     {
                         var size = DrawLabel(g, newrect.X, Y, i, true);
+                        labelsize.Width = System.Math.Max(labelsize.Width, size.Width);
                         if (size.Height > labelsize.Height)
                         {
                             labelsize.Height = size.Height;

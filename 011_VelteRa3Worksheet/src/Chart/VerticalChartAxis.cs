@@ -22,8 +22,8 @@ namespace VelteRa3.Worksheet.Chart
         SizeF LabelSize(Chart Owner, Graphics g)
         {
             ChartSeriesLimitValue extends = Owner.SeriesMinMax();
-            var minsize = g.MeasureString((extends.MinY / 10000).ToString(), this.Font);
-            var maxsize = g.MeasureString((extends.MaxY / 10000).ToString(), this.Font);
+            var minsize = g.MeasureString((extends.MinY / 10000.0f).ToString(), this.Font);
+            var maxsize = g.MeasureString((extends.MaxY / 10000.0f).ToString(), this.Font);
             if (LabelsRange == Range.Degree90 || LabelsRange == Range.Degree270)
             {
                 float tmp = minsize.Width;
@@ -34,9 +34,9 @@ namespace VelteRa3.Worksheet.Chart
                 maxsize.Height = tmp;
             }
             if (minsize.Height > maxsize.Height)
-                return minsize;
+                return new SizeF(Math.Max(minsize.Width, maxsize.Width), minsize.Height);
             else
-                return maxsize;
+                return new SizeF(Math.Max(minsize.Width, maxsize.Width), maxsize.Height);
         }
 
         /// <summary>
@@ -120,10 +120,9 @@ namespace VelteRa3.Worksheet.Chart
                 float pixelperpoint = newrect.Height * 1.0f / extend;
                 float pixelpermodpoint = pixelperpoint * modY;
                 int ycounter = 0;
-                int ymod = 0;
+                int ymod = (extends.MinY / modY) * modY;
 
-                // Start from the first multiple of the step at or above MinY. This assumes MinY is
-                // not negative.
+                // Start from the first multiple of the step at or above MinY.
                 while (ymod < extends.MinY)
                     ymod += modY;
                 drawlabels = true;
@@ -137,6 +136,7 @@ namespace VelteRa3.Worksheet.Chart
                     if (Y < extends.MaxY)
                     {
                         var size = DrawLabel(g, newrect.X, pixelpoint, Y, true);
+                        labelsize.Width = Math.Max(labelsize.Width, size.Width);
                         if (size.Height > labelsize.Height)
                         {
                             labelsize.Height = size.Height;
