@@ -126,6 +126,8 @@ namespace VelteRa3.Worksheet
         }
 
         System.Threading.Timer timer = null;
+        bool disposed = false;
+        readonly object timerLock = new object();
         void TimerStop()
         {
             if (timer != null)
@@ -135,15 +137,19 @@ namespace VelteRa3.Worksheet
         }
         void TimerStart()
         {
-            if (timer != null)
+            lock (timerLock)
             {
-                timer.Dispose(); timer = null;
-            }
+                if (timer != null)
+                {
+                    timer.Dispose(); timer = null;
+                }
+                if (disposed) return;
 
-            if (!wcfdatabase.IsConnected) wcfdatabase.Connect(ClientName);
-            // The first poll runs after 5000 ms and then every 5000 ms. A reconnect is tried
-            // before each restart.
-            timer = new System.Threading.Timer(PollingHost, null, 5000, 5000);
+                if (!wcfdatabase.IsConnected) wcfdatabase.Connect(ClientName);
+                // The first poll runs after 5000 ms and then every 5000 ms. A reconnect is tried
+                // before each restart.
+                timer = new System.Threading.Timer(PollingHost, null, 5000, 5000);
+            }
         }
 
 
@@ -573,7 +579,11 @@ namespace VelteRa3.Worksheet
         public void Dispose()
         {
             // The timer is stopped first so no poll runs while the lists are cleared.
-            TimerStop();
+            lock (timerLock)
+            {
+                disposed = true;
+                TimerStop();
+            }
             _Version.Clear();
             _List.Clear();
 
