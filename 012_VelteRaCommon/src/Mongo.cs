@@ -237,10 +237,9 @@ public static class Mongo
     /// <param name="baseType">The Type, we want to get Serializer on.</param>
     static void RegisterSubtypes(Type baseType)
     {
-        // GetTypes throws if an assembly can't be fully loaded; that exception is caught by
-        // GetConnection and it returns null.
+        // Assemblies that can't be fully loaded contribute only the types that did load.
         var subtypes = AppDomain.CurrentDomain.GetAssemblies()
-                                                .SelectMany(s => s.GetTypes())
+                                                .SelectMany(s => GetLoadableTypes(s))
                                                 .Where(p => baseType.IsAssignableFrom(p) &&
                                                             p != baseType &&
                                                             !p.IsInterface &&
@@ -253,6 +252,18 @@ public static class Mongo
             {
                 BsonClassMap.LookupClassMap(subtype);
             }
+        }
+    }
+
+    private static Type[] GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.Where(t => t != null).ToArray();
         }
     }
 
@@ -299,7 +310,7 @@ public class GenericEnumCompositeSerializer<TEnum> : SerializerBase<TEnum> where
         return (TEnum)Enum.ToObject
           (
             typeof(TEnum),
-            int.Parse(context.Reader.ReadString().Split(' ')[1].Trim('(', ')'))
+            int.Parse(context.Reader.ReadString().Split(' ').Last().Trim('(', ')'))
           );
     }
 }
