@@ -33,6 +33,8 @@ namespace VelteRa.Common
 
         private string tempFile = "";
 
+        private XpsDocument previewDoc;
+
         private static List<string> validLicensePlateLetters = new List<string>()
         {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P", "Q", "R", "S", "T", "U", "V", "W", "X", "Y", "Z"};
 
@@ -133,6 +135,7 @@ namespace VelteRa.Common
             this.hidden = hidden;
 
             tempFile = path + "\\examCertificate.xps";
+            Closed += (sender, args) => { if (previewDoc != null) previewDoc.Close(); };
         }
 
         /// <summary>
@@ -522,10 +525,10 @@ namespace VelteRa.Common
                     DecelerationResult xMeres = (DecelerationResult)m;
                     if (!v.IsBike)
                     {
-                        var tesztVonal = new UcBrakeVehicle
-                            { FtMode = false, BrakeType = "Üzemi fék", Qualification = Worksheet.ParseQualificationToString(xMeres.ServiceBrake.Qualification), ColumnHeaderVisibility = Visibility.Collapsed };
                         if (xMeres.ServiceBrake != null)
                         {
+                            var tesztVonal = new UcBrakeVehicle
+                                { FtMode = false, BrakeType = "Üzemi fék", Qualification = Worksheet.ParseQualificationToString(xMeres.ServiceBrake.Qualification), ColumnHeaderVisibility = Visibility.Collapsed };
                             DecelerationBrakeSystemResult decStart = xMeres.ServiceBrake;
                             // When a positive minimum deceleration is set for the drive train, the
                             // table shows that minimum and omits the braking rate. Otherwise it
@@ -540,7 +543,7 @@ namespace VelteRa.Common
                             // to the page.
                             if (decStart.Graph != null) content.wrpGraphs.Children.Add(new Image { Source = null, Stretch = Stretch.Uniform, Margin = new Thickness(10), MaxWidth = 340 });
                             if (!showMin)
-                                tesztVonal.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain.BrakingRateMinService.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
+                                tesztVonal.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain?.BrakingRateMinService.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
                             page.stpContent.Children.Add(tesztVonal);
                         }
                         if (xMeres.ParkingBrake != null)
@@ -557,7 +560,7 @@ namespace VelteRa.Common
                             tesztVonal_.stpAxles.Children.Add(axlestmp);
                             if (decStart.Graph != null) content.wrpGraphs.Children.Add(new Image { Source = null, Stretch = Stretch.Uniform, Margin = new Thickness(10), MaxWidth = 340 });
                             if (!showMin)
-                                tesztVonal_.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain.BrakingRateMinParking.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
+                                tesztVonal_.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain?.BrakingRateMinParking.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
                             page.stpContent.Children.Add(tesztVonal_);
                         }
                     }
@@ -566,12 +569,12 @@ namespace VelteRa.Common
                         // For a bike, only the service brake is shown, and the bike's overall
                         // Qualification is used instead of per-brake qualifications.
                         DecelerationBrakeSystemResult decStart = xMeres.ServiceBrake;
-                        UcBrakeDeceleration axlestmp = new UcBrakeDeceleration(((double?)v.DriveTrain.DecelerationMinService == null || (double?)v.DriveTrain.DecelerationMinService <= 0 ? null : v.DriveTrain.DecelerationMinService.ToString() + " m/s²"), decStart.AverageDeceleration.ToString() + " m/s²", decStart.Speed.ToString() + " km/h", decStart.Distance.ToString() + " m", ((double?)v.DriveTrain.DecelerationMinService == null || (double?)v.DriveTrain.DecelerationMinService <= 0 ? decStart.BrakingRate.ToString() + "%" : null));
+                        UcBrakeDeceleration axlestmp = new UcBrakeDeceleration(((double?)v.DriveTrain?.DecelerationMinService == null || (double?)v.DriveTrain?.DecelerationMinService <= 0 ? null : v.DriveTrain?.DecelerationMinService.ToString() + " m/s²"), decStart.AverageDeceleration.ToString() + " m/s²", decStart.Speed.ToString() + " km/h", decStart.Distance.ToString() + " m", ((double?)v.DriveTrain?.DecelerationMinService == null || (double?)v.DriveTrain?.DecelerationMinService <= 0 ? decStart.BrakingRate.ToString() + "%" : null));
                         var tesztVonal = new UcBrakeVehicleBike { Qualification = Worksheet.ParseQualificationToString(xMeres.Qualification), ColumnHeaderVisibility = Visibility.Collapsed };
                         tesztVonal.stpAxles.Children.Add(axlestmp);
                         if (decStart.Graph != null) content.wrpGraphs.Children.Add(new Image { Source = null, Stretch = Stretch.Uniform, Margin = new Thickness(10), MaxWidth = 340 });
-                        if ((double?)v.DriveTrain.DecelerationMinService == null || (double?)v.DriveTrain.DecelerationMinService <= 0)
-                            tesztVonal.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain.BrakingRateMinService.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
+                        if ((double?)v.DriveTrain?.DecelerationMinService == null || (double?)v.DriveTrain?.DecelerationMinService <= 0)
+                            tesztVonal.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain?.BrakingRateMinService.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
                         page.stpContent.Children.Add(tesztVonal);
                     }
                 }
@@ -770,9 +773,9 @@ namespace VelteRa.Common
 
                             string tmpcim = "Leszabályozás";
                             // The high-rev block is titled "Emelt üresjárat" only when the
-                            // certificate title contains "(B". Otherwise it is titled
+                            // emission program is a petrol (B) program. Otherwise it is titled
                             // "Leszabályozás".
-                            if (GetCim(m).Contains("(B")) tmpcim = "Emelt üresjárat";
+                            if (program.StartsWith("Petrol")) tmpcim = "Emelt üresjárat";
                             highitem.uctHeader.Text = tmpcim;
 
                             tmp = xMeres.HighRev;
@@ -892,18 +895,18 @@ namespace VelteRa.Common
                 // File.Delete does not throw when the file is missing, so the first selection
                 // works too. The old preview is removed before the new certificate is written to
                 // the same path.
+                dv1.Document = null;
+                if (previewDoc != null) { previewDoc.Close(); previewDoc = null; }
                 System.IO.File.Delete(tempFile);
                 // Each list item is a TextBlock whose Tag holds its ExamResult (set in
                 // MakeLabelForCertificate). The cast relies on that.
                 SaveToXPS(MakeCertificate(((FrameworkElement)lbxMeresek.SelectedItem).Tag as ExamResult), tempFile);
 
-                // The document is opened read-only only to get its FixedDocumentSequence for the
-                // viewer. Any failure in deleting, building, saving or opening lands in the catch
+                // The document is opened read-only and kept open while the viewer shows its
+                // FixedDocumentSequence. Any failure in deleting, building, saving or opening lands in the catch
                 // below and clears the viewer.
-                using (XpsDocument doc = new XpsDocument(tempFile, System.IO.FileAccess.Read))
-                {
-                    dv1.Document = doc.GetFixedDocumentSequence();
-                }
+                previewDoc = new XpsDocument(tempFile, System.IO.FileAccess.Read);
+                dv1.Document = previewDoc.GetFixedDocumentSequence();
                 // The preview opens in the "two pages across" mode, matching the initial
                 // fitToHeight = true that btnView_Click toggles.
                 dv1.FitToMaxPagesAcross(2);
