@@ -78,7 +78,10 @@ namespace VelteRa.Common
 					// A ping that does not finish within the timeout counts as not connected, even
 					// though the command may keep running.
 					if (await Task.WhenAny(task, Task.Delay(timeout)) == task)
+					{
+						await task;
 						ok = true;
+					}
 				}
 				catch
 				{
