@@ -28,8 +28,8 @@ namespace VelteRa.Common
         private System.Drawing.SizeF LabelSize(Chart Owner, System.Drawing.Graphics g)
         {
             ChartSeriesLimitValue min = Owner.SeriesMinMax();
-            System.Drawing.SizeF smin = g.MeasureString((min.MinY / 10000).ToString(), Font);
-            System.Drawing.SizeF smax = g.MeasureString((min.MaxY / 10000).ToString(), Font);
+            System.Drawing.SizeF smin = g.MeasureString((min.MinY / 10000f).ToString(), Font);
+            System.Drawing.SizeF smax = g.MeasureString((min.MaxY / 10000f).ToString(), Font);
 
             if (LabelsRange == Range.Degree90 || LabelsRange == Range.Degree270)
             {
