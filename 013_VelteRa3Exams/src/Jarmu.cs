@@ -3,6 +3,7 @@ using EldaTo.Hardware.Drivers;
 using EldaTo.Toolbox;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace VelteRa3.Exams
@@ -126,10 +127,9 @@ namespace VelteRa3.Exams
 		public int csuszolapHossz = 600;
 
 		/// <summary>
-		/// Throws if the category's name is shorter than two characters. For example, T gives one
-		/// letter.
+		/// A category name shorter than two characters, such as T, is returned whole.
 		/// </summary>
-		public string foKategoria => kategoria.ToString().Substring(0, 2);
+		public string foKategoria => kategoria.ToString().Substring(0, Math.Min(2, kategoria.ToString().Length));
 
 		public bool motorkerekpar
 		{
@@ -338,6 +338,7 @@ namespace VelteRa3.Exams
 				result = Category.T2_2;
 				break;
 			case "22061":
+			case "22601":
 			case "22602":
 			case "22610":
 			case "22611":
@@ -1201,10 +1202,10 @@ namespace VelteRa3.Exams
 						tengely.T0 = 2.25;
 						break;
 					}
-					// The settings store decimals with a dot. The dot is turned into a comma
-					// before parsing, so the parse depends on a culture that reads a comma as the
-					// decimal separator.
-					tengely.maxCsuszasiIdo = Convert.ToDouble(konfig.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/CSUSZASI_IDO_MAX/@ERTEK").Value.Replace(".", ","));
+					// The settings store decimals with a dot. A comma is turned into a dot
+					// before parsing with the invariant culture, so the parse does not depend on
+					// the current culture.
+					tengely.maxCsuszasiIdo = Convert.ToDouble(konfig.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/CSUSZASI_IDO_MAX/@ERTEK").Value.Replace(",", "."), CultureInfo.InvariantCulture);
 					// Any value other than "false", in any letter case, marks the tester as coarse
 					// and caps the maximum slip time at 0.2, replacing the value read from the
 					// settings just above.
@@ -1216,7 +1217,7 @@ namespace VelteRa3.Exams
 					// Any value other than "Nyitó" counts as a closing contact.
 					tengely.lenyomasMukodesZaro = konfig.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/" + text + "/LENYOMAS_MUKODES/@ERTEK").Value != "Nyitó";
 					tengely.lenyomasFigyeles = konfig.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/" + text + "/LENYOMAS_FIGYELES/@ERTEK").Value.ToLower() != "false";
-					tengely.V = Convert.ToDouble(konfig.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/" + text + "/SEBESSEG/@ERTEK").Value.Replace(".", ","));
+					tengely.V = Convert.ToDouble(konfig.SelectSingleNode("KONFIG/LOKALIS/MERES/VIZSGASOR/FEKPAD/" + text + "/SEBESSEG/@ERTEK").Value.Replace(",", "."), CultureInfo.InvariantCulture);
 					// T0 enters this step as a distance for the tester type (2.25 or 3.4) and
 					// leaves it as a time at the tester speed V from the settings. The 3.6
 					// converts km/h to m/s: 2.25 m at V = 2.7 gives 3.6 * 2.25 / 2.7 = 3.0. A V of

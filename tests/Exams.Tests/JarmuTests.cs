@@ -1,7 +1,10 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using EldaTo.Hardware.Drivers;
 using EldaTo.Toolbox;
+using EldaTo.Xml;
 using VelteRa.Common;
 using VelteRa3.Exams;
 using Xunit;
@@ -53,6 +56,22 @@ namespace Exams.Tests
             Tengely a = Car("00201").tengelyek['A'];
             Assert.Equal(new[] { Side.Bike }, a.fekek[BrakeSystem.Service].oldalak.Keys.ToArray());
             Assert.Equal(PveBrakeTesterDriver.MechTypes.BikeBrakeTester, a.hasznalandoFekpadTipus);
+        }
+
+        [Fact]
+        public void TractorCodeAndDotCultureSettings()
+        {
+            Jarmu traktor = Car("22601");
+            Assert.Equal(Category.T3, traktor.kategoria);
+            Assert.Equal(new[] { 'A', 'B' }, traktor.tengelyek.Keys.ToArray());
+
+            XmlExtendedDocument munkalap = Sheets.Worksheet(Sheets.Jarmu("00205", "04402", "01305"));
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            Tengely a;
+            try { a = new Jarmu(munkalap, Sheets.Konfig(), new XmlDocument()).tengelyek['A']; }
+            finally { Thread.CurrentThread.CurrentCulture = new CultureInfo("hu-HU"); }
+            Assert.Equal(1.5, a.maxCsuszasiIdo);
+            Assert.Equal(3.0, a.T0, 6);
         }
 
         [Fact]
