@@ -283,6 +283,12 @@ namespace VelteRa3.Exams
                         munkapont.Fatl += dataList[j].Side[fekOldal.oldal].BrakePower;
                         ++n_atlagolt_pont;
                     }
+                    if (n_atlagolt_pont == 0)
+                    {
+                        Uzenet.Invoke("KEVÉS ADAT");
+                        Leptetes = LeptetesiMod.Semmi;
+                        return;
+                    }
 
                     // Fatl is divided by the point count first, and ovality is computed from it
                     // before rounding. Example: Fmin 900, Fmax 1100, Fatl 1000 gives O = 20 %.
