@@ -283,9 +283,16 @@ namespace VelteRa3.Exams
 
             if (mertOldal.Count == 1)
             {
-                thisPanel.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
+                {
+                    thisPanel.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
+                }
+                else
+                {
+                    thisPanel.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
+                }
                 // With one side measured, the value goes to the right readout only for a right
-                // all-wheel side. Pin 1 always shows it.
+                // all-wheel side. The pin shown is the one ResetPanel keeps visible.
                 if (osszkerekOldal == Side.Right)
                 {
                     thisPanel.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
