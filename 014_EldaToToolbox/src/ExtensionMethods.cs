@@ -430,7 +430,7 @@ namespace EldaTo.Toolbox
 
             Rect rect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
 
-            return rect.Contains(bounds.TopLeft) || rect.Contains(bounds.BottomRight);
+            return rect.IntersectsWith(bounds);
         }
 
         /// <summary>
