@@ -168,6 +168,7 @@ namespace EldaTo.Visual
             // mimic the *act* of clicking the button witht a "tagged" version of the clicking
             // method. This will simply fire the click event registered for handling the button
             // click event
+            if (ReferenceEquals(buttonInBorder, null)) { return; }
             buttonClick(buttonInBorder.Tag as string);
         }
 
