@@ -361,7 +361,7 @@ namespace EldaTo.Visual
         private void tbText_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             //Down
-            if (e.Key == Key.Down && bDropdown.Visibility == Visibility.Visible)
+            if (e.Key == Key.Down && pDropdown.IsOpen)
             {
                 // -1 means no item is highlighted yet, so the first Down selects item 0. If
                 // several items match, the loop keeps the last one.
@@ -391,7 +391,7 @@ namespace EldaTo.Visual
                 }
             }
             //Up
-            if (e.Key == Key.Up && bDropdown.Visibility == Visibility.Visible)
+            if (e.Key == Key.Up && pDropdown.IsOpen)
             {
                 // Count means no item is highlighted yet, so the first Up selects the last item.
                 var currentIndex = spDropdown.Children.Count;
