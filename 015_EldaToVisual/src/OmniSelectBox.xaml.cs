@@ -367,7 +367,7 @@ namespace EldaTo.Visual
         private void tbText_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // move down
-            if (e.Key == Key.Down && bDropdown.Visibility == Visibility.Visible)
+            if (e.Key == Key.Down && bDropdown.Visibility == Visibility.Visible && pDropdown.IsOpen)
             {
                 // -1 means nothing is highlighted, so the first Down highlights item 0. With 3
                 // items and item 2 highlighted, 2 < 2 fails and the highlight stays on the last
@@ -403,7 +403,7 @@ namespace EldaTo.Visual
             }
 
             // move up
-            if (e.Key == Key.Up && bDropdown.Visibility == Visibility.Visible)
+            if (e.Key == Key.Up && bDropdown.Visibility == Visibility.Visible && pDropdown.IsOpen)
             {
                 // Count serves as the "no highlight" value, so the first Up lands on the last
                 // item. With 3 items, ind goes from 3 to 2.
