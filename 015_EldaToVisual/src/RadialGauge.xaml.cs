@@ -161,6 +161,7 @@ namespace EldaTo.Visual
                     this.pRange.Visibility = System.Windows.Visibility.Collapsed;
                     this.pMagnifiedRange.Visibility = System.Windows.Visibility.Collapsed;
                 }
+                SetInnerPinValue(innerPinValue);
             }
         }
 
