@@ -38,9 +38,14 @@ namespace EldaTo.Visual
         public DateTime Date;
         private DateTime OriginalDate;
         private bool OK;
+        private bool activated;
 
         private void winDateInput_Activated(object sender, EventArgs e)
         {
+            if (this.activated)
+                return;
+            this.activated = true;
+
             this.OriginalDate = this.Date;
 
             // An unset Date starts the calendar at 2010-01-01.
@@ -228,7 +233,7 @@ namespace EldaTo.Visual
         private void winDateInput_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Cancel, Esc and the close box all end here without OK, so Date goes back to its
-            // value at activation.
+            // value at first activation.
             if (!this.OK)
                 this.Date = this.OriginalDate;
             // Setting DialogResult requires the window to have been opened with ShowDialog.
