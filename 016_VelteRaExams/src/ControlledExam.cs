@@ -198,6 +198,7 @@ namespace VelteRa.Exams
         {
             
             Phase phase = ActivePhase;
+            if (phase == null) return;
             if (IsRunning) phase.Control();
             // A phase reporting Finishing or Aborting, or a pending autostart, is turned into a
             // simulated start press. That press routes back through StartStop to stop or start the
@@ -285,7 +286,7 @@ namespace VelteRa.Exams
             else // Phase has just been NOT running ...
             {
                 Phase prepPhase = ActivePhase.PreparatoryPhase;
-                if (prepPhase != null) // If there is a preparatory phase ...
+                if (prepPhase != null && prepPhase.IsStartable && (prepPhase.Policy == PhasePolicy.Always || (prepPhase.Policy == PhasePolicy.Optional && !ActivePhase.IsStartable))) // If there is a preparatory phase ...
                 {
                     // The current panel and phase are remembered so they can be restored when the
                     // preparatory phase ends.
@@ -323,7 +324,7 @@ namespace VelteRa.Exams
             {
                 if (iLeft > 0 && buttons.Buttons[--iLeft].Tag is ControlledPhase) return buttons.Buttons[iLeft].Tag as Phase;
                 if (iRight < buttons.Buttons.Length - 1 && buttons.Buttons[++iRight].Tag is ControlledPhase) return buttons.Buttons[iRight].Tag as Phase;
-            } while (iLeft > 0 && iRight < buttons.Buttons.Length - 1);
+            } while (iLeft > 0 || iRight < buttons.Buttons.Length - 1);
             return null;
         }
         private void Buttons_Scrolled(object sender, EventArgs e)
