@@ -30,6 +30,7 @@ namespace VelteRa.Exams
         protected StackPanel panels;
         protected List<Device> devices = new List<Device>();
         protected List<Phase> phases = new List<Phase>();
+        private bool closing;
         public Vehicle Vehicle { get; protected set; }
         public ExamResult Result { get; protected set; }
         public Exam(Vehicle vehicle)
@@ -69,6 +70,12 @@ namespace VelteRa.Exams
             // failure is not observed here.
             ConnectDevicesAsync();
             window.ShowDialog();
+            if (!closing)
+            {
+                closing = true;
+                _ = DisconnectDevicesAsync();
+                CleanupVehicle(Vehicle);
+            }
         }
         public virtual void Dispose()
         {
@@ -145,6 +152,7 @@ namespace VelteRa.Exams
         /// </summary>
         protected async Task ClosingAsync(bool abort = false)
         {
+            closing = true;
             await DisconnectDevicesAsync();
             if (abort)
             {
