@@ -96,9 +96,15 @@ namespace VelteRa.Exams
             }
 
             ObfcmResult repResult = null;
-            var dirInfo = new DirectoryInfo(Folder);
+            FileInfo[] files = new FileInfo[0];
+            try
+            {
+                var dirInfo = new DirectoryInfo(Folder);
+                files = dirInfo.GetFiles("*.json");
+            }
+            catch { }
             var ci = System.Globalization.CultureInfo.InvariantCulture;
-            foreach (var fileInfo in dirInfo.GetFiles("*.json"))
+            foreach (var fileInfo in files)
             {
                 try
                 {
@@ -181,7 +187,11 @@ namespace VelteRa.Exams
             }
 
             // Polling continues about once a second until a file is imported.
-            Timer.Change(999, Threading.Timeout.Infinite);
+            try
+            {
+                Timer.Change(999, Threading.Timeout.Infinite);
+            }
+            catch (ObjectDisposedException) { }
         }
     }
 }
