@@ -378,7 +378,6 @@ namespace VelteRa.Exams
 							{
 								Log.Add("Data readed from the vehicle.", new object[0]);
 							}
-							this.Status = ObfcmExam.ObfcmStatus.Idle;
 							EventHandler<ObfcmExam.ResultEventArgs> measureEnded1 = this.MeasureEnded;
 							if (measureEnded1 != null)
 							{
@@ -606,8 +605,9 @@ namespace VelteRa.Exams
 				this.CapelecPortRead(9999, false, endPatterns);
 				var result2 = false;
 				string response;
-				// This loop has no time limit and repeats every second until the finished status
-				// arrives.
+				// This loop repeats every second until the finished status arrives or the time
+				// limit passes.
+				var deadline = Environment.TickCount + 40000;
 				do
 				{
 					Thread.Sleep(999);
@@ -624,12 +624,13 @@ namespace VelteRa.Exams
 						}
 					}
 				}
-				while (!result2);
+				while (!result2 && Environment.TickCount < deadline);
 				// When the first search finished with no protocol bit, the search is started once
 				// more and awaited the same way.
 				if (result == null)
 				{
 					result2 = false;
+					deadline = Environment.TickCount + 40000;
 					this.PortWrite(this.CapelecAddCrc("FH\u0080".ToBytes()));
 					this.CapelecPortRead(100, false, null);
 					do
@@ -646,7 +647,7 @@ namespace VelteRa.Exams
 							}
 						}
 					}
-					while (!result2);
+					while (!result2 && Environment.TickCount < deadline);
 				}
 				if (result != null)
 				{
