@@ -628,7 +628,13 @@ namespace VelteRa.Exams
 
             // Every side of the last sample must fall inside the inclusive range; an empty sample
             // passes.
-            foreach (var targetSide in LastBrakeDataSample)
+            var lastSample = LastBrakeDataSample;
+            if (lastSample == null)
+            {
+                return false;
+            }
+
+            foreach (var targetSide in lastSample)
             {
                 if (targetSide.Value.BrakePower < min || targetSide.Value.BrakePower > max)
                 {
