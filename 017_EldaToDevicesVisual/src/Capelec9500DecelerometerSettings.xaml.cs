@@ -24,16 +24,28 @@ namespace EldaTo.Devices.Visual
 
         /// <summary>
         /// The button is disabled and the throbber shown only while the setup runs, so a second
-        /// click cannot start an overlapping setup. If OneClickSetupAsync throws, neither is
-        /// restored and the button stays disabled.
+        /// click cannot start an overlapping setup. If OneClickSetupAsync throws, both are
+        /// restored and its message is shown.
         /// </summary>
         private async void btnAutoSetup_Click(object sender, RoutedEventArgs e)
         {
             btnAutoSetup.IsEnabled = false;
             thrAutoSetup.Visibility = Visibility.Visible;
-            bool deviceFound = await Device.OneClickSetupAsync();
-            thrAutoSetup.Visibility = Visibility.Hidden;
-            btnAutoSetup.IsEnabled = true;
+            bool deviceFound;
+            try
+            {
+                deviceFound = await Device.OneClickSetupAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            finally
+            {
+                thrAutoSetup.Visibility = Visibility.Hidden;
+                btnAutoSetup.IsEnabled = true;
+            }
 
             if (deviceFound)
             {
