@@ -25,7 +25,7 @@ namespace EldaTo.Devices.Visual
         /// </summary>
         public EldaToMaster3Settings()
         {
-
+            InitializeComponent();
         }
 
         /// <summary>
@@ -35,8 +35,7 @@ namespace EldaTo.Devices.Visual
         public EldaToMaster3Settings(EldaToMaster3 device)
         {
             // Device is set before InitializeComponent so it is already in place while the XAML
-            // loads. The parameterless constructor never calls InitializeComponent, so
-            // btnAutoSetup and thrAutoSetup stay null there.
+            // loads.
             Device = device;
             InitializeComponent();
         }
@@ -59,13 +58,25 @@ namespace EldaTo.Devices.Visual
         private async void btnAutoSetup_Click(object sender, RoutedEventArgs e)
         {
             // Disabling the button keeps a second setup from starting while one is awaited. If
-            // OneClickSetupAsync throws, the button stays disabled and the throbber visible.
+            // OneClickSetupAsync throws, its message is shown and the button and throbber are restored.
             btnAutoSetup.IsEnabled = false;
             thrAutoSetup.Visibility = Visibility.Visible;
-            // A false result is reported as no device found.
-            bool success = await Device.OneClickSetupAsync();
-            thrAutoSetup.Visibility = Visibility.Hidden;
-            btnAutoSetup.IsEnabled = true;
+            bool success;
+            try
+            {
+                // A false result is reported as no device found.
+                success = await Device.OneClickSetupAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            finally
+            {
+                thrAutoSetup.Visibility = Visibility.Hidden;
+                btnAutoSetup.IsEnabled = true;
+            }
             if (success)
             {
                 MessageBox.Show(Loki.Localize("str:DeviceSetupSucceeded"));
