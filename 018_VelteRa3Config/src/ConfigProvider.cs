@@ -3,6 +3,7 @@ using EldaTo.Log;
 using EldaTo.Xml;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Xml;
 using System.Xml.Schema;
@@ -139,8 +140,8 @@ namespace VelteRa3.Config
 
         /// <summary>
         /// Recursively adds ERTEK with its default value wherever the schema supplies a default and
-        /// the attribute is absent. The foreach cast assumes every child node is an
-        /// XmlExtendedElement.
+        /// the attribute is absent. Child nodes that are not elements, such as comments, are
+        /// skipped.
         /// </summary>
         private void FillERTEKAttribute(XmlExtendedElement element)
         {
@@ -151,7 +152,7 @@ namespace VelteRa3.Config
                 element.Attributes.Append(newAttribute);
             }
 
-            foreach (XmlExtendedElement childNode in element.ChildNodes)
+            foreach (XmlExtendedElement childNode in element.ChildNodes.OfType<XmlExtendedElement>())
             {
                 FillERTEKAttribute(childNode);
             }
@@ -268,8 +269,8 @@ namespace VelteRa3.Config
                 loadedConfig.LoadXml(LoadedConfig);
 
                 // The whole KONFIG node is replaced with the serialized document; the XML text is
-                // spliced into the query as is.
-                OpenedDB.Query("replace node ROOT/KONFIG[@AZONOSITO != 'default'] with " + Config.DocumentElement.OuterXml);
+                // spliced into the query with its curly braces doubled so they stay literal.
+                OpenedDB.Query("replace node ROOT/KONFIG[@AZONOSITO != 'default'] with " + Config.DocumentElement.OuterXml.Replace("{", "{{").Replace("}", "}}"));
                 // Updated only after the replace succeeds, so a failed save is retried on the next
                 // call.
                 LoadedConfig = Config.OuterXml;
@@ -424,6 +425,7 @@ namespace VelteRa3.Config
             {
                 Add(ConfigNode, ConvertedNode);
 
+                if (ConfigNode.Attributes != null)
                 for (int i = 0; i < ConfigNode.Attributes.Count; i++)
                 {
                     Add(ConfigNode.Attributes[i], ConvertedNode.Attributes[i]);
