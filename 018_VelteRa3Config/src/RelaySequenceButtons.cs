@@ -28,6 +28,8 @@ namespace VelteRa3.Config
         public static void RemoveLastLine(XmlExtendedElement node)
         {
             XmlExtendedElement node2 = ConfigProvider.Instance.PairOf(node) as XmlExtendedElement;
+            if (node2 == null)
+                return;
             if (node2.ChildNodes.Count > 0)
                 node2.RemoveChild(node2.LastChild);
         }
