@@ -31,6 +31,8 @@ namespace VelteRa3.Config
         {
             if (Node == null)
                 return true;
+            if (Node.Attributes == null)
+                return false;
 
             XmlAttribute ojog = Node.Attributes["OJOG"];
             // OJOG is the read level. Example: OJOG 4 with Jog 2 removes the node and its subtree.
@@ -87,7 +89,7 @@ namespace VelteRa3.Config
         /// </summary>
         private void ConvertForXSD(XmlNode ConfigNode, XmlNode Node)
         {
-            if (ConfigNode == null || Node == null)
+            if (ConfigNode == null || Node == null || ConfigNode.Attributes == null)
                 return;
 
             XmlAttribute ojog = ConfigNode.Attributes["OJOG"];
