@@ -139,6 +139,8 @@ namespace VelteRa3.Exams
 			}
 
             ObfcmExam exam = new ObfcmExam(v, obdType, port, baud);
+            try
+            {
             // Start is expected to finish the reading before Result is inspected below.
             exam.Start();
 
@@ -193,9 +195,13 @@ namespace VelteRa3.Exams
                 workSheet = null; // Hiba
             }
 
-            // Dispose runs only on normal completion. An exception from Start or from the
-            // worksheet writes skips it.
-            exam.Dispose();
+            }
+            finally
+            {
+                // Dispose runs on normal completion and also when Start or the worksheet writes
+                // throw.
+                exam.Dispose();
+            }
             return workSheet;
         }
 
@@ -214,6 +220,8 @@ namespace VelteRa3.Exams
             if (!Directory.Exists(inputXmlPath)) inputXmlPath = App.TmpDir;
 
             IxdalinObfcmImport exam = new IxdalinObfcmImport(v, inputXmlPath);
+            try
+            {
             exam.Start();
 
             if (exam.Result != null)
@@ -259,7 +267,11 @@ namespace VelteRa3.Exams
                 workSheet = null; // Hiba
             }
 
-            exam.Dispose();
+            }
+            finally
+            {
+                exam.Dispose();
+            }
             return workSheet;
         }
 
