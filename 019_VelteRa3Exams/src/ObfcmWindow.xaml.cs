@@ -92,7 +92,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(kmSumProperty, value); }
         }
         public static readonly DependencyProperty kmSumProperty =
-            DependencyProperty.Register("kmSum", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("kmSum", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP literSum
         public double literSum
@@ -101,7 +101,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(literSumProperty, value); }
         }
         public static readonly DependencyProperty literSumProperty =
-            DependencyProperty.Register("literSum", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("literSum", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP kmDischargeEngineOff
         public double kmDischargeEngineOff
@@ -110,7 +110,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(kmDischargeEngineOffProperty, value); }
         }
         public static readonly DependencyProperty kmDischargeEngineOffProperty =
-            DependencyProperty.Register("kmDischargeEngineOff", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("kmDischargeEngineOff", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP kmDischargeEngineOn
         public double kmDischargeEngineOn
@@ -119,7 +119,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(kmDischargeEngineOnProperty, value); }
         }
         public static readonly DependencyProperty kmDischargeEngineOnProperty =
-            DependencyProperty.Register("kmDischargeEngineOn", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("kmDischargeEngineOn", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP literDischarge
         public double literDischarge
@@ -128,7 +128,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(literDischargeProperty, value); }
         }
         public static readonly DependencyProperty literDischargeProperty =
-            DependencyProperty.Register("literDischarge", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("literDischarge", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP kmCharge
         public double kmCharge
@@ -137,7 +137,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(kmChargeProperty, value); }
         }
         public static readonly DependencyProperty kmChargeProperty =
-            DependencyProperty.Register("kmCharge", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("kmCharge", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP literCharge
         public double literCharge
@@ -146,7 +146,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(literChargeProperty, value); }
         }
         public static readonly DependencyProperty literChargeProperty =
-            DependencyProperty.Register("literCharge", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("literCharge", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
         #region DP kWhSum
         public double kWhSum
@@ -155,7 +155,7 @@ namespace VelteRa3.Exams
             set { this.SetValue(kWhSumProperty, value); }
         }
         public static readonly DependencyProperty kWhSumProperty =
-            DependencyProperty.Register("kWhSum", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(null));
+            DependencyProperty.Register("kWhSum", typeof(double), typeof(ObfcmWindow), new UIPropertyMetadata(0.0));
         #endregion
 
         Object fifoLock = new Object();
@@ -263,7 +263,7 @@ namespace VelteRa3.Exams
                 if (readThread != null)
                 {
                     readThread.Abort();
-                    while (readThread.ThreadState != ThreadState.Aborted) ;
+                    readThread.Join();
                 }
                 if (port != null && port.IsOpen)
                 {
@@ -278,6 +278,7 @@ namespace VelteRa3.Exams
             {
                 // Any exception in the cycle, including a failed Open, ends here with the
                 // connection marked as failed.
+                if (port != null && port.IsOpen) { StartPortClose(); }
                 Application.Current.Dispatcher.BeginInvoke(new Action(() => { connStatus = "Hiba!"; Log(DateTime.Now, "Unable to open the port."); }));
             }
             Application.Current.Dispatcher.BeginInvoke(new Action(() => { btnStart.IsEnabled = true; }));
@@ -653,7 +654,9 @@ namespace VelteRa3.Exams
         {
             string[] lines = raw.Split('\r');
             if (lines.Length < 3 || lines[1].Length < 3) { return null; }
-            int len = ((int)lines[1][0] - 48) * 256 + ((int)lines[1][1] - 48) * 16 + ((int)lines[1][2] - 48) - 3;
+            int len;
+            if (!int.TryParse(lines[1].Substring(0, 3), System.Globalization.NumberStyles.HexNumber, null, out len)) { return null; }
+            len -= 3;
             string hex = "";
             // Frame lines hold an index, a colon and hex pairs. The hex after each colon is joined
             // in line order, and lines without a colon are ignored.
@@ -896,12 +899,12 @@ namespace VelteRa3.Exams
             if (readThread != null && readThread.ThreadState != ThreadState.Aborted)
             {
                 readThread.Abort();
-                while (readThread.ThreadState != ThreadState.Aborted) ;
+                readThread.Join();
             }
             if (mainThread != null && mainThread.ThreadState != ThreadState.Aborted)
             {
                 mainThread.Abort();
-                while (mainThread.ThreadState != ThreadState.Aborted) ;
+                mainThread.Join();
             }
             if (port != null && port.IsOpen) { StartPortClose(); }
         }
