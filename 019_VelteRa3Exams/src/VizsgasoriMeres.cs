@@ -66,8 +66,10 @@ namespace VelteRa3.Exams
             {
                 // errors holds the owner-name check's result, read as an axle count; each step up
                 // to 5 checks one more axle type, and counts above 5 add nothing. A non-numeric
-                // value makes Convert.ToInt32 throw.
-                for(int i = 1; i <= Convert.ToInt32(errors); i++)
+                // value checks no axle type.
+                int tengelyek;
+                int.TryParse(errors, out tengelyek);
+                for(int i = 1; i <= tengelyek; i++)
                 {
                     switch (i)
                     {
