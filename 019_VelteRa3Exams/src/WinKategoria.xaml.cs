@@ -55,9 +55,18 @@ namespace VelteRa3.Exams
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            // The name is pasted into the XPath as it stands, so a name with an apostrophe finds
-            // no node and the click does nothing.
-            XmlNode katNode = katXML.SelectSingleNode("KAT/SOR[@MEGNEVEZES='" + katXML.DocumentElement.Attributes["SELECTED"].Value + "']");
+            // The name is compared with each row as it stands; when no row matches, the click
+            // does nothing.
+            string selected = katXML.DocumentElement.Attributes["SELECTED"].Value;
+            XmlNode katNode = null;
+            foreach (XmlNode sor in katXML.SelectNodes("KAT/SOR"))
+            {
+                if (sor.Attributes?["MEGNEVEZES"]?.Value == selected)
+                {
+                    katNode = sor;
+                    break;
+                }
+            }
             if (katNode == null)
             {
                 return;
