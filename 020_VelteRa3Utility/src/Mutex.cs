@@ -21,7 +21,7 @@ namespace VelteRa3.Utility
         /// One generator is shared by all instances, so IDs from one process come from a single
         /// sequence. The ID tells apart instances with the same Name on one workstation.
         /// </summary>
-        private static Random rnd = new Random(DateTime.Now.Millisecond);
+        private static Random rnd = new Random(Guid.NewGuid().GetHashCode());
         
         private SynchronizationContext context;
 
@@ -150,6 +150,7 @@ namespace VelteRa3.Utility
         /// </summary>
         public void Dispose()
         {
+            wcfMutexCliens.Instance.MutexXmlChangedEvent -= Instance_MutexXmlChangedEvent;
             wcfMutexCliens.Instance.UnlockMutex(Name, ID);   
             IsDeleted = true;
             IsActive = false;
