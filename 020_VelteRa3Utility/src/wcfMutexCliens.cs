@@ -163,7 +163,9 @@ namespace VelteRa3.Utility
                     try
                     {
                         client.Open();
-                        return client.LockMutex(delMutexName, WorkstationID, delCliensID);
+                        bool result = client.LockMutex(delMutexName, WorkstationID, delCliensID);
+                        client.Close();
+                        return result;
                     }
                     catch
                     {
@@ -188,7 +190,9 @@ namespace VelteRa3.Utility
                 try
                 {
                     client.Open();
-                    return client.UnlockMutex(delMutexName, WorkstationID, delCliensID);
+                    bool result = client.UnlockMutex(delMutexName, WorkstationID, delCliensID);
+                    client.Close();
+                    return result;
                 }
                 catch
                 {
