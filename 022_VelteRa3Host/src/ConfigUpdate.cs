@@ -153,12 +153,12 @@ namespace VelteRa3Host
 
             // Config children with no same-named default child are kept unchanged. Matching is by
             // name and uses the first default child of that name.
-            foreach (XmlExtendedElement node in ConfElement.ChildNodes)
+            foreach (XmlExtendedElement node in ConfElement.ChildNodes.OfType<XmlExtendedElement>())
                 if (DefElement[node.Name] != null)
                     UpdateElement(node, DefElement[node.Name] as XmlExtendedElement);
 
             // Van benne olyan ami a konfigban nem
-            foreach (XmlExtendedElement node in DefElement.ChildNodes)
+            foreach (XmlExtendedElement node in DefElement.ChildNodes.OfType<XmlExtendedElement>())
                 if (ConfElement[node.Name] == null)
                 {
                     // A null result means the new element was an exception and has been removed,

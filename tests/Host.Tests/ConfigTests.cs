@@ -29,10 +29,10 @@ namespace Host.Tests
         [Fact]
         public void SchemaUpdateMergesDefaultButNotSiteListsOrPurchasedFunctions()
         {
-            XmlDocument site = Xml("<KONFIG AZONOSITO='1'><GLOBALIS><KOKIR><AUTO_POLLING ERTEK='true'/></KOKIR><FUNKCIOK/>" +
+            XmlDocument site = Xml("<KONFIG AZONOSITO='1'><GLOBALIS><KOKIR><!-- helyi --><AUTO_POLLING ERTEK='true'/></KOKIR><FUNKCIOK/>" +
                 "<FELHASZNALOK><FELHASZNALO LOGIN='vizsgalo'/></FELHASZNALOK></GLOBALIS><LOKALIS><GEP/></LOKALIS>" +
                 "<EROFORRASOK><FUNKCIOK><FUNKCIO SORSZAM='0'/></FUNKCIOK></EROFORRASOK></KONFIG>");
-            frmMain.MergeDefaultConfig(Xml("<KONFIG AZONOSITO='default'><GLOBALIS><KOKIR><AUTO_POLLING ERTEK='false'/><UJ ERTEK='1'/></KOKIR>" +
+            frmMain.MergeDefaultConfig(Xml("<KONFIG AZONOSITO='default'><GLOBALIS><!-- alap --><KOKIR><AUTO_POLLING ERTEK='false'/><UJ ERTEK='1'/></KOKIR>" +
                 "<FUNKCIOK><FUNKCIO SORSZAM='23'/></FUNKCIOK><FELHASZNALOK><FELHASZNALO LOGIN='admin'/></FELHASZNALOK></GLOBALIS>" +
                 "<LOKALIS><GEP><NEV ERTEK='Új'/></GEP></LOKALIS><EROFORRASOK><FUNKCIOK><FUNKCIO SORSZAM='23' NEV='KÖKIR'/></FUNKCIOK></EROFORRASOK></KONFIG>"), site);
 
