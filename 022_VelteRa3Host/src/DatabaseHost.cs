@@ -18,7 +18,7 @@ namespace VelteRa3Host
 {
     /// <summary>
     /// PerSession with Single concurrency serialises calls only within one session. The static
-    /// dictionaries below are shared by all sessions without a lock.
+    /// dictionaries below are shared by all sessions and guarded by locks on themselves.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = System.ServiceModel.ConcurrencyMode.Single)]
     public class DatabaseHost : IDatabaseHost
@@ -267,12 +267,13 @@ namespace VelteRa3Host
 
         private static void InactiveClient(IDatabaseHostCallBack client)
         {
-            _CallbackList[client].Active = false;
+            lock (_CallbackList) _CallbackList[client].Active = false;
         }
 
         public static int CountActiveClient()
         {
             int Count = 0;
+            lock (_CallbackList)
             foreach (KeyValuePair<IDatabaseHostCallBack, Client> kv in _CallbackList)
                 if (kv.Value.Active)
                     Count++;
@@ -282,6 +283,7 @@ namespace VelteRa3Host
 
         void Disconnect(IDatabaseHostCallBack client)
         {
+            lock (_CallbackList)
             if (_CallbackList.ContainsKey(client))
             {                
                 string T = _CallbackList[client].Name;
@@ -371,6 +373,7 @@ namespace VelteRa3Host
             // Clients are keyed by callback channel, so a repeat Connect only reactivates. The ""
             // names used by the other operations never overwrite a registered name.
             IDatabaseHostCallBack calbackchannel = OperationContext.Current.GetCallbackChannel<IDatabaseHostCallBack>();
+            lock (_CallbackList)
             if (!_CallbackList.ContainsKey(calbackchannel))
             {                
                 _CallbackList.Add(calbackchannel, new Client(Name));
@@ -417,6 +420,8 @@ namespace VelteRa3Host
         {            
             // Adding an ID already on the tray is treated as a change: its version is bumped,
             // clients are notified and a backup is made.
+            lock (Worksheets)
+            {
             if (Worksheets.ContainsKey(WorksheetID))
             {
                 stWorksheetIDChange(WorksheetID);
@@ -428,6 +433,7 @@ namespace VelteRa3Host
             NotifyWorksheetChanged(worksheet, WorksheetAction.Added);
             BackupWorksheetToZip(WorksheetID);
             return Worksheets[WorksheetID];
+            }
         }
 
         public Worksheet WorksheetIDAdd(string WorksheetID)
@@ -439,12 +445,15 @@ namespace VelteRa3Host
         public static bool stWorksheetIDRemove(string WorksheetID)
         {            
             // Removing an absent ID still reports success.
+            lock (Worksheets)
+            {
             if (!Worksheets.ContainsKey(WorksheetID)) return true;
             Log.Add("[A következő munkalap lekerült a tálcáról: {0}]", WorksheetID);
             Worksheet worksheet = Worksheets[WorksheetID];
             Worksheets.Remove(WorksheetID);                 
             NotifyWorksheetChanged(worksheet, WorksheetAction.Removed);
             return true;
+            }
         }
 
         public bool WorksheetIDRemove(string WorksheetID)
@@ -455,6 +464,8 @@ namespace VelteRa3Host
 
         public static void stWorksheetIDChange(string WorksheetID)
         {                        
+            lock (Worksheets)
+            {
             if (!Worksheets.ContainsKey(WorksheetID))
             {
                 return;
@@ -464,6 +475,7 @@ namespace VelteRa3Host
             NotifyWorksheetChanged(Worksheets[WorksheetID], WorksheetAction.Changed);
             BackupWorksheetToZip(WorksheetID);
             BackupLastMeasureToHtml(WorksheetID);
+            }
         }
 
         private static void BackupWorksheetToZip(string WorksheetID) // Adatbázisban lévő munkalap mentése zip-be
@@ -471,6 +483,8 @@ namespace VelteRa3Host
             IBaseX BaseX = CreateBaseX();
             try
             {
+                if (BaseX == null)
+                    return;
                 string backupPathDB = App.ExeDir + "\\_Backup\\database";
                 string zipPath = backupPathDB + "\\" + WorksheetID + ".zip";
                 // Refuses an ID that would resolve outside the backup folder, such as one
@@ -589,7 +603,7 @@ namespace VelteRa3Host
 
         public static Worksheet[] stWorksheetIDCollection()
         {
-            return Worksheets.Values.ToArray();
+            lock (Worksheets) return Worksheets.Values.ToArray();
         }
 
         public Worksheet[] WorksheetIDCollection()
@@ -723,8 +737,9 @@ namespace VelteRa3Host
 
             try
             {
-                // The tray is read while other sessions may modify it. An enumeration failure just
-                // yields a partial WORKSHEETS list.
+                // The tray is read under the lock that other sessions take to modify it. An
+                // enumeration failure just yields a partial WORKSHEETS list.
+                lock (Worksheets)
                 foreach (Worksheet worksheet in Worksheets.Values)
                 {
                     e_Worksheets.AddNodeWithPath("WORKSHEET[new()]/@ID", worksheet.ID);
