@@ -220,6 +220,8 @@ namespace VelteRa3Host
                 if (this.kokirToWorksheet == null)
                 {
                     this.kokirToWorksheet = CreateKokirToWorksheetClass();
+                    if (this.kokirToWorksheet == null)
+                        return;
                 }
 
                 XmlDocument xdoc = bx.QueryToXml("ROOT/MUNKALAP[@AZONOSITO = '{0}']", queryID)[0];
@@ -259,7 +261,7 @@ namespace VelteRa3Host
                     else
                     {
                         // Hiba
-                        xdoc.DocumentElement.AddAttribute("KOKIR_HIBA", retStr, true);
+                        xdoc.DocumentElement.AddAttribute("KOKIR_HIBA", retStr.Replace("{", "{{").Replace("}", "}}"), true);
                         bx.Query("replace node ROOT/MUNKALAP[@AZONOSITO = '{0}'] with {1}", queryID, xdoc.DocumentElement.OuterXml);
                         DatabaseHost.stWorksheetIDChange(WorksheetID);
                     }
@@ -398,7 +400,10 @@ namespace VelteRa3Host
             }
             finally
             {
-                mifSendclient.Close();
+                if (mifSendclient.State == CommunicationState.Faulted)
+                    mifSendclient.Abort();
+                else
+                    mifSendclient.Close();
             }
             return sendRetStr;
         }
