@@ -790,7 +790,8 @@ namespace VelteRa3Host
             }
             catch (Exception ex)
             {
-                Log.Add("[Hiba a KÖKIR járműadatok áttöltése közben. Ügyszám: {0}.", Kokir_Vehicle.SelectSingleNode("kokirmeroxmljarmuvalasz/azon/ugyszam").InnerText);
+                XmlNode ugyszamNode = Kokir_Vehicle.SelectSingleNode("kokirmeroxmljarmuvalasz/azon/ugyszam");
+                Log.Add("[Hiba a KÖKIR járműadatok áttöltése közben. Ügyszám: {0}.", ugyszamNode != null ? ugyszamNode.InnerText : "");
                 Log.Add(ex);
                 insert = false;
             }
