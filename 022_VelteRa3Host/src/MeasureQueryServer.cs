@@ -115,18 +115,25 @@ namespace VelteRa3Host
                     {
                         HttpListenerContext context = listener.GetContext();
 
-                        HttpListenerRequest request = context.Request;
-                        HttpListenerResponse response = context.Response;
+                        try
+                        {
+                            HttpListenerRequest request = context.Request;
+                            HttpListenerResponse response = context.Response;
 
-                        string responseBodyJson = ComposeResponseBody(request, response);
+                            string responseBodyJson = ComposeResponseBody(request, response);
 
-                        byte[] buffer = Encoding.UTF8.GetBytes(responseBodyJson);
-                        response.ContentLength64 = buffer.Length;
-                        Stream output = response.OutputStream;
-                        output.Write(buffer, 0, buffer.Length);
-                        Log.Add("Response sent to measure request (from {0}).", context.Request.RemoteEndPoint.Address);
+                            byte[] buffer = Encoding.UTF8.GetBytes(responseBodyJson);
+                            response.ContentLength64 = buffer.Length;
+                            Stream output = response.OutputStream;
+                            output.Write(buffer, 0, buffer.Length);
+                            Log.Add("Response sent to measure request (from {0}).", context.Request.RemoteEndPoint.Address);
 
-                        output.Close();
+                            output.Close();
+                        }
+                        catch (Exception requestEx)
+                        {
+                            Log.Add(requestEx);
+                        }
                     }
                 }
                 catch (Exception ex)
