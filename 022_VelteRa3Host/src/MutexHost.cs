@@ -109,9 +109,8 @@ namespace VelteRa3Host
             {
 		        if (MutexList.ContainsKey(MutexName))
 		        {
-                    // The owner is compared as the concatenation of workstation and client IDs, so
-                    // "AB"+"C" and "A"+"BC" count as the same owner.
-                    return (MutexList[MutexName].ToString() == WorkstationID + CliensID);
+                    // The owner is compared by workstation ID and client ID separately.
+                    return (MutexList[MutexName].WorkstationID == WorkstationID && MutexList[MutexName].ID == CliensID);
                 }
 
                 MutexList.Add(MutexName, new Cliens(WorkstationID, CliensID));
@@ -134,7 +133,7 @@ namespace VelteRa3Host
                     return true;
                 }
                 
-                if (MutexList[MutexName].ToString() != WorkstationID + CliensID)
+                if (MutexList[MutexName].WorkstationID != WorkstationID || MutexList[MutexName].ID != CliensID)
                 {
                     return false;
                 }

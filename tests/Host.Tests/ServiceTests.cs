@@ -80,6 +80,10 @@ namespace Host.Tests
                 Assert.False(client.LockMutex("MUNKALAP_1", "GEP_B", "1"));
                 Assert.False(client.UnlockMutex("MUNKALAP_1", "GEP_B", "1"));
                 Assert.Contains("WorkstationID=\"GEP_A\"", client.MutexXml("GEP_B"));
+                // Station 1 with client 23 is not station 12 with client 3.
+                Assert.True(client.LockMutex("MUNKALAP_2", "1", "23"));
+                Assert.False(client.LockMutex("MUNKALAP_2", "12", "3"));
+                Assert.False(client.UnlockMutex("MUNKALAP_2", "12", "3"));
 
                 // GEP_B keeps calling in, GEP_A is silent for more than 10 s.
                 for (int i = 0; i < 12; i++)
