@@ -126,6 +126,7 @@ namespace EldaTo.Devices
 				for (int i = 1; i <= (full? 5 : 3); i++)
 				{
 					string? res = await TalkAsync($"W04{(new byte[2] { (byte)id, (byte)i}).ToHex()}", "W14", 300);
+					if (res == null) return null;
 					meaStr += res.Substring(4, 20);
 				}
 
@@ -145,6 +146,7 @@ namespace EldaTo.Devices
 				for (int i = 1; i <= 9; i++)
 				{
 					string? res = await TalkAsync($"J04{(new byte[2] { (byte)(id + 1), (byte)i }).ToHex()}", "J14", 300);
+					if (res == null) return null;
 					meaStr += res.Substring(4, 20);
 				}
 
@@ -174,6 +176,7 @@ namespace EldaTo.Devices
 				for (int i = 1; i <= maxId; i++)
 				{
 					byte[]? res2 = await GetMeasureBytesAsync(i);
+					if (res2 == null) return null;
 
 					// Bytes 14–23 hold a zero-padded label, which is cut at the first NUL.
 					string s = ExtendedASCII.GetString(res2, 14, 10);
@@ -212,6 +215,7 @@ namespace EldaTo.Devices
 				if (maxId < id) return null;
 
 				byte[] tRes1 = await GetMeasureBytesAsync(id, true);
+				if (tRes1 == null) return null;
 
 				DecelerationData tRes = new()
 				{
@@ -235,6 +239,7 @@ namespace EldaTo.Devices
 				if (tRes1[42] == 1)
 				{
 					byte[] tRes2 = await GetMeasureGraphBytesAsync(id);
+					if (tRes2 == null) return null;
 
 					tRes.DecelerationGraph = new double[45];
 
