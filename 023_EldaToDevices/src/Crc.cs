@@ -144,10 +144,10 @@ namespace EldaTo.Devices
 
         public override bool Check(ref string data, int charsToSkipAtBeginning = 0, int charsToSkipAtEnd = 0)
         {
-            // The raw char appended by Add is parsed here as two hex chars, so Check and Add use
-            // different encodings of the sum.
-            int cut = CutSum(ref data, charsToSkipAtEnd);
-            int sum = GetSum(ref data, charsToSkipAtBeginning, charsToSkipAtEnd);
+            // The raw char appended by Add is read here as one byte and left out of the sum, so
+            // Check and Add use the same encoding of the sum.
+            int cut = (byte)data[data.Length - (charsToSkipAtEnd + 1)];
+            int sum = GetSum(ref data, charsToSkipAtBeginning, charsToSkipAtEnd + 1);
             return (cut == (sum & 0xFF));
         }
     }
