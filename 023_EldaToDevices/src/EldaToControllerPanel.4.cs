@@ -845,7 +845,7 @@ namespace EldaTo.Devices
                     if (CarBrakeTesterDriveMode == EldaToControllerPanelDriveMode.Inverter)
                     {
                         // Both inverters must report the same speed-up and slow-down times, or
-                        // enabling throws while the status is already StandBy.
+                        // enabling throws and the status goes back to Disabled.
                         InverterMotorSpeedUpTime = GetSpeedUpTime(CarBrakeTesterInverterIdLeft);
                         if (GetSpeedUpTime(CarBrakeTesterInverterIdRight) != InverterMotorSpeedUpTime)
                         {
@@ -865,6 +865,11 @@ namespace EldaTo.Devices
                     CarBrakeTesterEnableRequest = true;
 
                     RestartMeasureConfigTimer();
+                }
+                catch
+                {
+                    SetDeviceStatus(ref CarBrakeTesterStatus, CarBrakeTesterStatusChanged, DeviceStatus.Disabled);
+                    throw;
                 }
                 finally
                 {
