@@ -151,6 +151,7 @@ namespace EldaTo.Devices
             }
 
             programmingTimer.Stop();
+            programmingRetryCounter = 0;
             programmingBuffer = binFile;
             programmingCurrentPageNo = 0;
             // Index of the last page. For example, 100 bytes gives pages 0..3, and 96 bytes gives
@@ -223,6 +224,7 @@ namespace EldaTo.Devices
                 {
                     case Rf3ProgrammingState.Disabled:
                         {
+                            programmingTimer.Stop();
                             Mode = Rf3Mode.Normal;
                             Log.Log.Add("Switch to normal mode OK.", logLabel);
                             break;
