@@ -881,7 +881,13 @@ namespace EldaTo.Devices
 
                 if (Port != null && Port.IsOpen)
                 {
-                    Port.BaseStream.BeginRead(buffer, 0, buffer.Length, ReadCallback, null);
+                    try
+                    {
+                        Port.BaseStream.BeginRead(buffer, 0, buffer.Length, ReadCallback, null);
+                    }
+                    catch
+                    {
+                    }
                 }
                 else
                 {
@@ -934,7 +940,7 @@ namespace EldaTo.Devices
                                         RxByteFifo.Clear();
                                     }
                                 }
-                                else if (stopCharIndex > 0)
+                                else if (stopCharIndex >= 0)
                                 {
                                     newPacket = RxByteFifo.GetRange(0, stopCharIndex + 1).ToArray();
                                     lock (RxByteFifoLock)
