@@ -149,6 +149,8 @@ namespace VelteRa.Common
         /// </summary>
         private static Baud getBaud(int baud)
         {
+            if (baud == 56600)
+                return Baud.b56600;
             if (!Enum.IsDefined(typeof(Baud), baud))
                 return Baud.b9600;
             return (Baud)baud;

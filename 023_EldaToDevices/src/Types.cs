@@ -129,10 +129,9 @@ namespace EldaTo.Devices
         b19200 = 19200,
         b38400 = 38400,
         /// <summary>
-        /// The value is used as given; SerialPort passes it on unchanged and the driver decides
-        /// whether it accepts it.
+        /// The name keeps its old spelling; the value is the standard 57600 rate.
         /// </summary>
-        b56600 = 56600,
+        b56600 = 57600,
         b115200 = 115200
     }
  
