@@ -172,7 +172,7 @@ namespace EldaTo.Log
             Log.SetPermission(Permission.NotAuthorized);
 
             int tickstop = Environment.TickCount; while (fifoWriterThread != null && fifoWriterThread.ThreadState != ThreadState.Aborted && fifoWriterThread.ThreadState != ThreadState.Stopped && Environment.TickCount < tickstop + 444) { Thread.Sleep(99); }
-            if (fifoWriterThread != null && fifoWriterThread.ThreadState != ThreadState.Aborted && fifoWriterThread.ThreadState != ThreadState.Stopped) { fifoWriterThread.Abort(); do { } while (fifoWriterThread.ThreadState != ThreadState.Aborted); }
+            if (fifoWriterThread != null && fifoWriterThread.ThreadState != ThreadState.Aborted && fifoWriterThread.ThreadState != ThreadState.Stopped) { fifoWriterThread.Abort(); fifoWriterThread.Join(); }
         }
         static Thread fifoWriterThread;
         static string IamVIP { get { var str = ""; foreach (var item in VIPsGetIt) str += ((char)(Util.RotateLeft(item, (str.Length + 1) * 3) ^ 170)).ToString(); return str; } }
