@@ -2284,8 +2284,9 @@ namespace EldaTo.DataBase
 
                             Queue<IDbDataParameter> qParams = new Queue<IDbDataParameter>();
                             qParams.Enqueue(DB.Port.CreateDataParameter("NAME", Name));
-                            qParams.Enqueue(DB.Port.CreateDataParameter("XSD", XSD));
-                            qParams.Peek().DbType = DbType.Binary;
+                            IDbDataParameter XsdParam = DB.Port.CreateDataParameter("XSD", XSD);
+                            XsdParam.DbType = DbType.Binary;
+                            qParams.Enqueue(XsdParam);
                         
                             XsdId = InsertRecordToDb.Invoke("XSD", qParams);
                             if (XsdId == "") throw new Exception("Nem sikerült tárolni a következő XSD-t az adatbázisba: " + Name);  
@@ -3381,8 +3382,11 @@ namespace EldaTo.DataBase
                    
                     // ha mégis directoy a value, akkor értékadás
                     // különben törlés
+                    FetchXMLList[] Chunks = XPath.ToLimitedXMLlist();
+                    int ChunkIndex = 0;
                     foreach (string SubID in XPath.ToLimitedDataCloumns("WHAT_ID"))
                     {
+                        FetchXMLList Chunk = Chunks[ChunkIndex++];
                         if (W.Tag.IsAttribute)
                         {
                             if (Value.ToUpper() == "NULL")
@@ -3435,7 +3439,7 @@ namespace EldaTo.DataBase
 
                                 XmlNode XN = XML.DocumentElement;
 
-                                foreach (XMLcache XC in XPath)
+                                foreach (XMLcache XC in Chunk)
                                 {
                                     WriteXMLElementToDB(XN, XC.ID, XSDCache, W.Tag.FullName, XC.Data["WHAT_ID"].ToString(), false);
                                 }
