@@ -462,9 +462,9 @@ namespace MetriCam
 			{
 				// The reservation is dropped even when the camera was never opened, which frees a
 				// serial set by SetSerialNumberToConnect.
-				if (inUse.Contains(serialNr))
+				if (inUse.Contains(userSerialNr))
 				{
-					inUse.Remove(serialNr);
+					inUse.Remove(userSerialNr);
 				}
 			}
 			finally
