@@ -99,12 +99,23 @@ namespace EldaTo.Devices.Visual
 
             // The button stays disabled until detection completes, so a second click cannot start
             // another detection run meanwhile.
-            bool found = await Device.OneClickSetupAsync();
-
-            // Hidden rather than Collapsed keeps the throbber's space reserved, so the button row
-            // keeps its width.
-            thrAutoSetup.Visibility = Visibility.Hidden;
-            btnAutoSetup.IsEnabled = true;
+            bool found;
+            try
+            {
+                found = await Device.OneClickSetupAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            finally
+            {
+                // Hidden rather than Collapsed keeps the throbber's space reserved, so the button row
+                // keeps its width.
+                thrAutoSetup.Visibility = Visibility.Hidden;
+                btnAutoSetup.IsEnabled = true;
+            }
             if (found)
                 MessageBox.Show(Loki.Localize("str:DeviceSetupSucceeded"));
             else
