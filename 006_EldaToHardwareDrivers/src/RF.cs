@@ -1046,6 +1046,7 @@ namespace EldaTo.Hardware.Drivers
             if (ProgrammingState != RFProgrammingState.Disabled)
                 return;
             ProgrammingTimer.Stop();
+            ProgrammingRetryCounter = 0;
             this.ProgrammingBuffer = BinFile;
             ProgrammingCurrentPageNo = 0;
             // Pages are 32 bytes and numbered from 0. For example, 100 bytes gives pages 0 to 3,
