@@ -268,7 +268,10 @@ namespace EldaTo.Devices
                     }
                 }
                 else
+                {
                     Log.Log.Add("Flash write with unknown packet ID received.", LogLabel.Warning, logLabel);
+                    programmingTimer.Start();
+                }
             }
             else
             {
