@@ -242,7 +242,7 @@ namespace EldaTo.Devices
                     {
                         // Both inverters must have the same speed-up and slow-down times, because
                         // a single shared value is stored for the pair. If they differ, the method
-                        // throws after the status is already StandBy, and the finally block still
+                        // throws, the status goes back to Disabled, and the finally block still
                         // releases the lock.
                         InverterMotorSpeedUpTime = GetSpeedUpTime(TruckBrakeTesterInverterIdLeft);
                         if (GetSpeedUpTime(TruckBrakeTesterInverterIdRight) != InverterMotorSpeedUpTime)
@@ -263,6 +263,11 @@ namespace EldaTo.Devices
 
                     TruckBrakeTesterEnableRequest = true;
                     RestartMeasureConfigTimer();
+                }
+                catch
+                {
+                    SetDeviceStatus(ref TruckBrakeTesterStatus, TruckBrakeTesterStatusChanged, DeviceStatus.Disabled);
+                    throw;
                 }
                 finally
                 {
