@@ -72,7 +72,7 @@ namespace VelteRa3.Exams
                 u.rgGauge.SetScaleCaptionOuter("Fékerő [N]");
                 u.rgGauge.LowerDisplayVisible = false;
                 // On a single side, caliper testers and the left side use pin 1 and the left
-                // label. Otherwise pin 2 is hidden and pin 1 is shown.
+                // label. Otherwise pin 1 and the left label are hidden.
                 if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
                     u.rgGauge.OuterPin2Visible = false;
@@ -460,7 +460,10 @@ namespace VelteRa3.Exams
 
             if (mertOldal.Count == 1)
             {
-                u.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
+                    u.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
+                else
+                    u.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
 
                 // The single-side value goes to the label left visible by ResetPanel.
                 if (osszkerekOldal == Side.Right)
