@@ -1969,7 +1969,13 @@ namespace VelteRa.Exams
 						}
 						if (this.port != null && this.port.IsOpen)
 						{
-							this.PortReadCycle();
+							try
+							{
+								this.PortReadCycle();
+							}
+							catch
+							{
+							}
 						}
 					}, null);
 				}

@@ -810,7 +810,7 @@ namespace VelteRa3.Exams
                         }
                     }
                     catch { }
-                    if (port != null && port.IsOpen) { kickoffRead(); }
+                    if (port != null && port.IsOpen) { try { kickoffRead(); } catch { } }
                 }, null);
             };
             if (port != null && port.IsOpen) { kickoffRead(); }
