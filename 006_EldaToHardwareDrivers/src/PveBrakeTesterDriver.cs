@@ -700,9 +700,9 @@ namespace EldaTo.Hardware.Drivers
                 else
                 {
                     END = true;
-                    // INTERVALLUM may carry a fraction, such as "150.5". It is parsed with a comma
-                    // decimal separator and truncated to whole milliseconds, giving 150.
-                    SequenceTimer.Interval = (int)Convert.ToDouble(SOR.Attributes["INTERVALLUM"].Value.Replace(".", ","));
+                    // INTERVALLUM may carry a fraction, such as "150.5". It is parsed with the
+                    // invariant culture and truncated to whole milliseconds, giving 150.
+                    SequenceTimer.Interval = (int)Convert.ToDouble(SOR.Attributes["INTERVALLUM"].Value.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                     SequenceTimer.Start();
                 }
             }
