@@ -417,6 +417,7 @@ namespace VelteRa3.Exams
 
                             closable = true;
                             this.Close();
+                            return;
                         }
                     }
                 }
