@@ -5,6 +5,7 @@ using EldaTo.DataBase;
 using EldaTo.Toolbox;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -274,15 +275,18 @@ namespace VelteRa3
                     wsColl.Add(ws);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
             finally
             {
                 if (d != null)
                     d.Close();
             }
-            // The window closes after a successful save, a failed save or an exception alike.
+            // The window closes after a successful or a failed save. An exception is shown to the
+            // operator above and the window stays open.
             Close();
         }
 
@@ -404,9 +408,9 @@ namespace VelteRa3
                     JARMU.AddAttribute("ELSO_NYILVANTARTASBA_VETEL", "2014-01-01");
 
                     double ddd;
-                    // TryParse uses the current culture, so "1,5" parses where the comma is the
-                    // decimal separator. If parsing fails, the preset 1.5 is kept.
-                    if (!double.TryParse(tbKmax.Text, out ddd))
+                    // A comma is turned into a dot and TryParse uses the invariant culture, so "1,5"
+                    // parses under any culture. If parsing fails, the preset 1.5 is kept.
+                    if (!double.TryParse(tbKmax.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                         ddd = 1.5;
                     System.Xml.XmlElement FUSTOLES1 = LESZABALYOZAS1.AddElement("FUSTOLES");
                     // Always written with a dot decimal, e.g. 1.5 becomes "1.5", whatever the
@@ -420,7 +424,7 @@ namespace VelteRa3
                     JARMU.AddAttribute("ELSO_NYILVANTARTASBA_VETEL", "2006-01-01");
 
                     double ddd;
-                    if (!double.TryParse(tbKmax.Text, out ddd))
+                    if (!double.TryParse(tbKmax.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
                         ddd = 2.5;
                     System.Xml.XmlElement FUSTOLES1 = LESZABALYOZAS1.AddElement("FUSTOLES");
                     FUSTOLES1.AddAttribute("MAX", ddd.ToString().Replace(",", "."));
