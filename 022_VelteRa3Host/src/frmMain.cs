@@ -266,7 +266,7 @@ namespace VelteRa3Host
                         XmlDocument downloaded = new XmlDocument();
                         downloaded.LoadXml(Encoding.UTF8.GetString(answer.Config.ConfigXml));
                         downloaded.DocumentElement.SetAttribute("VERZIO", answer.Config.Version.ToString());
-                        BaseX.Query("replace node ROOT/KONFIG[@AZONOSITO != 'default'] with {0}", downloaded.DocumentElement.OuterXml);
+                        BaseX.Query("replace node ROOT/KONFIG[@AZONOSITO != 'default'] with {0}", downloaded.DocumentElement.OuterXml.Replace("{", "{{").Replace("}", "}}"));
                         DatabaseHost.RaiseConfigChanged();
                         Log.Add("[Újabb konfiguráció letöltve a szerverről ({0}. verzió).]", answer.Config.Version);
                     }
@@ -298,7 +298,7 @@ namespace VelteRa3Host
             {
                 XmlDocument config = BaseX.QueryToXml("ROOT/KONFIG[@AZONOSITO != 'default']")[0];
                 MergeDefaultConfig(BaseX.QueryToXml("ROOT/KONFIG[@AZONOSITO = 'default']")[0], config);
-                BaseX.Query("replace node ROOT/KONFIG[@AZONOSITO != 'default'] with {0}", config.DocumentElement.OuterXml);
+                BaseX.Query("replace node ROOT/KONFIG[@AZONOSITO != 'default'] with {0}", config.DocumentElement.OuterXml.Replace("{", "{{").Replace("}", "}}"));
                 DatabaseHost.RaiseConfigChanged();
                 Log.Add("[A konfiguráció frissítve az alapértelmezett konfiguráció szerint.]");
             }
