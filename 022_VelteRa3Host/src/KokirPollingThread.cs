@@ -200,7 +200,7 @@ namespace VelteRa3Host
                     }
                     catch (Exception ex)
                     {
-                        Log.Add(@"[Jármű adatok érkeztek (ügyszám: {0}), de nem sikerült beolvasni a következő hiba miatt: {1}]", Jarmu["ugyszam"].InnerText, ex.Message);
+                        Log.Add(@"[Jármű adatok érkeztek (ügyszám: {0}), de nem sikerült beolvasni a következő hiba miatt: {1}]", Jarmu["ugyszam"] != null ? Jarmu["ugyszam"].InnerText : "", ex.Message);
                         Log.Add(ex);
                         try
                         {
@@ -313,7 +313,10 @@ namespace VelteRa3Host
             }
             finally
             {
-                Mifws.Close();
+                if (Mifws.State == System.ServiceModel.CommunicationState.Faulted)
+                    Mifws.Abort();
+                else
+                    Mifws.Close();
             }
             return null;
         }
@@ -360,7 +363,10 @@ namespace VelteRa3Host
             }
             finally
             {
-                Mifws.Close();
+                if (Mifws.State == System.ServiceModel.CommunicationState.Faulted)
+                    Mifws.Abort();
+                else
+                    Mifws.Close();
             }
             return null;
         }
@@ -612,7 +618,10 @@ namespace VelteRa3Host
             }
             finally
             {
-                Mifws.Close();
+                if (Mifws.State == System.ServiceModel.CommunicationState.Faulted)
+                    Mifws.Abort();
+                else
+                    Mifws.Close();
             }
             return null;
         }
