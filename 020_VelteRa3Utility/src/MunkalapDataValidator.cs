@@ -208,9 +208,9 @@ namespace VelteRa3.Utility
             double val;
 
             var obj = ml.GetValueAsString(path);
-            // Dots become commas and parsing uses the current culture, so "12.5" is read as 12.5
-            // only where the comma is the decimal separator.
-            if ((obj == null) || (obj.Length == 0) || ((double.TryParse(obj.Replace(".", ","), out val)) && (val >= minValue) && (val <= maxValue)))
+            // Commas become dots and parsing uses the invariant culture, so "12.5" and "12,5" are
+            // read as 12.5 under any culture.
+            if ((obj == null) || (obj.Length == 0) || ((double.TryParse(obj.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) && (val >= minValue) && (val <= maxValue)))
             {
                 return true;
             }
