@@ -97,7 +97,7 @@ namespace EldaTo.Xml
                 {
                     try
                     {
-                        if(((XmlExtendedDocument)OwnerDocument).NullXml==null)return null;
+                        if(((XmlExtendedDocument)OwnerDocument).NullXml==null)return base.SchemaInfo;
                         // Without indexes the first matching node in NullXml supplies the schema
                         // info for every repeated sibling.
                         return ((XmlExtendedDocument)OwnerDocument).NullXml.SelectSingleNode(XPath(false)).SchemaInfo;
@@ -117,10 +117,12 @@ namespace EldaTo.Xml
             _PossibleSubAttributeNames = new Queue<String>();
             _AttributeDefaultValues = new Dictionary<string, string>();
 
+            if (((XmlExtendedDocument)OwnerDocument).NullXml != null)
             foreach (XmlNode child in ((XmlExtendedDocument)OwnerDocument).NullXml.SelectNodes(XPath(false) + "/*"))
               if (child is XmlElement)
                 ((Queue<String>)PossibleSubElementNames).Enqueue(child.Name);
 
+            if (((XmlExtendedDocument)OwnerDocument).NullXml != null)
             foreach (XmlNode child in ((XmlExtendedDocument)OwnerDocument).NullXml.SelectNodes(XPath(false) + "/@*"))
               if (child is XmlAttribute)
               {
