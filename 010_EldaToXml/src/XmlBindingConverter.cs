@@ -166,7 +166,7 @@ namespace EldaTo.Xml
                 }
                 else
                 {
-                    Owner.Node.Value = Owner.ValueConverter.ConvertBack(value, targetType, parameter, Owner.Node, culture).ToString();
+                    Owner.Node.Value = (Owner.ValueConverter.ConvertBack(value, targetType, parameter, Owner.Node, culture) ?? "").ToString();
                 }
             }
             return Owner.Node;
