@@ -114,9 +114,8 @@ namespace VelteRa.Common
                 float perpx = (float)newrect.Width / (float)(minMaxDiffrence);
                 float perdist = perpx * LabelDistance;
                 int labelprint = 0;
-                int actuallabel = 0;
-                // The first label is the smallest multiple of the step that is at least MinX. It
-                // starts at 0, so when MinX is negative the first label stays at 0.
+                int actuallabel = (min.MinX / LabelDistance) * LabelDistance;
+                // The first label is the smallest multiple of the step that is at least MinX.
                 while (actuallabel < min.MinX)
                 {
                     actuallabel += LabelDistance;
