@@ -94,17 +94,17 @@ namespace VelteRa3
             terhDrv.WeightDataReceived += new SuspensionDataReceivedEventHandler(terhDrv_WeightDataReceived);
 
             //szorzók beolvasása
-            szPedal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/SZORZO_PEDALERO/@ERTEK").Value.Replace('.', ','));
-            szSzemelyBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace('.', ','));
-            szSzemelyJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace('.', ','));
-            szNyomas = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/SZORZO_NYOMAS/@ERTEK").Value.Replace('.', ','));
-            szTeherBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace('.', ','));
-            szTeherJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace('.', ','));
-            szMotor = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA/SZORZO_FEKERO/@ERTEK").Value.Replace('.', ','));
-            szLengesBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/LENGPAD/ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace('.', ','));
-            szLengesJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/LENGPAD/ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace('.', ','));
-            szTengelyTerhelesBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/TENGELYTERHELES_MERO/ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace('.', ','));
-            szTengelyTerhelesJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/TENGELYTERHELES_MERO/ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace('.', ','));
+            szPedal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/SZORZO_PEDALERO/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szSzemelyBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szSzemelyJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szNyomas = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/SZORZO_NYOMAS/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szTeherBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szTeherJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/TEHER/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szMotor = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/FEKPAD/MOTOR/ELEKTRONIKA/SZORZO_FEKERO/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szLengesBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/LENGPAD/ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szLengesJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/LENGPAD/ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szTengelyTerhelesBal = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/TENGELYTERHELES_MERO/ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            szTengelyTerhelesJobb = Convert.ToDouble(lokalis.SelectSingleNode("MERES/VIZSGASOR/TENGELYTERHELES_MERO/ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
             brTextBoxKeret = tbTerheles.BorderBrush;
 

@@ -515,11 +515,11 @@ namespace VelteRa3.Exams
                 tmp = ZkDoc.GetAttributeValue("uzenet/torzs/*[contains(name(),'meresi_prg_')]/" + item.Key);
                 try
                 {
-                    // The analyser writes a dot as decimal separator; swapping it for a comma
-                    // assumes the running culture uses a comma, and the reverse swap below
-                    // restores the dot for the worksheet. Example: "12.34567" becomes 12.346 and
+                    // The analyser writes a dot as decimal separator; it is parsed with the
+                    // invariant culture, and the reverse swap below keeps the dot for the
+                    // worksheet. Example: "12.34567" becomes 12.346 and
                     // is stored as "12.346".
-                    Double tmpDouble = Convert.ToDouble(tmp.Replace('.', ','));
+                    Double tmpDouble = Convert.ToDouble(tmp.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     tmpDouble = Math.Round(tmpDouble, 3);
                     // CH is stored as a whole number after the three-decimal rounding, e.g. 123.6
                     // becomes "124".

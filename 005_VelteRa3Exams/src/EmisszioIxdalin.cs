@@ -628,9 +628,9 @@ namespace VelteRa3.Exams
                     ixdalinAttrValue = IxdalinDoc.GetAttributeValue("IXDALIN/" + m.Key);
                     try
                     {
-                        // Decimal points are turned into commas before parsing and back after, so
-                        // the result depends on a comma decimal separator in the current culture.
-                        d = Convert.ToDouble(ixdalinAttrValue.Replace('.', ','));
+                        // The decimal point is parsed with the invariant culture and turned back
+                        // into a dot after, so the result does not depend on the current culture.
+                        d = Convert.ToDouble(ixdalinAttrValue.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                         d = Math.Round(d, 3);
 
                         // HC readings are rounded to whole numbers; other readings keep three

@@ -125,20 +125,20 @@ namespace EldaTo.Hardware.Drivers
                     SEN = Convert.ToInt32(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/CSATORNA_FEKERO_JOBB/@ERTEK").Value);
                     NullBrakePowerLeft = iniFile.GetInt32("Nullázás", "FékSzemélyBal", 0);
                     NullBrakePowerRight = iniFile.GetInt32("Nullázás", "FékSzemélyJobb", 0);
-                    // The configured decimals are turned into comma-decimal form before parsing,
-                    // so the conversion depends on a culture whose decimal separator is a comma.
-                    MultiplierBrakePowerLeft = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace('.', ','));
-                    MultiplierBrakePowerRight = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace('.', ','));
+                    // The configured decimals are parsed with the invariant culture, so the
+                    // conversion does not depend on the current culture.
+                    MultiplierBrakePowerLeft = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                    MultiplierBrakePowerRight = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
                     inverteres = Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/INVERTERES/@ERTEK").Value.ToLower() == "true";
                     inverterBal = Convert.ToInt32(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/INVERTER_ID_BAL/@ERTEK").Value);
                     inverterJobb = Convert.ToInt32(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/INVERTER_ID_JOBB/@ERTEK").Value);
-                    inverterFrekvencia = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/INVERTER_FREKVENCIA/@ERTEK").Value.Replace('.', ','));
+                    inverterFrekvencia = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/INVERTER_FREKVENCIA/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     nyomatekForgatas = Convert.ToInt32(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/NYOMATEK_FORGATAS/@ERTEK").Value);
                     nyomatekBefekezes = Convert.ToInt32(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/NYOMATEK_BEFEKEZES/@ERTEK").Value);
                     // The ramp time is configured in seconds and kept in milliseconds. For
                     // example, 2.5 becomes 2500.
-                    nyomatekFelfutasiIdo = (int)(Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/NYOMATEK_FELFUTAS/@ERTEK").Value.Replace('.', ',')) * 1000);
+                    nyomatekFelfutasiIdo = (int)(Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/NYOMATEK_FELFUTAS/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture) * 1000);
                     safetyRele = Convert.ToInt32(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/BIZTONSAGI_RELE/@ERTEK").Value);
                     break;
 
@@ -149,16 +149,16 @@ namespace EldaTo.Hardware.Drivers
                     SEN = Convert.ToInt32(Config.SelectSingleNode("TEHER/ELEKTRONIKA/CSATORNA_FEKERO_JOBB/@ERTEK").Value);
                     NullBrakePowerLeft = iniFile.GetInt32("Nullázás", "FékTeherBal", 0);
                     NullBrakePowerRight = iniFile.GetInt32("Nullázás", "FékTeherJobb", 0);
-                    MultiplierBrakePowerLeft = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace('.', ','));
-                    MultiplierBrakePowerRight = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace('.', ','));
+                    MultiplierBrakePowerLeft = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/SZORZO_FEKERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                    MultiplierBrakePowerRight = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/SZORZO_FEKERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
                     inverteres = Config.SelectSingleNode("TEHER/ELEKTRONIKA/INVERTERES/@ERTEK").Value.ToLower() == "true";
                     inverterBal = Convert.ToInt32(Config.SelectSingleNode("TEHER/ELEKTRONIKA/INVERTER_ID_BAL/@ERTEK").Value);
                     inverterJobb = Convert.ToInt32(Config.SelectSingleNode("TEHER/ELEKTRONIKA/INVERTER_ID_JOBB/@ERTEK").Value);
-                    inverterFrekvencia = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/INVERTER_FREKVENCIA/@ERTEK").Value.Replace('.', ','));
+                    inverterFrekvencia = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/INVERTER_FREKVENCIA/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     nyomatekForgatas = Convert.ToInt32(Config.SelectSingleNode("TEHER/ELEKTRONIKA/NYOMATEK_FORGATAS/@ERTEK").Value);
                     nyomatekBefekezes = Convert.ToInt32(Config.SelectSingleNode("TEHER/ELEKTRONIKA/NYOMATEK_BEFEKEZES/@ERTEK").Value);
-                    nyomatekFelfutasiIdo = (int)(Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/NYOMATEK_FELFUTAS/@ERTEK").Value.Replace('.', ',')) * 1000);
+                    nyomatekFelfutasiIdo = (int)(Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/NYOMATEK_FELFUTAS/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture) * 1000);
                     safetyRele = Convert.ToInt32(Config.SelectSingleNode("TEHER/ELEKTRONIKA/BIZTONSAGI_RELE/@ERTEK").Value);
                     break;
 
@@ -171,7 +171,7 @@ namespace EldaTo.Hardware.Drivers
 
                     NullBrakePowerLeft = iniFile.GetInt32("Nullázás", "FékMotor", 0);
                     NullBrakePowerRight = NullBrakePowerLeft;
-                    MultiplierBrakePowerLeft = Convert.ToDouble(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/SZORZO_FEKERO/@ERTEK").Value.Replace('.', ','));
+                    MultiplierBrakePowerLeft = Convert.ToDouble(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/SZORZO_FEKERO/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     MultiplierBrakePowerRight = MultiplierBrakePowerLeft;
                     if (Config.SelectSingleNode("MOTOR/OLDAL/@ERTEK").Value.ToLower() == "jobb")
                         BikeSide = EldaTo.Toolbox.Side.Right;
@@ -179,10 +179,10 @@ namespace EldaTo.Hardware.Drivers
                         BikeSide = EldaTo.Toolbox.Side.Left;
                     inverteres = Config.SelectSingleNode("MOTOR/ELEKTRONIKA/INVERTERES/@ERTEK").Value.ToLower() == "true";
                     inverterBal = inverterJobb = Convert.ToInt32(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/INVERTER_ID/@ERTEK").Value);
-                    inverterFrekvencia = Convert.ToDouble(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/INVERTER_FREKVENCIA/@ERTEK").Value.Replace('.', ','));
+                    inverterFrekvencia = Convert.ToDouble(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/INVERTER_FREKVENCIA/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     nyomatekForgatas = Convert.ToInt32(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/NYOMATEK_FORGATAS/@ERTEK").Value);
                     nyomatekBefekezes = Convert.ToInt32(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/NYOMATEK_BEFEKEZES/@ERTEK").Value);
-                    nyomatekFelfutasiIdo = (int)(Convert.ToDouble(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/NYOMATEK_FELFUTAS/@ERTEK").Value.Replace('.', ',')) * 1000);
+                    nyomatekFelfutasiIdo = (int)(Convert.ToDouble(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/NYOMATEK_FELFUTAS/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture) * 1000);
                     safetyRele = Convert.ToInt32(Config.SelectSingleNode("MOTOR/ELEKTRONIKA/BIZTONSAGI_RELE/@ERTEK").Value);
                     break;
             }
@@ -225,13 +225,13 @@ namespace EldaTo.Hardware.Drivers
             {
                 AKT = 9;
                 NullOperatingPower = iniFile.GetInt32("Nullázás", "Nyomás", 0);
-                MultiplierOperatingPower = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/SZORZO_NYOMAS/@ERTEK").Value.Replace('.', ','));
+                MultiplierOperatingPower = Convert.ToDouble(Config.SelectSingleNode("TEHER/ELEKTRONIKA/SZORZO_NYOMAS/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
                 AKT = 8;
                 NullOperatingPower = iniFile.GetInt32("Nullázás", "Pedálerő", 0);
-                MultiplierOperatingPower = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/SZORZO_PEDALERO/@ERTEK").Value.Replace('.', ','));
+                MultiplierOperatingPower = Convert.ToDouble(Config.SelectSingleNode("SZEMELY/ELEKTRONIKA/SZORZO_PEDALERO/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             // Each MES argument is formatted as one hex digit. The channel numbers and AKT (8 or

@@ -48,7 +48,7 @@ namespace EldaTo.Hardware.Drivers
             int ChannelTyresRight = 1;
 
 
-            StartingTimer.Interval = Convert.ToInt32(Convert.ToDouble(Config.SelectSingleNode("FELPORGESI_IDO/@ERTEK").Value.Replace('.', ',')) * 1000);
+            StartingTimer.Interval = Convert.ToInt32(Convert.ToDouble(Config.SelectSingleNode("FELPORGESI_IDO/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture) * 1000);
             X2 = (Config.SelectSingleNode("X2/@ERTEK").Value.ToLower() == "true");
             RelayLeft = Convert.ToInt32(Config.SelectSingleNode("ELEKTRONIKA/RELE_MOTOR_BAL/@ERTEK").Value);
             RelayRight = Convert.ToInt32(Config.SelectSingleNode("ELEKTRONIKA/RELE_MOTOR_JOBB/@ERTEK").Value);           
@@ -58,8 +58,8 @@ namespace EldaTo.Hardware.Drivers
             NullWeightLeft = MAindIni.GetInt32("Nullázás", "LengésBal", 0);
             NullWeightRight = MAindIni.GetInt32("Nullázás", "LengésJobb", 0);
 
-            MultiplierWeightLeft = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace('.', ','));
-            MultiplierWeightRight = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace('.', ','));
+            MultiplierWeightLeft = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            MultiplierWeightRight = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
 
 

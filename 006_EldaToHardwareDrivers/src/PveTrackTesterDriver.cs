@@ -37,8 +37,8 @@ namespace EldaTo.Hardware.Drivers
             if (!IsEnabled)
             {
                 // The multiplier is read again on every Enable, so config changes apply without
-                // restarting. The dot becomes a comma for the current culture's number parsing.
-                Multiplier = Convert.ToDouble(Config.SelectSingleNode("SZORZO/@ERTEK").Value.Replace('.', ','));
+                // restarting. The dot is parsed with the invariant culture.
+                Multiplier = Convert.ToDouble(Config.SelectSingleNode("SZORZO/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                 Initialize(Config.SelectSingleNode("COM_PORT/@ERTEK").Value,
                             57600,
                             Parity.None,

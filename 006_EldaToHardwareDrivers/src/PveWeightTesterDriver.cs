@@ -45,8 +45,8 @@ namespace EldaTo.Hardware.Drivers
             NullWeightLeft = MAindIni.GetInt32("Nullázás", "TengelyTerhelésBal", 0);
             NullWeightRight = MAindIni.GetInt32("Nullázás", "TengelyTerhelésJobb", 0);
 
-            MultiplierWeightLeft = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace('.', ','));
-            MultiplierWeightRight = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace('.', ','));
+            MultiplierWeightLeft = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_BAL/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+            MultiplierWeightRight = Convert.ToDouble(Config.SelectSingleNode("ELEKTRONIKA/SZORZO_TALPERO_JOBB/@ERTEK").Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
 
 

@@ -114,9 +114,9 @@ namespace EldaTo.Hardware.Drivers
                 {
                     string[] XY = PointText.Split(',');
                     // Time in seconds becomes milliseconds; force is multiplied by 10. Example:
-                    // "1.25,37" gives Tick 1250 and Force 370. The time goes through the comma
-                    // swap, but the force is parsed as a plain int.
-                    Axle.Left.Add(new SspSide { Tick = (int)(double.Parse(XY[0].Replace('.', ',')) * 1000), Force = int.Parse(XY[1]) * 10 });                     
+                    // "1.25,37" gives Tick 1250 and Force 370. The time is parsed with the
+                    // invariant culture, and the force as a plain int.
+                    Axle.Left.Add(new SspSide { Tick = (int)(double.Parse(XY[0].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture) * 1000), Force = int.Parse(XY[1]) * 10 });                     
                 }
 
                 // The curve is shifted so that its first point falls at Tick 0; replay then adds
@@ -133,7 +133,7 @@ namespace EldaTo.Hardware.Drivers
                 foreach (string PointText in xmlNode.SelectSingleNode("DIAGRAM/GORBE[@NEV = 'Jobb']").Attributes["PONTOK"].Value.Split(';'))
                 {
                     string[] XY = PointText.Split(',');
-                    Axle.Right.Add(new SspSide { Tick = (int)(double.Parse(XY[0].Replace('.', ',')) * 1000), Force = int.Parse(XY[1]) * 10 });
+                    Axle.Right.Add(new SspSide { Tick = (int)(double.Parse(XY[0].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture) * 1000), Force = int.Parse(XY[1]) * 10 });
                 }
 
                 if (Axle.Right.Count > 0) 

@@ -519,8 +519,8 @@ namespace EldaToWiFiInterface
                     string[] pair = arr2.Split(':');
                     if (pair[0].Trim(' ', '"') == "ID") Id = pair[1].Trim(' ', '"');
                     if (pair[0].Trim(' ', '"') == "Counter") Counter = int.Parse(pair[1].Trim(' ', '"'));
-                    if (pair[0].Trim(' ', '"') == "PRES") Pressure = double.Parse(pair[1].Trim(' ', '"').Replace('.', ','));
-                    if (pair[0].Trim(' ', '"') == "BAT") Voltage = double.Parse(pair[1].Trim(' ', '"').Replace('.', ','));
+                    if (pair[0].Trim(' ', '"') == "PRES") Pressure = double.Parse(pair[1].Trim(' ', '"').Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                    if (pair[0].Trim(' ', '"') == "BAT") Voltage = double.Parse(pair[1].Trim(' ', '"').Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 return Id != null;

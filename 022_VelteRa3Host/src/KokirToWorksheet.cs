@@ -112,7 +112,7 @@ namespace VelteRa3Host
             {
                 try
                 {
-                    newValue = Convert.ToString(Convert.ToInt32(Convert.ToDouble(Value.Replace('.', ','))));
+                    newValue = Convert.ToString(Convert.ToInt32(Convert.ToDouble(Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture)));
                 }
                 catch
                 {
