@@ -743,7 +743,7 @@ namespace VelteRa3
             xeDelmeresi.AddNodeWithPath("KALIBRALAS/@KALIBRALO_KOD", tbKalibraloKod.Text.Replace(" ", ""));
             xeDelmeresi.AddNodeWithPath("KALIBRALAS/@HARDVERKULCS_ID", HardwarekeyID.ToString());
             xeDelmeresi.AddNodeWithPath("KALIBRALAS/@ONLINE", "true");
-            xeDelmeresi.AddNodeWithPath("KALIBRALAS/@DATUM", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+            xeDelmeresi.AddNodeWithPath("KALIBRALAS/@DATUM", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 
             var eszkozIndex = 1;
             if ((bool)cbSzemely.IsChecked)

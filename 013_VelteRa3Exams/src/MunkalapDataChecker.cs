@@ -297,7 +297,7 @@ namespace VelteRa3.Exams
             {
                 // The time is kept to the second and fractions are dropped, so a round trip can
                 // lose milliseconds.
-                string s = ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss");
+                string s = ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 return s;
             }
             return null;

@@ -326,7 +326,7 @@ namespace VelteRa3.Exams
             // Appends a new MERES under the last VIZSGALAT on every call, stamped with local time.
             XmlElement fekDiag = XmlUtil.AddElement(munkalap.DocumentElement, "VIZSGALATOK/VIZSGALAT[last()]/MERESEK/MUSZAKI_VIZSGA/FEK/MERES");
             XmlUtil.AddAttribute(fekDiag, "MERES_TIPUS", "Nem hatósági");
-            XmlUtil.AddAttribute(fekDiag, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+            XmlUtil.AddAttribute(fekDiag, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 
             bool isOKx = true; // ut
             bool isOKr = true; // rf

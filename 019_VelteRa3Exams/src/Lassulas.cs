@@ -137,7 +137,7 @@ namespace VelteRa3.Exams
                 statement.AddAttribute("MERES_TIPUS", "Nem hatósági");
                 statement.AddAttribute("MINOSITES", result.Qualification == Qualification.Passed ? "Alkalmas" : "Alkalmatlan");
                 if (timestampMode == PhotoDateFormat.DateAndTime)
-                    statement.AddAttribute("KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+                    statement.AddAttribute("KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 else
                     statement.AddAttribute("KELT", DateTime.Now.ToString("yyyy-MM-dd"));
 

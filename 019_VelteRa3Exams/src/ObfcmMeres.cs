@@ -164,7 +164,7 @@ namespace VelteRa3.Exams
                     merNode.AddNodeWithPath("@MERES_TIPUS", "Nem hatósági");
                     merNode.AddNodeWithPath("@MINOSITES", "Alkalmas");
                     if (idoFormatum == PhotoDateFormat.DateAndTime)
-                        XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+                        XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 					else
                         XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-dd"));
 
@@ -240,7 +240,7 @@ namespace VelteRa3.Exams
                     merNode.AddNodeWithPath("@MERES_TIPUS", "Nem hatósági");
                     merNode.AddNodeWithPath("@MINOSITES", "Alkalmas");
                     if (idoFormatum == PhotoDateFormat.DateAndTime)
-                        XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+                        XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                     else
                         XmlUtil.AddAttribute(merNode, "KELT", DateTime.Now.ToString("yyyy-MM-dd"));
 
