@@ -161,6 +161,7 @@ namespace VelteRa3
         private bool fitToHeight = true;
         private readonly XmlDocument ws = new XmlDocument();
         readonly string tempFile = App.TmpDir + @"\examCertificate.xps";
+        private XpsDocument previewDoc;
 
         public PrintWindow(XmlDocument worksheet, bool hidden = false)
         {
@@ -177,6 +178,7 @@ namespace VelteRa3
             // must stay in the copy rather than reach the caller's document.
             ws.LoadXml(worksheet.DocumentElement.OuterXml);
             this.hidden = hidden;
+            Closed += (sender, args) => { if (previewDoc != null) previewDoc.Close(); };
         }
 
         /// <summary>
@@ -1517,15 +1519,16 @@ namespace VelteRa3
             {
                 // The previous preview file is deleted first, so that the XPS package is created
                 // fresh instead of being opened with old content.
+                dv1.Document = null;
+                if (previewDoc != null) { previewDoc.Close(); previewDoc = null; }
                 System.IO.File.Delete(tempFile);
                 // The preview is shown from the saved XPS file and not from the live controls, so
                 // that it matches what gets printed. Any failure while building, saving or opening
                 // clears the viewer and shows a message.
                 SaveToXPS(MakeCertificate(((FrameworkElement)lbxMeresek.SelectedItem).Tag as XmlNode), tempFile);
-                using (var xpsd = new XpsDocument(tempFile, FileAccess.Read))
-                {
-                    dv1.Document = xpsd.GetFixedDocumentSequence();
-                }
+                // The package stays open while the viewer shows its pages.
+                previewDoc = new XpsDocument(tempFile, FileAccess.Read);
+                dv1.Document = previewDoc.GetFixedDocumentSequence();
 
                 dv1.FitToMaxPagesAcross(2);
             }
