@@ -646,7 +646,6 @@ namespace EldaTo.Hardware.Drivers
         public double AirPressureOffset { get; private set; }
         public double AirPressureMultiplier { get; private set; }
         public bool IsAirPressureEnabled { get { return AirPressureActive; } }
-        // [v2.0] Request #228 Measure frequency should be configurable from settings.xml file
         public uint MeasureFrequencySetting = 40;
         public string ManualComPort = "";
 
@@ -1029,7 +1028,7 @@ namespace EldaTo.Hardware.Drivers
             return true;
         }
 
-        // [v2.2.0] Feature #103 - Implement MDO3 programming from ComTester
+        // MDO3 programming from ComTester.
         public void Programming(RFDeviceType DeviceType, Byte DeviceID, Byte[] Program)
         {
             RFDevice mRF = null;
