@@ -150,7 +150,7 @@ namespace VelteRa.Common
         private static Baud getBaud(int baud)
         {
             if (baud == 56600)
-                return Baud.b56600;
+                return Baud.b57600;
             if (!Enum.IsDefined(typeof(Baud), baud))
                 return Baud.b9600;
             return (Baud)baud;

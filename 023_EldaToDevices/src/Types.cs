@@ -128,10 +128,7 @@ namespace EldaTo.Devices
         b9600 = 9600,
         b19200 = 19200,
         b38400 = 38400,
-        /// <summary>
-        /// The name keeps its old spelling; the value is the standard 57600 rate.
-        /// </summary>
-        b56600 = 57600,
+        b57600 = 57600,
         b115200 = 115200
     }
  
