@@ -525,11 +525,11 @@ namespace VelteRa3Host
                 {
                     ActualWorksheet.SelectSingleNode("MUNKALAP/VIZSGALATOK").RemoveChild(ActualWorksheet.SelectSingleNode("MUNKALAP/VIZSGALATOK/VIZSGALAT[1]"));
                 }
-                XmlNodeList valami = ActualWorksheet.SelectNodes("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/MERESEK/*/*/MERES");
-                if (valami.Count > 0)
+                XmlNodeList meresek = ActualWorksheet.SelectNodes("MUNKALAP/VIZSGALATOK/VIZSGALAT[last()]/MERESEK/*/*/MERES");
+                if (meresek.Count > 0)
                 {
                     System.Xml.XmlNode Last = null;
-                    foreach (XmlNode q in valami)
+                    foreach (XmlNode q in meresek)
                     {
 
                         if (Last == null || DateTime.Parse(q.Attributes["KELT"].Value) > DateTime.Parse(Last.Attributes["KELT"].Value))
@@ -538,7 +538,7 @@ namespace VelteRa3Host
 
                     if (Last != null)
                     {
-                        foreach (XmlNode Measure in valami)
+                        foreach (XmlNode Measure in meresek)
                             if (Measure != Last)
                                 Measure.ParentNode.RemoveChild(Measure);
 

@@ -18,18 +18,18 @@ namespace RalsaRia
 
         void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            String sss;
-            sss=System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            String sssss = System.IO.Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location);
-            sss = sss + @"\driver." + sssss + ".log.txt";
-            String sss1;
-            sss1 = "!!!!!!!!!!!!!!!!!!!!!!!!\r\n";
-            sss1 = sss1 + "Application level exception on " + DateTime.Now.ToString() + "\r\n";
-            sss1 = sss1 + "Message:\r\n" + e.Exception.Message + "\r\n";
-            sss1 = sss1 + "Source:\r\n" + e.Exception.Source + "\r\n";
-            sss1 = sss1 + "Call stack:\r\n" + e.Exception.StackTrace + "\r\n";
+            String logPath;
+            logPath=System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            String exeName = System.IO.Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location);
+            logPath = logPath + @"\driver." + exeName + ".log.txt";
+            String entry;
+            entry = "!!!!!!!!!!!!!!!!!!!!!!!!\r\n";
+            entry = entry + "Application level exception on " + DateTime.Now.ToString() + "\r\n";
+            entry = entry + "Message:\r\n" + e.Exception.Message + "\r\n";
+            entry = entry + "Source:\r\n" + e.Exception.Source + "\r\n";
+            entry = entry + "Call stack:\r\n" + e.Exception.StackTrace + "\r\n";
 
-            System.IO.File.AppendAllText(sss,sss1 + "\r\n");
+            System.IO.File.AppendAllText(logPath,entry + "\r\n");
         }
 
         /// <summary>
