@@ -407,15 +407,15 @@ namespace VelteRa3
                     MOTOR.AddAttribute("MERESI_PROGRAM_KOD", "6");
                     JARMU.AddAttribute("ELSO_NYILVANTARTASBA_VETEL", "2014-01-01");
 
-                    double ddd;
+                    double kMax;
                     // A comma is turned into a dot and TryParse uses the invariant culture, so "1,5"
                     // parses under any culture. If parsing fails, the preset 1.5 is kept.
-                    if (!double.TryParse(tbKmax.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
-                        ddd = 1.5;
+                    if (!double.TryParse(tbKmax.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out kMax))
+                        kMax = 1.5;
                     System.Xml.XmlElement FUSTOLES1 = LESZABALYOZAS1.AddElement("FUSTOLES");
                     // Always written with a dot decimal, e.g. 1.5 becomes "1.5", whatever the
                     // culture.
-                    FUSTOLES1.AddAttribute("MAX", ddd.ToString().Replace(",", "."));
+                    FUSTOLES1.AddAttribute("MAX", kMax.ToString().Replace(",", "."));
                 }
                 else if(rbCsakSzonda.IsChecked.Value)
                 {
@@ -423,11 +423,11 @@ namespace VelteRa3
                     MOTOR.AddAttribute("MERESI_PROGRAM_KOD", "5");
                     JARMU.AddAttribute("ELSO_NYILVANTARTASBA_VETEL", "2006-01-01");
 
-                    double ddd;
-                    if (!double.TryParse(tbKmax.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out ddd))
-                        ddd = 2.5;
+                    double kMax;
+                    if (!double.TryParse(tbKmax.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out kMax))
+                        kMax = 2.5;
                     System.Xml.XmlElement FUSTOLES1 = LESZABALYOZAS1.AddElement("FUSTOLES");
-                    FUSTOLES1.AddAttribute("MAX", ddd.ToString().Replace(",", "."));
+                    FUSTOLES1.AddAttribute("MAX", kMax.ToString().Replace(",", "."));
                 }
                 else
                 {
@@ -453,9 +453,9 @@ namespace VelteRa3
                 FEK.AddAttribute("ABS", "false");
             }
             // Split defaults for one axle: A carries 100 while B and C stay 0.
-            string str1 = "100";
-            string str2 = "0";
-            string str3 = "0";
+            string felosztasA = "100";
+            string felosztasB = "0";
+            string felosztasC = "0";
 
             switch (selCat)
             {
@@ -471,14 +471,14 @@ namespace VelteRa3
                     // ffa_2t or ffa_3t with the same numbers.
                     if (rb2tengelyes.IsChecked.Value)
                     {
-                        str1 = "63";
-                        str2 = "37"; //m1 2tngs
+                        felosztasA = "63";
+                        felosztasB = "37"; //m1 2tngs
                     }
                     if (rb3tengelyes.IsChecked.Value)
                     {
-                        str1 = "60";
-                        str2 = "20";
-                        str3 = "20"; //m1 3tngs
+                        felosztasA = "60";
+                        felosztasB = "20";
+                        felosztasC = "20"; //m1 3tngs
                     }
                     break;
                 case "N1":
@@ -491,14 +491,14 @@ namespace VelteRa3
                     FEK.AddAttribute("KT_TARCSAFEK", "0.95");
                     if(rb2tengelyes.IsChecked.Value)
                     {
-                        str1 = "60";
-                        str2 = "40"; //n1 2te
+                        felosztasA = "60";
+                        felosztasB = "40"; //n1 2te
                     }
                     if (rb3tengelyes.IsChecked.Value)
                     {
-                        str1 = "50";
-                        str2 = "25";
-                        str3 = "25"; //n1 3te
+                        felosztasA = "50";
+                        felosztasB = "25";
+                        felosztasC = "25"; //n1 3te
                     }
                     break;
                 case "N2":
@@ -511,14 +511,14 @@ namespace VelteRa3
                     FEK.AddAttribute("KT_TARCSAFEK", "0.92");
                     if(rb2tengelyes.IsChecked.Value)
                     {
-                        str1 = "44";
-                        str2 = "56"; //n2 2te
+                        felosztasA = "44";
+                        felosztasB = "56"; //n2 2te
                     }
                     if(rb3tengelyes.IsChecked.Value)
                     {
-                        str1 = "46";
-                        str2 = "27";
-                        str3 = "27";//n2 3te
+                        felosztasA = "46";
+                        felosztasB = "27";
+                        felosztasC = "27";//n2 3te
                     }
                     break;
                 case "N3":
@@ -531,14 +531,14 @@ namespace VelteRa3
                     FEK.AddAttribute("KT_TARCSAFEK", "0.92");
                     if(rb2tengelyes.IsChecked.Value)
                     {
-                        str1 = "44";
-                        str2 = "56"; //n3 2te
+                        felosztasA = "44";
+                        felosztasB = "56"; //n3 2te
                     }
                     if (rb3tengelyes.IsChecked.Value)
                     {
-                        str1 = "40";
-                        str2 = "30";
-                        str3 = "30"; //n3 3te
+                        felosztasA = "40";
+                        felosztasB = "30";
+                        felosztasC = "30"; //n3 3te
                     }
                     break;
                 default:
@@ -561,7 +561,7 @@ namespace VelteRa3
             TENGELY.AddAttribute("ROGZITOFEKES", "false");
             TENGELY.AddAttribute("DOBFEKES", rbDobfekA.IsChecked.Value.ToString().ToLower());
             TENGELY.AddAttribute("TENGELYCSOPORT", "1");
-            TENGELY.AddAttribute("FEKERO_FELOSZTAS", str1);
+            TENGELY.AddAttribute("FEKERO_FELOSZTAS", felosztasA);
             l.Add(TENGELY);
 
             //------------------------------------------------B-----------------
@@ -578,7 +578,7 @@ namespace VelteRa3
                 // B and C share axle group 2; only A is steered, and only B and C carry the
                 // parking brake.
                 TENGELY1.AddAttribute("TENGELYCSOPORT", "2");
-                TENGELY1.AddAttribute("FEKERO_FELOSZTAS", str2);
+                TENGELY1.AddAttribute("FEKERO_FELOSZTAS", felosztasB);
                 l.Add(TENGELY1);
             }
 
@@ -594,7 +594,7 @@ namespace VelteRa3
                 TENGELY2.AddAttribute("ROGZITOFEKES", "true");
                 TENGELY2.AddAttribute("DOBFEKES", rbDobfekC.IsChecked.Value.ToString().ToLower());
                 TENGELY2.AddAttribute("TENGELYCSOPORT", "2");
-                TENGELY2.AddAttribute("FEKERO_FELOSZTAS", str3);
+                TENGELY2.AddAttribute("FEKERO_FELOSZTAS", felosztasC);
                 l.Add(TENGELY2);
             }
 
@@ -619,12 +619,12 @@ namespace VelteRa3
                 return;
             for (int i = 0; i < tengelyLista.Count; i++)
             {
-                System.Xml.XmlElement tngs = tengelyLista[i];
+                System.Xml.XmlElement tengelyElem = tengelyLista[i];
                 string attrName = "FEKERO_FELOSZTAS";
                 // Index i matches axles A, B and C because fillWorksheet adds them to the list in
                 // that order.
                 string strVal = Convert.ToInt32(ffa[selCat][i]).ToString();
-                tngs.AddAttribute(attrName, strVal);
+                tengelyElem.AddAttribute(attrName, strVal);
             }
         }
         #endregion

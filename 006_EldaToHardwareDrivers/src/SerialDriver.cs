@@ -355,9 +355,9 @@ namespace EldaTo.Hardware.Drivers
 						{
 							// Puts back the framing chars that were stripped, for the traffic log
 							// only.
-							string sss = (this.StartChar.HasValue ? this.StartChar.Value.ToString() : "") + s + (this.StopChar.HasValue ? this.StopChar.Value.ToString() : "");
+							string framed = (this.StartChar.HasValue ? this.StartChar.Value.ToString() : "") + s + (this.StopChar.HasValue ? this.StopChar.Value.ToString() : "");
 							if (this.trafficLog)
-								EldaTo.Log.Log.Add(Encoding.ASCII.GetBytes(sss), LogLabel.SerialIn);
+								EldaTo.Log.Log.Add(Encoding.ASCII.GetBytes(framed), LogLabel.SerialIn);
 
 							this.PacketReceived(this, new PacketReceivedEventArgs(s));
 						}
