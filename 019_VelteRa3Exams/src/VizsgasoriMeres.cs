@@ -41,59 +41,59 @@ namespace VelteRa3.Exams
 
         public override string DataIsValid(XmlExtendedDocument workSheet)
         {
-            String errors = "";
+            String tulajdonosNeve = "";
             String kategoria = "";
-            String vin = "";
+            String hianyzoAdatok = "";
             MunkalapDataChecker c = new MunkalapDataChecker(workSheet);
             // Only the owner-name result and the category are kept; the other checks run for what
-            // they write into vin.
-            errors = c.CheckData(VehicleData.Tulajdonosneve, ref vin);
-            c.CheckData(VehicleData.Tulajdonoscime, ref vin);
-            c.CheckData(VehicleData.Tulajdonosszigszam, ref vin);
-            kategoria = c.CheckData(VehicleData.Kategoria, ref vin);
-            c.CheckData(VehicleData.Gyartmany, ref vin);
-            c.CheckData(VehicleData.Tipuskod, ref vin);
-            c.CheckData(VehicleData.Tipusazonosito, ref vin);
-            c.CheckData(VehicleData.Forgalmiszam, ref vin);
+            // they write into hianyzoAdatok.
+            tulajdonosNeve = c.CheckData(VehicleData.Tulajdonosneve, ref hianyzoAdatok);
+            c.CheckData(VehicleData.Tulajdonoscime, ref hianyzoAdatok);
+            c.CheckData(VehicleData.Tulajdonosszigszam, ref hianyzoAdatok);
+            kategoria = c.CheckData(VehicleData.Kategoria, ref hianyzoAdatok);
+            c.CheckData(VehicleData.Gyartmany, ref hianyzoAdatok);
+            c.CheckData(VehicleData.Tipuskod, ref hianyzoAdatok);
+            c.CheckData(VehicleData.Tipusazonosito, ref hianyzoAdatok);
+            c.CheckData(VehicleData.Forgalmiszam, ref hianyzoAdatok);
 
             // Transport data is demanded only for this one category code.
             if (kategoria == "01902")
             {
-                c.CheckData(VehicleData.FuvarozasiAdatok, ref vin);
+                c.CheckData(VehicleData.FuvarozasiAdatok, ref hianyzoAdatok);
             }
 
-            if (errors != "")
+            if (tulajdonosNeve != "")
             {
-                // errors holds the owner-name check's result, read as an axle count; each step up
+                // tulajdonosNeve holds the owner-name check's result, read as an axle count; each step up
                 // to 5 checks one more axle type, and counts above 5 add nothing. A non-numeric
                 // value checks no axle type.
                 int tengelyek;
-                int.TryParse(errors, out tengelyek);
+                int.TryParse(tulajdonosNeve, out tengelyek);
                 for(int i = 1; i <= tengelyek; i++)
                 {
                     switch (i)
                     {
                         case 1:
-                            c.CheckData(VehicleData.ElsoTengelyFajta, ref vin);
+                            c.CheckData(VehicleData.ElsoTengelyFajta, ref hianyzoAdatok);
                             break;
                         case 2:
-                            c.CheckData(VehicleData.MasodikTengelyFajta, ref vin);
+                            c.CheckData(VehicleData.MasodikTengelyFajta, ref hianyzoAdatok);
                             break;
                         case 3:
-                            c.CheckData(VehicleData.HarmadikTengelyFajta, ref vin);
+                            c.CheckData(VehicleData.HarmadikTengelyFajta, ref hianyzoAdatok);
                             break;
                         case 4:
-                            c.CheckData(VehicleData.NegyedikTengelyFajta, ref vin);
+                            c.CheckData(VehicleData.NegyedikTengelyFajta, ref hianyzoAdatok);
                             break;
                         case 5:
-                            c.CheckData(VehicleData.OtodikTengelyFajta, ref vin);
+                            c.CheckData(VehicleData.OtodikTengelyFajta, ref hianyzoAdatok);
                             break;
                     }
                 }
             }
 
-            // The caller gets vin, which every CheckData call fed by ref, not errors.
-            return vin;
+            // The caller gets hianyzoAdatok, which every CheckData call fed by ref, not tulajdonosNeve.
+            return hianyzoAdatok;
         }
 
         /// <summary>
