@@ -569,11 +569,11 @@ namespace VelteRa.Common
                         // For a bike, only the service brake is shown, and the bike's overall
                         // Qualification is used instead of per-brake qualifications.
                         DecelerationBrakeSystemResult decStart = xMeres.ServiceBrake;
-                        UcBrakeDeceleration axlestmp = new UcBrakeDeceleration(((double?)v.DriveTrain?.DecelerationMinService == null || (double?)v.DriveTrain?.DecelerationMinService <= 0 ? null : v.DriveTrain?.DecelerationMinService.ToString() + " m/s²"), decStart.AverageDeceleration.ToString() + " m/s²", decStart.Speed.ToString() + " km/h", decStart.Distance.ToString() + " m", ((double?)v.DriveTrain?.DecelerationMinService == null || (double?)v.DriveTrain?.DecelerationMinService <= 0 ? decStart.BrakingRate.ToString() + "%" : null));
+                        UcBrakeDeceleration axlestmp = new UcBrakeDeceleration((v.DriveTrain?.DecelerationMinService == null || v.DriveTrain?.DecelerationMinService <= 0 ? null : v.DriveTrain?.DecelerationMinService.ToString() + " m/s²"), decStart.AverageDeceleration.ToString() + " m/s²", decStart.Speed.ToString() + " km/h", decStart.Distance.ToString() + " m", (v.DriveTrain?.DecelerationMinService == null || v.DriveTrain?.DecelerationMinService <= 0 ? decStart.BrakingRate.ToString() + "%" : null));
                         var tesztVonal = new UcBrakeVehicleBike { Qualification = Worksheet.ParseQualificationToString(xMeres.Qualification), ColumnHeaderVisibility = Visibility.Collapsed };
                         tesztVonal.stpAxles.Children.Add(axlestmp);
                         if (decStart.Graph != null) content.wrpGraphs.Children.Add(new Image { Source = null, Stretch = Stretch.Uniform, Margin = new Thickness(10), MaxWidth = 340 });
-                        if ((double?)v.DriveTrain?.DecelerationMinService == null || (double?)v.DriveTrain?.DecelerationMinService <= 0)
+                        if (v.DriveTrain?.DecelerationMinService == null || v.DriveTrain?.DecelerationMinService <= 0)
                             tesztVonal.stpAxles.Children.Add(new UcText { Text = "Előírt lefékezettség: " + v.DriveTrain?.BrakingRateMinService.ToString() + "%", Margin = new Thickness(0, 5, 0, 0) });
                         page.stpContent.Children.Add(tesztVonal);
                     }

@@ -99,8 +99,7 @@ namespace VelteRa.Exams
             FileInfo[] files = new FileInfo[0];
             try
             {
-                var dirInfo = new DirectoryInfo(Folder);
-                files = dirInfo.GetFiles("*.json");
+                files = new DirectoryInfo(Folder).GetFiles("*.json");
             }
             catch { }
             var ci = System.Globalization.CultureInfo.InvariantCulture;
