@@ -119,11 +119,8 @@ namespace VelteRa3.Worksheet.Chart
                 float pixelperpoint = newrect.Width * 1.0f / extend;
                 float pixelpermodpoint = pixelperpoint * modX;
                 int xcounter = 0;
-                int xmod = 0;
-                // Finds the first multiple of the step at or above MinX, stepping down first when
-                // MinX is negative.
-                while (xmod - modX >= extends.MinX)
-                    xmod -= modX;
+                int xmod = (extends.MinX / modX) * modX;
+                // Finds the first multiple of the step at or above MinX.
                 while (xmod < extends.MinX)
                     xmod += modX;
                 drawlabels = true;
