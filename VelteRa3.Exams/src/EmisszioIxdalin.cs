@@ -406,14 +406,14 @@ namespace VelteRa3.Exams
                             fileTimer.Stop();
                             btnMegsemVar.IsEnabled = false;
 
+                            // saveMunkalap is set before ConvertIxdalinToWorksheet, so the false
+                            // that an incomplete diesel result sets there stands; the window
+                            // closes either way.
+                            saveMunkalap = true;
                             ConvertIxdalinToWorksheet(ixdalinDoc);
 
                             EvaluatorForNotControlledEmissionMeasures eval = new EvaluatorForNotControlledEmissionMeasures(munkalap, konfig);
                             eval.Evaluate();
-                            // saveMunkalap is set after ConvertIxdalinToWorksheet, so it overrides
-                            // the false that an incomplete diesel result sets there; the window
-                            // closes either way.
-                            saveMunkalap = true;
 
                             closable = true;
                             this.Close();
