@@ -514,9 +514,9 @@ namespace RalsaRia {
                 Log("Kapcsolódás hiba ({0}).", CallResultToString(ResultCode));
             }
 
-            // The status is set to Connected after the wait, even after a timeout or an error
-            // code, so the timer does not start another connect attempt.
-            IxdalinStatus = ConnectionStatus.Connected;
+            // A timeout or an error code leaves the link Disconnected, so the status timer tries
+            // again.
+            if (IxdalinStatus != ConnectionStatus.Connected) IxdalinStatus = ConnectionStatus.Disconnected;
 
         }
 
