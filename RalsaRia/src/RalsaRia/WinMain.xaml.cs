@@ -434,11 +434,9 @@ namespace RalsaRia {
             Log("Eseménykezelő beállítva.");
 
             HwndSource Source = null;
-            // PresentationSource must be read on the UI thread, so the read is marshalled there
-            // through Invoke.
-            Application.Current.Dispatcher.Invoke(new Action(() => Source = PresentationSource.FromVisual(this) as HwndSource));
-            // AddHook is called from the worker thread, outside the Invoke above.
-            Source.AddHook(WndProc);
+            // PresentationSource must be read, and its hook added, on the UI thread, so both are
+            // marshalled there through Invoke.
+            Application.Current.Dispatcher.Invoke(new Action(() => { Source = PresentationSource.FromVisual(this) as HwndSource; Source.AddHook(WndProc); }));
             Log("Üzenetkezelő beállítva.");
 
             // The window handle goes to offset oHandle so other processes can send WM_BRT and
