@@ -148,8 +148,8 @@ namespace EldaTo.Hardware.Drivers
                     else {
                         Log.Log.Add("SerialNo is " + SerialNo);
                     }
-                    SetMesAndStart();
                 }
+                SetMesAndStart();
             }
             else {
                 // Didn't get an answer, maybe the PEV has the wrong baudrade (other than 38400)

@@ -108,6 +108,22 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public void OlderFirmwareAnsweringAtTheConfiguredRateStartsMeasuring()
+        {
+            using var sim = new Simulator("pev.py");
+            sim.Set("version=2.4");
+            System.Threading.Thread.Sleep(300);
+            var drv = new PveWeightTesterDriver { Config = Config($@"<TENGELYTERHELES_MERO><COM_PORT ERTEK=""{sim.Port}""/><X2 ERTEK=""false""/>
+  <ELEKTRONIKA><CSATORNA_TALPERO_BAL ERTEK=""4""/><CSATORNA_TALPERO_JOBB ERTEK=""5""/><SZORZO_TALPERO_BAL ERTEK=""1""/><SZORZO_TALPERO_JOBB ERTEK=""1""/></ELEKTRONIKA></TENGELYTERHELES_MERO>") };
+            using var pump = Simulator.Pump(drv);
+
+            drv.Enable();
+            Assert.Equal(new Version(2, 4), drv.Version);
+            Assert.True(Simulator.WaitUntil(() => sim.Received.Contains("MEB")));
+            drv.Disable();
+        }
+
+        [Fact]
         public void TrackTesterReportsSideSlip()
         {
             using var sim = new Simulator("pev.py");
