@@ -1100,8 +1100,8 @@ namespace VelteRa.Common
                     #region Emission
                     // The emission devices must each exist in the device list, since their members
                     // are read without a null check.
-                    XmlElement emissionXml = (localXml.SelectSingleNode("EMISSZIO") as XmlElement);
-                    if (emissionXml == null) emissionXml = localXml.AddElement("EMISSZIO");
+                    XmlElement emissionXml = (measurementXml.SelectSingleNode("EMISSZIO") as XmlElement);
+                    if (emissionXml == null) emissionXml = measurementXml.AddElement("EMISSZIO");
 
                     #region Gas 
                     GasAnalyzerTemp emissionGasAnalyzer = client.Settings.Devices.OfType<GasAnalyzerTemp>().FirstOrDefault();
@@ -1133,16 +1133,16 @@ namespace VelteRa.Common
                     gasanalyzerXml.AddAttribute("TOMITETLEN_KIPUFOGO_O2_MAX", emissionGasAnalyzer.UntightExhaustO2Max.ToString());
                     gasanalyzerXml.AddAttribute("TOMITETLEN_KIPUFOGO_CO2_MIN", emissionGasAnalyzer.UntightExhaustCo2Min.ToString());
                     XmlElement lambdaXml = (gasanalyzerXml.SelectSingleNode("LAMBDA_VISZONYSZAMOK") as XmlElement);
-                    if (lambdaXml == null) gasanalyzerXml.AddElement("LAMBDA_VISZONYSZAMOK");
-                    gasanalyzerXml.AddAttribute("BWCV", emissionGasAnalyzer.BWCV.ToString());
-                    gasanalyzerXml.AddAttribute("BOCV", emissionGasAnalyzer.BOCV.ToString());
-                    gasanalyzerXml.AddAttribute("BHCV", emissionGasAnalyzer.BHCV.ToString());
-                    gasanalyzerXml.AddAttribute("FWCV", emissionGasAnalyzer.FWCV.ToString());
-                    gasanalyzerXml.AddAttribute("FOCV", emissionGasAnalyzer.FOCV.ToString());
-                    gasanalyzerXml.AddAttribute("FHCV", emissionGasAnalyzer.FHCV.ToString());
-                    gasanalyzerXml.AddAttribute("PWCV", emissionGasAnalyzer.PWCV.ToString());
-                    gasanalyzerXml.AddAttribute("POCV", emissionGasAnalyzer.POCV.ToString());
-                    gasanalyzerXml.AddAttribute("PHCV", emissionGasAnalyzer.PHCV.ToString());
+                    if (lambdaXml == null) lambdaXml = gasanalyzerXml.AddElement("LAMBDA_VISZONYSZAMOK");
+                    lambdaXml.AddAttribute("BWCV", emissionGasAnalyzer.BWCV.ToString());
+                    lambdaXml.AddAttribute("BOCV", emissionGasAnalyzer.BOCV.ToString());
+                    lambdaXml.AddAttribute("BHCV", emissionGasAnalyzer.BHCV.ToString());
+                    lambdaXml.AddAttribute("FWCV", emissionGasAnalyzer.FWCV.ToString());
+                    lambdaXml.AddAttribute("FOCV", emissionGasAnalyzer.FOCV.ToString());
+                    lambdaXml.AddAttribute("FHCV", emissionGasAnalyzer.FHCV.ToString());
+                    lambdaXml.AddAttribute("PWCV", emissionGasAnalyzer.PWCV.ToString());
+                    lambdaXml.AddAttribute("POCV", emissionGasAnalyzer.POCV.ToString());
+                    lambdaXml.AddAttribute("PHCV", emissionGasAnalyzer.PHCV.ToString());
                     gasanalyzerXml.AddAttribute("COM_PORT", emissionGasAnalyzer.COMPort);
                     gasanalyzerXml.AddAttribute("IP_CIM", emissionGasAnalyzer.IPAddress);
                     switch (emissionGasAnalyzer.CameraType)

@@ -31,7 +31,7 @@ namespace Common.Tests
                 "<MOTOR>" + Value("OLDAL", "Közép") + "<ELEKTRONIKA>" + Value("CSATORNA_FEKERO", "7") + "</ELEKTRONIKA></MOTOR>" +
                 "</FEKPAD><LENGPAD>" + Channels("0", "1", "TALPERO") + "</LENGPAD>" +
                 "<TENGELYTERHELES_MERO>" + Channels("1", "0", "TALPERO") + "</TENGELYTERHELES_MERO>" +
-                "</VIZSGASOR></MERES></LOKALIS></KONFIG>";
+                "</VIZSGASOR><EMISSZIO><GAZELEMZO><LAMBDA_VISZONYSZAMOK>" + Value("BWCV", "2") + "</LAMBDA_VISZONYSZAMOK></GAZELEMZO></EMISSZIO></MERES></LOKALIS></KONFIG>";
             var doc = new XmlDocument();
             doc.LoadXml(config);
 
@@ -62,6 +62,7 @@ namespace Common.Tests
             Assert.Equal("7", brake.GetValueAsString("MOTOR/ELEKTRONIKA/@CSATORNA_FEKERO"));
             Assert.Equal("Közép", brake.GetValueAsString("MOTOR/@OLDAL"));
             Assert.Equal("1", w.GetValueAsString("LOKALIS/MERES/VIZSGASOR/TENGELYTERHELES_MERO/ELEKTRONIKA/@CSATORNA_TALPERO_BAL"));
+            Assert.Equal("2", w.GetValueAsString("LOKALIS/MERES/EMISSZIO/GAZELEMZO/LAMBDA_VISZONYSZAMOK/@BWCV"));
         }
     }
 }
