@@ -341,10 +341,7 @@ namespace VelteRa.Exams
             {
                 try
                 {
-                    Phase phase = ActivePhase;
-                    // This draws the phase, and the default Draw then draws it again. Control
-                    // follows the same pattern.
-                    if (phase != null && IsRunning) phase.Draw();
+                    // Draw draws the active phase; Control below likewise controls it.
                     Draw();
                 }
                 catch (Exception ex)
@@ -368,8 +365,6 @@ namespace VelteRa.Exams
 
             try
             {
-                Phase phase = ActivePhase;
-                if (phase != null && IsRunning) phase.Control();
                 await Control();
             }
             catch (Exception ex)
