@@ -327,6 +327,14 @@ namespace EldaTo.Visual
                 return;
             }
 
+            // A new user with password or PIN login needs one; an edit may leave the box empty to
+            // keep the stored one.
+            if (_editingUser == null && ((login == PasswordTypes.Password && string.IsNullOrEmpty(txtPassword.Password)) || (login == PasswordTypes.PinCode && string.IsNullOrEmpty(txtPin.Password))))
+            {
+                MessageBox.Show("Kérlek, add meg a jelszót vagy a PIN kódot!", "Figyelmeztetés", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
             // --- 2. FELHASZNÁLÓNÉV LOGIKA ---
             // Csak akkor validálunk Unique-ra, ha látjuk a mezőt (tehát NEM admin/distrib)
             bool isVisibleUsernameField = !((userRole.ToString() == "Admin" || userRole.ToString() == "Distrib"));
@@ -334,13 +342,6 @@ namespace EldaTo.Visual
             // When editing, this is the very object held in Users, so the assignments below change
             // the list entry directly.
             var update = _editingUser ?? new User();
-
-
-            // 3. Adatok összegyűjtése
-            update.Name = name;
-            update.Permission = userRole;
-            update.Inactive = inactive;
-            update.LoginMethod = (PasswordTypes)cbLoginMethods.SelectedItem;
 
             if (!isVisibleUsernameField)
             {
@@ -368,8 +369,6 @@ namespace EldaTo.Visual
                     MessageBox.Show("Ez a felhasználónév már foglalt!", "Hiba", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                // Ha unique és látszott, akkor elmentjük amit beírtak
-                update.UserName = username;
             }
 
 
@@ -421,6 +420,15 @@ namespace EldaTo.Visual
                     if (newHashedPin != update.Password) update.Password = newHashedPin;
                 }
             }
+
+            // 3. Adatok összegyűjtése: only now, so a save rejected above leaves the edited user as
+            // it was.
+            update.Name = name;
+            update.Permission = userRole;
+            update.Inactive = inactive;
+            update.LoginMethod = (PasswordTypes)cbLoginMethods.SelectedItem;
+            // Ha unique és látszott, akkor elmentjük amit beírtak
+            if (isVisibleUsernameField) update.UserName = username;
 
             // Plusz Infók mentése
             update.PlusInformation.Clear();
