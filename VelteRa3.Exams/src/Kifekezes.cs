@@ -466,13 +466,13 @@ namespace VelteRa3.Exams
                     u.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
 
                 // The single-side value goes to the label left visible by ResetPanel.
-                if (osszkerekOldal == Side.Right)
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
-                    u.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
+                    u.tdBrakeLeft.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
                 else
                 {
-                    u.tdBrakeLeft.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
+                    u.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
             }
             else

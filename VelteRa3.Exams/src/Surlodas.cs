@@ -291,15 +291,15 @@ namespace VelteRa3.Exams
                 {
                     thisPanel.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
                 }
-                // With one side measured, the value goes to the right readout only for a right
-                // all-wheel side. The pin shown is the one ResetPanel keeps visible.
-                if (osszkerekOldal == Side.Right)
+                // With one side measured, the value goes to the readout and the pin that ResetPanel
+                // keeps visible.
+                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
-                    thisPanel.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
+                    thisPanel.tdBrakeLeft.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
                 else
                 {
-                    thisPanel.tdBrakeLeft.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
+                    thisPanel.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
             }
             else
