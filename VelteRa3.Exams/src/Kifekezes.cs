@@ -479,7 +479,7 @@ namespace VelteRa3.Exams
             {
                 u.rgGauge.SetOuterPin1Value(data.Side[Side.Left].BrakePower);
                 u.rgGauge.SetOuterPin2Value(data.Side[Side.Right].BrakePower);
-                if (u.rgGauge.OuterPin1Overload || u.rgGauge.OuterPin1Overload)
+                if (u.rgGauge.OuterPin1Overload || u.rgGauge.OuterPin2Overload)
                 {
                     if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.TruckBrakeTester)
                     {
