@@ -296,8 +296,8 @@ namespace EldaTo.Visual
             outerScaleMaximum = maximum;
             scale(outerScaleMaximum, ScalePos.Outer);
 
-            // Pin values stored under the old maximum are reclamped, so a pin can become flagged
-            // as overloaded, or stop being so, purely from a scale change.
+            // The pins' stored values are redrawn against the new maximum, so a pin can become
+            // flagged as overloaded, or stop being so, purely from a scale change.
             SetOuterPin1Value(outerPin1Value);
             SetOuterPin2Value(outerPin2Value);
         }
@@ -312,8 +312,10 @@ namespace EldaTo.Visual
             {
                 value = 0;
             }
-            // Values above the maximum are drawn at the maximum and flagged; negative values are
-            // drawn at zero without a flag.
+            // The value is kept unclamped, so a redraw after a scale or range change still sees an
+            // overload. Values above the maximum are drawn at the maximum and flagged; negative
+            // values are drawn at zero without a flag.
+            innerPinValue = value;
             if(value > innerScaleMaximum)
             {
                 value = innerScaleMaximum;
@@ -324,12 +326,10 @@ namespace EldaTo.Visual
                 InnerPinOverload = false;
             }
 
-            innerPinValue = value;
-
             // The scale sweeps 270 degrees starting at -135, so 0 points lower left, half the
             // maximum points straight up and the maximum points lower right; with maximum 200 a
             // value of 50 gives -67.5 degrees.
-            RotateTransform pinTransform = new RotateTransform(innerPinValue / innerScaleMaximum * 270 - 135);
+            RotateTransform pinTransform = new RotateTransform(value / innerScaleMaximum * 270 - 135);
             this.pPinFurther.RenderTransform = pinTransform;
             this.pPinShadowFurther.RenderTransform = pinTransform;
 
@@ -341,7 +341,7 @@ namespace EldaTo.Visual
                 // The difference is scaled so the range edges become -1 and +1; a rangeSize of 0
                 // divides by zero, and the clamps below then pin the result to an edge unless the
                 // pin sits exactly on the middle, which gives NaN.
-                double unitDiff = (innerPinValue - rangeMiddle) / (rangeSize / 2);
+                double unitDiff = (value - rangeMiddle) / (rangeSize / 2);
                 if(unitDiff < -1)
                 {
                     unitDiff = -1;
@@ -363,6 +363,7 @@ namespace EldaTo.Visual
             {
                 value = 0;
             }
+            outerPin1Value = value;
             if(value > outerScaleMaximum)
             {
                 value = outerScaleMaximum;
@@ -372,8 +373,7 @@ namespace EldaTo.Visual
             {
                 OuterPin1Overload = false;
             }
-            outerPin1Value = value;
-            RotateTransform pinTransform = new RotateTransform(outerPin1Value / outerScaleMaximum * 270 - 135);
+            RotateTransform pinTransform = new RotateTransform(value / outerScaleMaximum * 270 - 135);
             this.pPinOuter1.RenderTransform = pinTransform;
             this.pPinOuter1Shadow.RenderTransform = pinTransform;
         }
@@ -384,6 +384,7 @@ namespace EldaTo.Visual
             {
                 value = 0;
             }
+            outerPin2Value = value;
             if(value > outerScaleMaximum)
             {
                 value = outerScaleMaximum;
@@ -393,8 +394,7 @@ namespace EldaTo.Visual
             {
                 OuterPin2Overload = false;
             }
-            outerPin2Value = value;
-            RotateTransform pinTransform = new RotateTransform(outerPin2Value / outerScaleMaximum * 270 - 135);
+            RotateTransform pinTransform = new RotateTransform(value / outerScaleMaximum * 270 - 135);
             this.pPinOuter2.RenderTransform = pinTransform;
             this.pPinOuter2Shadow.RenderTransform = pinTransform;
         }
