@@ -312,6 +312,9 @@ namespace EldaTo.Xml
                 {
                     return n.AddNodeWithPath(SubPath.Substring(SubPath.IndexOf('/') + 1), Value);
                 }
+                // A one-step path takes the value as the element's text, as the element's own walk
+                // does for its last step.
+                if (Value != null && Value.ToString() != "") n.InnerText = XmlExtendedElement.ObjectToString(Value);
                 return n;
             }
             else

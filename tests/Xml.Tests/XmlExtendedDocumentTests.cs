@@ -63,6 +63,12 @@ namespace Xml.Tests
         }
 
         [Fact]
+        public void AddNodeWithPathOfOneStepTakesTheValue()
+        {
+            Assert.Equal("5", new XmlExtendedDocument().AddNodeWithPath("MUNKALAP", 5).InnerText);
+        }
+
+        [Fact]
         public void DeepAddPossibleNodesFillsAPartialDocumentInSchemaOrder()
         {
             XmlExtendedDocument config = LoadConfig("<KONFIG AZONOSITO='x'><!-- lane 1 --><TEHER/></KONFIG>");
