@@ -39,12 +39,12 @@ namespace EldaTo.Xml
                 case XmlBindingConverterKind.Type:
                     q.Enqueue(schemaInfo.TypeCode.ToString().ToUpper());
                     return q.ToArray();
-                // Yields "true" when the node has no facets at all and "false" when it has some.
+                // Yields "true" when the node has facets and "false" when it has none.
                 case XmlBindingConverterKind.Hasfacets:
                     if (schemaInfo.GetFacets().Length == 0)
-                        q.Enqueue("true");
-                    else
                         q.Enqueue("false");
+                    else
+                        q.Enqueue("true");
                     return q.ToArray();
                 case XmlBindingConverterKind.NumericFacet:
                     foreach (XmlSchemaFacet f in schemaInfo.GetFacets(typeof(XmlSchemaNumericFacet)))
