@@ -332,13 +332,13 @@ namespace EldaTo.Toolbox
             /// the named fields. Nothing checks that a value has a name here.
             /// </summary>
             public Character(byte value) => Value = value;
-            public override string ToString() => ((char)Value).ToString();
+            public override string ToString() => ((char)this).ToString();
             /// <summary>
-            /// This conversion is implicit and can never fail, because every byte fits in a char.
-            /// It follows the same Latin-1 mapping as ToString, so codes 128 to 159 become C1
-            /// controls here as well.
+            /// This conversion is implicit and can never fail, because every byte has a character in
+            /// Windows-1252, the code page the fields are named after: codes 128 to 159 give their
+            /// named symbols (128 the euro sign), the others the same code as Latin-1.
             /// </summary>
-            public static implicit operator char(Character c) => (char)c.Value;
+            public static implicit operator char(Character c) => System.Text.Encoding.GetEncoding(1252).GetChars(new[] { c.Value })[0];
             /// <summary>
             /// The byte form is the one to use when writing raw buffers or streams. It returns
             /// Value unchanged for every code from 0 to 255.
