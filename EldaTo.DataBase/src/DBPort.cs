@@ -145,14 +145,14 @@ public class DBPort {
 				// Create HTML table
 				string sRet = "<table><tr>";
 				// The header row holds the column names and is written even when the query returns
-				// no rows. Cell text is inserted as is, without HTML encoding.
+				// no rows. Names and cell text are HTML-encoded.
 				for (int i=0; i<dataReader.FieldCount; i++) 
-					sRet += "<td>"+dataReader.GetName(i)+"</td>";
+					sRet += "<td>"+System.Net.WebUtility.HtmlEncode(dataReader.GetName(i))+"</td>";
 				sRet += "</tr>";
 				while (dataReader.Read()) {
 					sRet += "<tr>";
 					for (int i=0; i<dataReader.FieldCount; i++) 
-						sRet += "<td>"+dataReader.GetValue(i).ToString()+"</td>";
+						sRet += "<td>"+System.Net.WebUtility.HtmlEncode(dataReader.GetValue(i).ToString())+"</td>";
 					sRet += "</tr>";
 				}
 				sRet += "</table>";
