@@ -407,10 +407,11 @@ public class DBPort {
 			if (j == 3) j = Table.Length;
 			Table = Table.Substring(j);
 		}
+		// Cells are HTML-encoded by ReadHTMLTable, so the text is decoded back.
 		if (Table.IndexOf("</td>") == -1)
 			return "";
 		else 
-			return Table.Substring(0, Table.IndexOf("</td>"));
+			return System.Net.WebUtility.HtmlDecode(Table.Substring(0, Table.IndexOf("</td>")));
 	}
 }
 }
