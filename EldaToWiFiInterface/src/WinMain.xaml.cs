@@ -315,9 +315,9 @@ namespace EldaToWiFiInterface
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 source = PresentationSource.FromVisual(this) as HwndSource;
+                source.AddHook(WndProc);
             }));
 
-            source.AddHook(WndProc);
             Log("Üzenetkezelő beállítva.");
 
             WriteMap(oHandle, source.Handle);
