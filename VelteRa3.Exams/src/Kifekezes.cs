@@ -460,18 +460,15 @@ namespace VelteRa3.Exams
 
             if (mertOldal.Count == 1)
             {
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
-                    u.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
-                else
-                    u.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
-
-                // The single-side value goes to the label left visible by ResetPanel.
+                // The single-side value goes to the pin and the label left visible by ResetPanel.
                 if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
+                    u.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
                     u.tdBrakeLeft.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
                 else
                 {
+                    u.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
                     u.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
             }

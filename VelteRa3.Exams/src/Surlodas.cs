@@ -283,22 +283,16 @@ namespace VelteRa3.Exams
 
             if (mertOldal.Count == 1)
             {
-                if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
-                {
-                    thisPanel.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
-                }
-                else
-                {
-                    thisPanel.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
-                }
-                // With one side measured, the value goes to the readout and the pin that ResetPanel
+                // With one side measured, the value goes to the pin and the readout that ResetPanel
                 // keeps visible.
                 if (tengely.hasznalandoFekpadTipus == PveBrakeTesterDriver.MechTypes.BikeBrakeTester || osszkerekOldal == Side.Left)
                 {
+                    thisPanel.rgGauge.SetOuterPin1Value(data.Side[mertOldal[0].oldal].BrakePower);
                     thisPanel.tdBrakeLeft.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
                 else
                 {
+                    thisPanel.rgGauge.SetOuterPin2Value(data.Side[mertOldal[0].oldal].BrakePower);
                     thisPanel.tdBrakeRight.Value = data.Side[mertOldal[0].oldal].BrakePower.ToString();
                 }
             }
