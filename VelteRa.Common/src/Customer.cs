@@ -143,6 +143,29 @@ namespace VelteRa.Common
             }
         }
         /// <summary>
+        /// The display text that getBrakingMode maps back to the mode; None gives "Nincs".
+        /// </summary>
+        private static string getBrakingModeText(BrakeTesterBrakingMode brakingMode)
+        {
+            switch (brakingMode)
+            {
+                case BrakeTesterBrakingMode.DynamicOnDrivenAxles:
+                    return "Forgógörgős, csak hajtott tengelyen";
+                case BrakeTesterBrakingMode.DynamicOnAllAxles:
+                    return "Forgógörgős, hajtott és szabad tengelyen is";
+                case BrakeTesterBrakingMode.StaticOnDrivenAxles:
+                    return "Állógörgős, csak hajtott tengelyen";
+                case BrakeTesterBrakingMode.StaticOnDrivenAxlesOnAwdAlso:
+                    return "Állógörgős, csak hajtott tengelyen, de összkerekesnél is";
+                case BrakeTesterBrakingMode.StaticOnAllAxles:
+                    return "Állógörgős, hajtott és szabad tengelyen is";
+                case BrakeTesterBrakingMode.StaticOnAllAxlesOnAwdAlso:
+                    return "Állógörgős, minden esetben, minden tengelyen";
+                default:
+                    return "Nincs";
+            }
+        }
+        /// <summary>
         /// An undefined baud value falls back to 9600 rather than throwing. This includes 0, for
         /// example from an empty attribute. Example: 19200 is kept only if Baud defines it, and
         /// 12345 becomes 9600.
@@ -255,7 +278,7 @@ namespace VelteRa.Common
             {
                 case "Semmi": site.PhotoDate = PhotoDateFormat.None; break;
                 case "Csak dátum": site.PhotoDate = PhotoDateFormat.DateOnly; break;
-                case "Dátum és Idő": site.PhotoDate = PhotoDateFormat.DateAndTime; break;
+                case "Dátum és idő": site.PhotoDate = PhotoDateFormat.DateAndTime; break;
                 default: site.PhotoDate = PhotoDateFormat.None; break;
             }
             site.TeamViewerCleanup = config.GetValueAsBoolean("GLOBALIS/KOKIR/TEAMVIEWER_TORLES/@ERTEK");
@@ -769,9 +792,8 @@ namespace VelteRa.Common
                 if (companyXml == null) companyXml = globalXml.AddElement("CEG");
                 XmlElement companyDataXml = (companyXml.SelectSingleNode("ADATOK") as XmlElement);
                 if (companyDataXml == null) companyDataXml = companyXml.AddElement("ADATOK");
-                // The AZONOSITOK element is only ensured to exist. The identifiers below are
-                // written on CEG itself.
-                if (!(companyXml.SelectSingleNode("AZONOSITOK") is XmlElement)) companyXml.AddElement("AZONOSITOK");
+                XmlElement companyIdsXml = (companyXml.SelectSingleNode("AZONOSITOK") as XmlElement);
+                if (companyIdsXml == null) companyIdsXml = companyXml.AddElement("AZONOSITOK");
                 XmlElement featuresXml = (globalXml.SelectSingleNode("FUNKCIOK") as XmlElement);
                 if (featuresXml == null) featuresXml = globalXml.AddElement("FUNKCIOK");
                 XmlElement kokirXml = (globalXml.SelectSingleNode("KOKIR") as XmlElement);
@@ -779,8 +801,8 @@ namespace VelteRa.Common
                 XmlElement examConvertXml = (globalXml.SelectSingleNode("SYMBOL") as XmlElement);
                 if (examConvertXml == null) examConvertXml = globalXml.AddElement("SYMBOL");
 
-                companyXml.AddAttribute("HARDVERKULCS_ID", site.HardwareKey_ID);
-                companyXml.AddAttribute("TERMEKKOD", site.ProductCode);
+                companyIdsXml.AddAttribute("HARDVERKULCS_ID", site.HardwareKey_ID);
+                companyIdsXml.AddAttribute("TERMEKKOD", site.ProductCode);
                 foreach (User user in site.Users)
                 {
                     // An existing user element is found by LOGIN, with a null login compared as
@@ -813,9 +835,7 @@ namespace VelteRa.Common
                 }
                 kokirXml.AddAttribute("AUTO_POLLING", site.AutoPolling ? "true" : "false");
                 kokirXml.AddAttribute("SZELEKTIV_KEPKULDES", site.SendOnePic ? "true" : "false");
-                // This writes "true" or "false". FromXml treats every text except "Csak dátum" as
-                // true.
-                kokirXml.AddAttribute("ORAPERC_BEKAPCSOL", site.TimeOnCert ? "true" : "false");
+                kokirXml.AddAttribute("ORAPERC_BEKAPCSOL", site.TimeOnCert ? "Dátum és idő" : "Csak dátum");
                 switch (site.PhotoDate)
                 {
                     case PhotoDateFormat.None:
@@ -825,7 +845,7 @@ namespace VelteRa.Common
                         kokirXml.AddAttribute("DATUM_A_FOTORA", "Csak dátum");
                         break;
                     case PhotoDateFormat.DateAndTime:
-                        kokirXml.AddAttribute("DATUM_A_FOTORA", "Dátum és Idő");
+                        kokirXml.AddAttribute("DATUM_A_FOTORA", "Dátum és idő");
                         break;
                     default:
                         kokirXml.AddAttribute("DATUM_A_FOTORA", "Semmi");
@@ -910,7 +930,7 @@ namespace VelteRa.Common
                     carElectronicsXml.AddAttribute("NYOMATEK_BEFEKEZES", controllerPanel.CarBrakeTesterInverterBrakingTorque.ToString());
                     carElectronicsXml.AddAttribute("NYOMATEK_FELFUTAS", controllerPanel.CarBrakeTesterInverterTorqueIncreasingTime.ToString());
                     carElectronicsXml.AddAttribute("INVERTER_SZABAD_STOP", controllerPanel.CarBrakeTesterInverterFreeStop ? "true" : "false");
-                    carElectronicsXml.AddAttribute("OSSZKEREKES", controllerPanel.CarBrakeTesterReverseStartSupported ? "true" : "false");
+                    carXml.AddAttribute("OSSZKEREKES", controllerPanel.CarBrakeTesterReverseStartSupported ? "true" : "false");
                     string carChannelLeft = controllerPanel.CarBrakeTesterChannels.ToString().Substring(11, 1);
                     string carChannelRight = controllerPanel.CarBrakeTesterChannels.ToString().Substring(12, 1);
                     carElectronicsXml.AddAttribute("CSATORNA_FEKERO_BAL", controllerPanel.CarBrakeTesterSwapBrakePowers ? carChannelRight : carChannelLeft);
@@ -921,11 +941,11 @@ namespace VelteRa.Common
                     carXml.AddAttribute("LENYOMAS_FIGYELES", controllerPanel.CarBrakeTesterWheelSensorsEnabled ? "true" : "false");
                     switch (controllerPanel.CarBrakeTesterWheelSensingMode)
                     {
-                        case BrakeTesterWheelSensingMode.Closing: carElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Záró"); break;
-                        case BrakeTesterWheelSensingMode.Opening: carElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Nyitó"); break;
-                        default: carElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Nincs beállítva"); break;
+                        case BrakeTesterWheelSensingMode.Closing: carXml.AddAttribute("LENYOMAS_MUKODES", "Záró"); break;
+                        case BrakeTesterWheelSensingMode.Opening: carXml.AddAttribute("LENYOMAS_MUKODES", "Nyitó"); break;
+                        default: carXml.AddAttribute("LENYOMAS_MUKODES", "Nincs beállítva"); break;
                     }
-                    carElectronicsXml.AddAttribute("BEFEKEZES_TIPUSA", controllerPanel.CarBrakeTesterBrakingMode.ToString());
+                    carXml.AddAttribute("BEFEKEZES_TIPUSA", getBrakingModeText(controllerPanel.CarBrakeTesterBrakingMode));
                     // The car, truck and bike testers all write the same CSUSZASI_IDO_MAX
                     // attribute in that order, so the bike value is what remains.
                     examLaneBrakeXml.AddAttribute("CSUSZASI_IDO_MAX", controllerPanel.CarBrakeTesterMaxSlipTime.ToString());
@@ -969,7 +989,7 @@ namespace VelteRa.Common
                     loadElectronicsXml.AddAttribute("NYOMATEK_BEFEKEZES", controllerPanel.TruckBrakeTesterInverterBrakingTorque.ToString());
                     loadElectronicsXml.AddAttribute("NYOMATEK_FELFUTAS", controllerPanel.TruckBrakeTesterInverterTorqueIncreasingTime.ToString());
                     loadElectronicsXml.AddAttribute("INVERTER_SZABAD_STOP", controllerPanel.TruckBrakeTesterInverterFreeStop ? "true" : "false");
-                    loadElectronicsXml.AddAttribute("OSSZKEREKES", controllerPanel.TruckBrakeTesterReverseStartSupported ? "true" : "false");
+                    loadXml.AddAttribute("OSSZKEREKES", controllerPanel.TruckBrakeTesterReverseStartSupported ? "true" : "false");
                     string loadChannelLeft = controllerPanel.TruckBrakeTesterChannels.ToString().Substring(11, 1);
                     string loadChannelRight = controllerPanel.TruckBrakeTesterChannels.ToString().Substring(12, 1);
                     loadElectronicsXml.AddAttribute("CSATORNA_FEKERO_BAL", controllerPanel.TruckBrakeTesterSwapBrakePowers ? loadChannelRight : loadChannelLeft);
@@ -980,11 +1000,11 @@ namespace VelteRa.Common
                     loadXml.AddAttribute("LENYOMAS_FIGYELES", controllerPanel.TruckBrakeTesterWheelSensorsEnabled ? "true" : "false");
                     switch (controllerPanel.TruckBrakeTesterWheelSensingMode)
                     {
-                        case BrakeTesterWheelSensingMode.Closing: loadElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Záró"); break;
-                        case BrakeTesterWheelSensingMode.Opening: loadElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Nyitó"); break;
-                        default: loadElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Nincs beállítva"); break;
+                        case BrakeTesterWheelSensingMode.Closing: loadXml.AddAttribute("LENYOMAS_MUKODES", "Záró"); break;
+                        case BrakeTesterWheelSensingMode.Opening: loadXml.AddAttribute("LENYOMAS_MUKODES", "Nyitó"); break;
+                        default: loadXml.AddAttribute("LENYOMAS_MUKODES", "Nincs beállítva"); break;
                     }
-                    loadElectronicsXml.AddAttribute("BEFEKEZES_TIPUSA", controllerPanel.TruckBrakeTesterBrakingMode.ToString());
+                    loadXml.AddAttribute("BEFEKEZES_TIPUSA", getBrakingModeText(controllerPanel.TruckBrakeTesterBrakingMode));
                     examLaneBrakeXml.AddAttribute("CSUSZASI_IDO_MAX", controllerPanel.TruckBrakeTesterMaxSlipTime.ToString());
                     loadXml.AddAttribute("FORGASJEL_CSERE", controllerPanel.TruckBrakeTesterSwapTurnSignals ? "true" : "false");
                     loadXml.AddAttribute("SEBESSEG", controllerPanel.TruckBrakeTesterSpeed.ToString());
@@ -1040,11 +1060,11 @@ namespace VelteRa.Common
                     motorXml.AddAttribute("LENYOMAS_FIGYELES", controllerPanel.BikeBrakeTesterWheelSensorsEnabled ? "true" : "false");
                     switch (controllerPanel.BikeBrakeTesterWheelSensingMode)
                     {
-                        case BrakeTesterWheelSensingMode.Closing: motorElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Záró"); break;
-                        case BrakeTesterWheelSensingMode.Opening: motorElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Nyitó"); break;
-                        default: motorElectronicsXml.AddAttribute("LENYOMAS_MUKODES", "Nincs beállítva"); break;
+                        case BrakeTesterWheelSensingMode.Closing: motorXml.AddAttribute("LENYOMAS_MUKODES", "Záró"); break;
+                        case BrakeTesterWheelSensingMode.Opening: motorXml.AddAttribute("LENYOMAS_MUKODES", "Nyitó"); break;
+                        default: motorXml.AddAttribute("LENYOMAS_MUKODES", "Nincs beállítva"); break;
                     }
-                    motorElectronicsXml.AddAttribute("BEFEKEZES_TIPUSA", controllerPanel.BikeBrakeTesterBrakingMode.ToString());
+                    motorXml.AddAttribute("BEFEKEZES_TIPUSA", getBrakingModeText(controllerPanel.BikeBrakeTesterBrakingMode));
                     examLaneBrakeXml.AddAttribute("CSUSZASI_IDO_MAX", controllerPanel.BikeBrakeTesterMaxSlipTime.ToString());
                     motorXml.AddAttribute("FORGASJEL_CSERE", controllerPanel.BikeBrakeTesterSwapTurnSignals ? "true" : "false");
                     motorXml.AddAttribute("SEBESSEG", controllerPanel.BikeBrakeTesterSpeed.ToString());
@@ -1220,16 +1240,17 @@ namespace VelteRa.Common
                     if (OBFCMXml == null) OBFCMXml = emissionXml.AddElement("OBFCM");
 
                     OBFCMXml.AddAttribute("SERIAL_NO", OBFCM.SerialNo);
-                    // This first writes the enum name. For the types listed in the switch the
-                    // attribute is then overwritten with the display text FromXml expects. Other
-                    // types keep the enum-name form.
-                    OBFCMXml.AddAttribute("DLL", OBFCM.Type.ToString().Replace('_', '.'));
+                    // This first writes the enum name. Each type in the switch then overwrites it
+                    // with the display text FromXml expects.
+                    OBFCMXml.AddAttribute("TIPUS", OBFCM.Type.ToString().Replace('_', '.'));
                     switch (OBFCM.Type)
                     {
-                        case ObfcmType.None: OBFCMXml.AddAttribute("DLL", "Nincs"); OBFCM.Type = ObfcmType.None; break;
-                        case ObfcmType.EldaToOBD: OBFCMXml.AddAttribute("DLL", "EldaTo OBD"); break;
-                        case ObfcmType.CapelecCAP4220orOlder: OBFCMXml.AddAttribute("DLL", "Capelec CAP4220 (vagy régebbi)"); break;
-                        case ObfcmType.CapelecCAP4250orNewer: OBFCMXml.AddAttribute("DLL", "Capelec CAP4250 (vagy újabb)"); break;
+                        case ObfcmType.None: OBFCMXml.AddAttribute("TIPUS", "Nincs"); OBFCM.Type = ObfcmType.None; break;
+                        case ObfcmType.EldaToOBD: OBFCMXml.AddAttribute("TIPUS", "EldaTo OBD"); break;
+                        case ObfcmType.CapelecCAP4220orOlder: OBFCMXml.AddAttribute("TIPUS", "Capelec CAP4220 (vagy régebbi)"); break;
+                        case ObfcmType.CapelecCAP4250orNewer: OBFCMXml.AddAttribute("TIPUS", "Capelec CAP4250 (vagy újabb)"); break;
+                        case ObfcmType.TexaRc3: OBFCMXml.AddAttribute("TIPUS", "Texa RC3"); break;
+                        case ObfcmType.IxdalinEsiTronic: OBFCMXml.AddAttribute("TIPUS", "Ixdalin ESI[tronic]"); break;
                     }
                     OBFCMXml.AddAttribute("COM_PORT", OBFCM.COMPort);
                     OBFCMXml.AddAttribute("BAUD", ((int)OBFCM.Baud).ToString());
