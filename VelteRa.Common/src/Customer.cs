@@ -1112,9 +1112,9 @@ namespace VelteRa.Common
                     if (!(trackingXml.SelectSingleNode("ELEKTRONIKA") is XmlElement)) trackingXml.AddElement("ELEKTRONIKA");
                     trackingXml.AddAttribute("SZORZO", controllerPanel.TrackTesterMultiplier.ToString());
                     trackingXml.AddAttribute("LAPHOSSZ", controllerPanel.TrackTesterPlateLength.ToString());
-                    // The pedal multiplier goes into the car element, matching where FromXml reads
+                    // The pedal multiplier goes into the car tester's electronics, where FromXml reads
                     // it.
-                    carXml.AddAttribute("SZORZO_PEDALERO", controllerPanel.PedalPowerMeterMultiplier.ToString());
+                    carElectronicsXml.AddAttribute("SZORZO_PEDALERO", controllerPanel.PedalPowerMeterMultiplier.ToString());
                     #endregion
 
                     #region Emission

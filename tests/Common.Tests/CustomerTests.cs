@@ -70,6 +70,7 @@ namespace Common.Tests
             Assert.Equal("Állógörgős, csak hajtott tengelyen", brake.GetValueAsString("SZEMELY/@BEFEKEZES_TIPUSA"));
             Assert.Equal("Nyitó", brake.GetValueAsString("SZEMELY/@LENYOMAS_MUKODES"));
             Assert.Equal("false", brake.GetValueAsString("SZEMELY/@OSSZKEREKES"));
+            Assert.Equal("0", brake.GetValueAsString("SZEMELY/ELEKTRONIKA/@SZORZO_PEDALERO"));
             Assert.Equal("4", brake.GetValueAsString("TEHER/ELEKTRONIKA/@CSATORNA_FEKERO_BAL"));
             Assert.Equal("7", brake.GetValueAsString("MOTOR/ELEKTRONIKA/@CSATORNA_FEKERO"));
             Assert.Equal("Közép", brake.GetValueAsString("MOTOR/@OLDAL"));
