@@ -46,13 +46,17 @@ namespace Devices.Tests
                 RedirectStandardOutput = true,
             });
             var ready = new ManualResetEventSlim();
-            process.OutputDataReceived += (s, e) =>
+            // Read on a thread of its own: Mono's asynchronous read would hold a pool thread, which
+            // the drivers' timers need (a probe that sleeps on one must not stop the others).
+            new Thread(() =>
             {
-                if (e.Data == null) return;
-                if (e.Data.StartsWith("READY")) ready.Set();
-                if (e.Data.StartsWith("RX ")) Received.Enqueue(e.Data.Substring(3));
-            };
-            process.BeginOutputReadLine();
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null)
+                {
+                    if (line.StartsWith("READY")) ready.Set();
+                    if (line.StartsWith("RX ")) Received.Enqueue(line.Substring(3));
+                }
+            }) { IsBackground = true }.Start();
             // Mono starts a Windows Forms timer only on a thread that has a message queue, as
             // the program's UI thread has: give the test's thread its queue now.
             Application.DoEvents();
